@@ -248,7 +248,7 @@ namespace SelraNia.Server.WebApp
         /// type errors become a general LogicException, and anything else is logged and wrapped as
         /// InternalException.
         /// </summary>
-        protected void HandleAPIException(Exception ex, string actor, ConnectionContext context)
+        protected void HandleAPIException(Exception ex, string actor, ConnectionContext context = null)
         {
             if (context != null && context.InTransaction)
             {

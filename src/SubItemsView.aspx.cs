@@ -10,7 +10,7 @@ namespace SelraNia.Server.WebApp
         protected void Page_Load(object sender, EventArgs e)
         {
             Response.Status = "301 Moved Permanently";
-            Response.AddHeader("Location", Request.Url.ToString().Replace("/WebPages/SubItemsView.aspx", "../Views/SubItemView.aspx"));
+            Response.AddHeader("Location", Request.Url.ToString().Replace("/WebPages/SubItemsView.aspx", "/Views/SubItemView.aspx"));
         }
     }
 }

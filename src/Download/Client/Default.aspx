@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="SelraNia.Server.WebApp.Download_Client_Default" %>

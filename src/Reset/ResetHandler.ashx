@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="SelraNia.Server.WebApp.Reset.ResetHandler" %>

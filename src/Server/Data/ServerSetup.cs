@@ -1,0 +1,78 @@
+using System;
+using System.Data;
+using System.IO;
+using SelraNia.Common.Config;
+using SelraNia.Common.DataSets;
+using SelraNia.Common.Logging;
+using SelraNia.Common.Types;
+using SelraNia.Server.AdminConsole.AdminModal;
+using SelraNia.Server.Common.StaticFields;
+using SelraNia.Server.Logic;
+
+namespace SelraNia.Server.Data
+{
+    /// <summary>
+    /// Readies the server at application start: the logic classes, the database's tables and the
+    /// rows the code assumes exist.
+    /// </summary>
+    public static class ServerSetup
+    {
+        public const long SYSTEM_PRINCIPAL_ID = 1;
+
+        private static DataSet[] ServerDataSets()
+        {
+            return new DataSet[] { new PrincipalDataSet(), new SystemSettingsDataSet() };
+        }
+
+        public static void Setup()
+        {
+            StaticFields.Reset();
+            GlobalSettings.Logic = new ServerLogic();
+            string dataDirectory = AppDomain.CurrentDomain.GetData("DataDirectory") as string;
+            if (dataDirectory != null)
+            {
+                Directory.CreateDirectory(dataDirectory);
+            }
+
+            ConnectionContext conn = ConnectionContext.Current;
+            conn.Open();
+            try
+            {
+                conn.BeginTransaction();
+                foreach (DataSet ds in ServerDataSets())
+                {
+                    EntityStore.CreateTables(ds);
+                }
+                AddPrincipal(SYSTEM_PRINCIPAL_ID, "System", PrincipalTypeEnum.System, null, false);
+                AddPrincipal(GeneralLogic.DEFAULT_ACCOUNT_ID, "Default account", PrincipalTypeEnum.User, null, false);
+
+                string login = ConfigReader.GetValue("AdminLoginName", "admin");
+                try
+                {
+                    PrincipalLogic.GetAccountIDByName(login);
+                }
+                catch (LogicException)
+                {
+                    long adminID = EntityStore.NewID(new PrincipalDataSet().ABPrincipals);
+                    AddPrincipal(adminID, login, PrincipalTypeEnum.User, login, true);
+                    UsersLogic.ChangePassword(adminID, ConfigReader.GetValue("AdminPassword", string.Empty));
+                }
+                conn.Commit();
+            }
+            finally
+            {
+                conn.Close();
+            }
+        }
+
+        private static void AddPrincipal(long id, string name, PrincipalTypeEnum type, string loginName, bool isAdministrator)
+        {
+            if (EntityStore.Load<PrincipalDataSet>(id) == null)
+            {
+                PrincipalDataSet ds = new PrincipalDataSet();
+                ds.ABPrincipals.AddABPrincipalsRow(id, 0, name, (int)type, null, loginName, null, isAdministrator);
+                EntityStore.Save(ds);
+            }
+        }
+    }
+}
