@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Configuration;
 
@@ -9,9 +10,14 @@ namespace SelraNia.Common.Config
     /// </summary>
     public static class ConfigReader
     {
+        /// <summary>
+        /// Read once: a change to Web.config restarts the application.
+        /// </summary>
+        private static readonly NameValueCollection appSettings = new NameValueCollection(ConfigurationManager.AppSettings);
+
         public static T GetValue<T>(string key, T defaultValue)
         {
-            string value = ConfigurationManager.AppSettings[key];
+            string value = appSettings[key];
             if (string.IsNullOrEmpty(value))
             {
                 return defaultValue;

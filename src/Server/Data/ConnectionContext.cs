@@ -14,6 +14,8 @@ namespace SelraNia.Server.Data
         [ThreadStatic]
         private static ConnectionContext current;
 
+        private static readonly string connectionString = ConfigurationManager.ConnectionStrings["SelraNia"].ConnectionString;
+
         private SqliteConnection connection;
         private SqliteTransaction transaction;
         private int openCount;
@@ -38,11 +40,13 @@ namespace SelraNia.Server.Data
 
         public void Open()
         {
-            if (openCount++ == 0)
+            if (openCount == 0)
             {
-                connection = new SqliteConnection(ConfigurationManager.ConnectionStrings["SelraNia"].ConnectionString);
-                connection.Open();
+                SqliteConnection opened = new SqliteConnection(connectionString);
+                opened.Open();
+                connection = opened;
             }
+            openCount++;
         }
 
         public void BeginTransaction()

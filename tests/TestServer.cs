@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Security.Principal;
+using System.Web;
+using System.Web.SessionState;
+using System.Xml.Serialization;
+using SelraNia.Common.DataSets;
+using SelraNia.Common.Entities;
+using SelraNia.Common.Logging;
+using SelraNia.Common.Types;
+using SelraNia.Server.Data;
+using SelraNia.Server.Utilities;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SelraNia.Server.Tests
+{
+    /// <summary>
+    /// A fresh database for each test class, set up as at application start.
+    /// </summary>
+    public class TestServer
+    {
+        public const long ADMIN_ID = 3;
+
+        /// <summary>
+        /// Under Mono, settings read while a faked HttpContext is current come from the web
+        /// configuration, which has none outside a host: read them before any request is faked.
+        /// </summary>
+        static TestServer()
+        {
+            Log.GetLog();
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+        }
+
+        public TestServer()
+        {
+            HttpContext.Current = null;
+            AppDomain.CurrentDomain.SetData("DataDirectory", Path.Combine(Path.GetTempPath(), "selrania-tests", Guid.NewGuid().ToString("N")));
+            ServerSetup.Setup();
+        }
+
+        /// <summary>
+        /// Makes the current request one of the authenticated user, in the given ASP.NET session.
+        /// </summary>
+        public static HttpContext Request(string user, IHttpSessionState session = null, string url = "http://localhost/BaseAPI.asmx", string query = "")
+        {
+            HttpContext context = new HttpContext(new HttpRequest("", url + (query == "" ? "" : "?" + query), query), new HttpResponse(new StringWriter()));
+            context.User = new GenericPrincipal(new ABWebIdentity(user), new string[0]);
+            if (session != null)
+            {
+                SessionStateUtility.AddHttpSessionStateToContext(context, session);
+            }
+            HttpContext.Current = context;
+            return context;
+        }
+
+        public static IHttpSessionState NewSession()
+        {
+            return new HttpSessionStateContainer(Guid.NewGuid().ToString("N"), new SessionStateItemCollection(), new HttpStaticObjectsCollection(),
+                20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false);
+        }
+
+        /// <summary>
+        /// A user who is no administrator, optionally delegated the account of another principal.
+        /// </summary>
+        public static long AddUser(string login, long delegatedAccountID = 0)
+        {
+            PrincipalDataSet ds = new PrincipalDataSet();
+            long id = EntityStore.NewID(ds.ABPrincipals);
+            ds.ABPrincipals.AddABPrincipalsRow(id, 0, login, 1, null, login, null, false);
+            EntityStore.Save(ds);
+            if (delegatedAccountID != 0)
+            {
+                PrincipalDataSet account = EntityStore.Load<PrincipalDataSet>(delegatedAccountID);
+                account.ABAccessRights.AddABAccessRightsRow(account.ABPrincipals[0], id, 1);
+                EntityStore.Save(account);
+                PrincipalCache.Cache.Remove(delegatedAccountID);
+            }
+            return id;
+        }
+    }
+}
