@@ -18,16 +18,9 @@ using SelraNia.Common.Config;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.DocPreview;
 using SelraNia.Common.Entities;
-using SelraNia.Common.Entities.Objects;
-using SelraNia.Common.Entities.Objects.Appointment;
-using SelraNia.Common.Excel;
 using SelraNia.Common.Types;
-using SelraNia.Common.Types.Cache;
-using SelraNia.Common.Util;
 using SelraNia.Server.Data;
 using SelraNia.Server.Data.Dashboard;
-using SelraNia.Server.Entities;
-using SelraNia.Server.Utils;
 using SelraNia.Shared.Resources;
 using SelraNia.Shared.Web.Common.Entities.Templates;
 

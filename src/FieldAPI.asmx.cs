@@ -6,7 +6,6 @@ using SelraNia.Server.Data;
 using SelraNia.Common.Entities;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Config;
-using SelraNia.Common.Criterias;
 using SelraNia.Common.Logging;
 using SelraNia.Common.Types;
 using System.Xml.Serialization;

@@ -7,7 +7,6 @@ using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Types;
 using System.Collections.Generic;
-using SelraNia.Common.Extensions;
 using SelraNia.Server.Logic;
 using SelraNia.Common.Meeting;
 using System.Security.Cryptography;

@@ -323,6 +323,15 @@ namespace SelraNia.Server.WebApp
 		}
 
 		/// <summary>
+		/// Publishes the document at the path for the user, or only validates it.
+		/// </summary>
+		[WebMethod( EnableSession = true )]
+		public void PublishDocument( string userName, string path, byte[] document, bool onlyValidate )
+		{
+			throw new NotImplementedException();
+		}
+
+		/// <summary>
 		/// This stops and archives an item.
 		/// </summary>
 		/// <param name="accountID">The ID of the user</param>

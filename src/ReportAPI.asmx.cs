@@ -1,7 +1,6 @@
 using System;
 using System.Web.Services;
 using SelraNia.Common.ClientDataSets;
-using SelraNia.Common.WebServices.Security;
 using SelraNia.Common.DataSets;
 using SelraNia.Server.Logic;
 using SelraNia.Common.Types;

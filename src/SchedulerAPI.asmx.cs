@@ -6,7 +6,6 @@ using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.JobScheduler;
 using SelraNia.Common.JobScheduler.Recurrences;
 using SelraNia.Server.Logic;
-using SelraNia.Shared.JobScheduler;
 
 namespace SelraNia.Server.WebApp
 {

@@ -9,7 +9,6 @@ using SelraNia.Common.Types;
 using SelraNia.Server.Data;
 using SelraNia.Server.Logic;
 using SelraNia.Shared.Resources;
-using SelraNia.Common.WebServices.Security;
 using System.Web.Services;
 using System.ComponentModel;
 

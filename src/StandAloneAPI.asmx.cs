@@ -9,15 +9,12 @@ using SelraNia.Common.Entities;
 
 using SelraNia.Server.Logic;
 using SelraNia.Common.Types;
-using SelraNia.Common.Security;
-using SelraNia.Common.WebServices.Security;
 using System.Web.Services.Protocols;
 using System.Diagnostics;
 using System.Xml.Serialization;
 
 using System.Data.Common;
 using System.Web;
-using SelraNia.Server.Logic.Tools;
 using SelraNia.Common;
 using SelraNia.Common.Config;
 

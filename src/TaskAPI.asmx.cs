@@ -7,11 +7,9 @@ using System.Web.Services;
 using SelraNia.Common.Config;
 using SelraNia.Common.Types;
 using SelraNia.Common.DataSets;
-using SelraNia.Common.Exceptions;
 using SelraNia.Common.Entities;
 using SelraNia.Server.Logic;
 using SelraNia.Server.Data;
-using SelraNia.Server.Workflow;
 using SelraNia.Common.Logging;
 using SelraNia.Common.ClientDataSets;
 

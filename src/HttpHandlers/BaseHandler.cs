@@ -1,6 +1,5 @@
 using System.Web;
 using System.Web.SessionState;
-using SelraNia.Server.WebApp.Utils;
 
 namespace SelraNia.Server.WebApp.HttpHandlers {
 	abstract class BaseHandler : IHttpHandler, IRequiresSessionState {

@@ -1,8 +1,6 @@
 using System;
 using System.Web;
 using SelraNia.Common.Utilities.Compressors;
-using SelraNia.Common.Utilities.Logs;
-using SelraNia.Server.WebApp.Utils;
 
 namespace SelraNia.Server.WebApp.HttpHandlers {
     internal class WebAttachmentHandler : BaseHandler {

@@ -1,0 +1,27 @@
+// Placeholder declarations until this part is written; delete when empty.
+namespace SelraNia.Common.ClientDataSets { public partial class CMonthlyRecurrence { } }
+namespace SelraNia.Common.ClientDataSets { public partial class CRecurrence { } }
+namespace SelraNia.Common.ClientDataSets { public partial class CWeeklyRecurrence { } }
+namespace SelraNia.Common.Types { public partial class ColumnWidth { } }
+namespace SelraNia.Shared.Web.Common.Entities.Enums { public partial class ExportFormat { } }
+namespace SelraNia.Server.Data { public partial class GaugeCommands { } }
+namespace SelraNia.Common.Types { public partial class GaugeDetails { } }
+namespace SelraNia.Common.Types { public partial class GridItemDetails { } }
+namespace SelraNia.Common.ReportService { public partial class LayoutType { } }
+namespace SelraNia.Common.JobScheduler.Recurrences { public partial class Recurrence { } }
+namespace SelraNia.Common.ReportService { public partial class ReportCell { } }
+namespace SelraNia.Common.Types { public partial class ReportDetailsStruct { } }
+namespace SelraNia.Server.Logic { public partial class ReportLogic { } }
+namespace SelraNia.Common.ReportService { public partial class ReportOptions { } }
+namespace SelraNia.Common.ReportService { public partial class ReportService { } }
+namespace SelraNia.Common.JobScheduler { public partial class ScheduledItem { } }
+namespace SelraNia.Server.Logic { public partial class SchedulerLogic { } }
+namespace SelraNia.Common.Types { public partial class SearchDeletedDocsStateFieldEnum { } }
+namespace SelraNia.Common.Types { public partial class SearchDetailsStruct { } }
+namespace SelraNia.Common.Search { public partial class SearchInformation { } }
+namespace SelraNia.Server.Data { public partial class SearchLogic { } }
+namespace SelraNia.Common.Types { public partial class SelectedField { } }
+namespace SelraNia.Common.API { public partial class UpdateDataException { } }
+namespace SelraNia.Common.API { public partial class UpdateHelper { } }
+namespace SelraNia.Server.Data { public partial class WebAccessCommands { } }
+namespace SelraNia.Server.Logic { public partial class PollingLogic { } }
