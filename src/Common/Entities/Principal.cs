@@ -24,6 +24,27 @@ namespace SelraNia.Common.Entities
             get { return PrincipalRow.IsPrincipalNameNull() ? string.Empty : PrincipalRow.PrincipalName; }
         }
 
+        /// <summary>
+        /// The principal's ID as the ID of a user.
+        /// </summary>
+        public long UserID
+        {
+            get { return PrincipalID; }
+        }
+
+        public string EmailPrimary
+        {
+            get { return PrincipalRow.IsEmailNull() ? string.Empty : PrincipalRow.Email; }
+        }
+
+        /// <summary>
+        /// The culture name of the user's interface language.
+        /// </summary>
+        public string Interface
+        {
+            get { return PrincipalRow.IsInterfaceNull() ? string.Empty : PrincipalRow.Interface; }
+        }
+
         public bool IsAdministrator
         {
             get { return !PrincipalRow.IsIsAdministratorNull() && PrincipalRow.IsAdministrator; }

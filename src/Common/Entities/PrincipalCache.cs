@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using SelraNia.Common.Cache;
 using SelraNia.Common.DataSets;
 
@@ -10,6 +11,34 @@ namespace SelraNia.Common.Entities
         public static Principal GetPrincipal(long principalID)
         {
             return Cache.GetEntity(principalID);
+        }
+
+        /// <summary>
+        /// The principals of the IDs that exist.
+        /// </summary>
+        public static List<Principal> GetPrincipals(long[] principalIDs)
+        {
+            List<Principal> principals = new List<Principal>();
+            foreach (long id in principalIDs)
+            {
+                Principal principal = GetPrincipal(id);
+                if (principal != null)
+                {
+                    principals.Add(principal);
+                }
+            }
+            return principals;
+        }
+
+        public static class Wrapper
+        {
+            /// <summary>
+            /// The cache that web methods read the principals of an account through.
+            /// </summary>
+            public static IEntityCache AccountCache
+            {
+                get { return Cache; }
+            }
         }
     }
 }

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Entities;
 using SelraNia.Common.Logging;
 using SelraNia.Server.Data;
+using SelraNia.Shared.Web.Common.Entities.Admin;
 
 namespace SelraNia.Server.AdminConsole.AdminModal
 {
@@ -27,6 +29,18 @@ namespace SelraNia.Server.AdminConsole.AdminModal
             EntityStore.Save(ds);
             PrincipalCache.Cache.Remove(userID);
         }
+
+        /// <summary>
+        /// Creates the user (or finds the one with this login name); sortIndex -1 puts it last.
+        /// </summary>
+        public static User CreateUser(string loginName, string password, string name, string title, int sortIndex) => throw new NotImplementedException();
+
+        /// <summary>
+        /// Saves the group; with createMembers, its members are created or found by e-mail.
+        /// </summary>
+        public static void CreateGroup(User group, List<KeyValue> attributes, bool createMembers, string ldapID) => throw new NotImplementedException();
+
+        public static void SyncAllUsersAndGroupsWithActiveDirectory(bool force) => throw new NotImplementedException();
 
         private static string HashPassword(string password)
         {

@@ -15,5 +15,16 @@ namespace SelraNia.Shared.Web.Common.Helpers
             parameters.UseUTCDateTime = useUtcDateTime;
             return JSON.ToJSON(obj, parameters);
         }
+
+        /// <summary>
+        /// JSON of the object with enums as their numbers.
+        /// </summary>
+        public static string ToJSONEnumInt(object obj, bool useUtcDateTime)
+        {
+            JSONParameters parameters = JSON.Parameters.Clone();
+            parameters.UseValuesOfEnums = true;
+            parameters.UseUTCDateTime = useUtcDateTime;
+            return JSON.ToJSON(obj, parameters);
+        }
     }
 }

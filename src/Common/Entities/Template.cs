@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using SelraNia.Common.Cache;
+using SelraNia.Common.DataSets;
+using SelraNia.Common.Types;
+
+namespace SelraNia.Common.Entities
+{
+    public class Template : Entity
+    {
+        public Template(TemplateDataSet data)
+            : base(data)
+        {
+        }
+
+        public new TemplateDataSet Data
+        {
+            get { return (TemplateDataSet)base.Data; }
+        }
+
+        public List<TemplateField> Fields
+        {
+            get
+            {
+                List<TemplateField> fields = new List<TemplateField>();
+                foreach (TemplateDataSet.ABTemplateFieldsRow row in Data.ABTemplateFields)
+                {
+                    fields.Add(new TemplateField { FieldID = row.FieldID, Usage = (FieldUsageEnum)row.Usage, Enabled = row.Enabled });
+                }
+                return fields;
+            }
+        }
+
+        /// <summary>
+        /// The attachments that a new item of this template starts with.
+        /// </summary>
+        public List<Attachment> Attachments => throw new NotImplementedException();
+    }
+
+    public class TemplateField
+    {
+        public long FieldID { get; set; }
+
+        public FieldUsageEnum Usage { get; set; }
+
+        public bool Enabled { get; set; }
+    }
+
+    public static class TemplateCache
+    {
+        public static readonly EntityCache<TemplateDataSet, Template> Cache = new EntityCache<TemplateDataSet, Template>(ds => new Template(ds));
+
+        public static Template GetTemplate(long templateID)
+        {
+            return Cache.GetEntity(templateID);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SelraNia.Server.AdminConsole.AdminModal
+{
+    public static class UserResolver
+    {
+        /// <summary>
+        /// A user as the client's user resolver lists it.
+        /// </summary>
+        public class UserInfo
+        {
+        }
+    }
+}
