@@ -68,11 +68,11 @@ namespace SelraNia.Common.Cache
             List<Entity> result = new List<Entity>();
             foreach (EntityIDDataSet.IDSRow row in idDS.IDS)
             {
-                TEntity entity = GetEntity(row.ID);
-                if (entity != null && !row.IsTimestampNull() && entity.Timestamp != row.Timestamp)
+                TEntity entity = GetEntity(row.EntityID);
+                if (entity != null && !row.IsTStampNull() && entity.Timestamp != row.TStamp)
                 {
-                    Remove(row.ID);
-                    entity = GetEntity(row.ID);
+                    Remove(row.EntityID);
+                    entity = GetEntity(row.EntityID);
                 }
                 if (entity != null)
                 {

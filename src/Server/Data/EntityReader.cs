@@ -16,11 +16,11 @@ namespace SelraNia.Server.Data
             foreach (EntityIDDataSet.IDSRow row in idDS.IDS)
             {
                 names.Add("@p" + ids.Count);
-                ids.Add(row.ID);
+                ids.Add(row.EntityID);
             }
             if (ids.Count > 0)
             {
-                EntityStore.Fill(result.IDS, "SELECT " + idColumn + " AS ID, " + EntityStore.TIMESTAMP + " FROM " + tableName +
+                EntityStore.Fill(result.IDS, "SELECT " + idColumn + " AS EntityID, " + EntityStore.TIMESTAMP + " AS TStamp FROM " + tableName +
                     " WHERE " + idColumn + " IN (" + string.Join(", ", names) + ")", ids.ToArray());
             }
             return result;
