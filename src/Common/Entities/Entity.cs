@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using SelraNia.Server.Data;
@@ -10,6 +11,8 @@ namespace SelraNia.Common.Entities
     /// </summary>
     public abstract class Entity
     {
+        public static readonly DateTime NULL_DATE = DateTime.MinValue;
+
         protected Entity(DataSet data)
         {
             Data = data;
@@ -22,6 +25,14 @@ namespace SelraNia.Common.Entities
             get { return Data.Tables[0].Rows[0]; }
         }
 
+        /// <summary>
+        /// The value of a column of the entity's row; the type's default when the column is null.
+        /// </summary>
+        protected T Get<T>(string column)
+        {
+            return Row.IsNull(column) ? default(T) : (T)Convert.ChangeType(Row[column], typeof(T));
+        }
+
         public long EntityID
         {
             get { return (long)Row[0]; }
@@ -30,6 +41,11 @@ namespace SelraNia.Common.Entities
         public int Timestamp
         {
             get { return Row.IsNull(EntityStore.TIMESTAMP) ? 0 : (int)Row[EntityStore.TIMESTAMP]; }
+        }
+
+        public static bool IsNullDate(DateTime date)
+        {
+            return date == NULL_DATE;
         }
 
         public static TDataSet MergeList<TDataSet, TEntity>(IEnumerable<TEntity> entities)

@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using SelraNia.Common.Cache;
+using SelraNia.Common.DataSets;
+
+namespace SelraNia.Common.Entities
+{
+    public static class DocCache
+    {
+        public static readonly EntityCache<DocDataSet, Doc> Cache = new EntityCache<DocDataSet, Doc>(ds => new Doc(ds));
+
+        public static Doc GetDoc(long docID)
+        {
+            return Cache.GetEntity(docID);
+        }
+
+        /// <summary>
+        /// With reload, the document is read again from the database.
+        /// </summary>
+        public static Doc GetDoc(long docID, bool reload)
+        {
+            if (reload)
+            {
+                Cache.Remove(docID);
+            }
+            return Cache.GetEntity(docID);
+        }
+
+        /// <summary>
+        /// The documents that exist of the IDs, in their order.
+        /// </summary>
+        public static List<Doc> GetDocs(long[] docIDs)
+        {
+            return GetDocs(docIDs, false);
+        }
+
+        public static List<Doc> GetDocs(long[] docIDs, bool reload)
+        {
+            List<Doc> docs = new List<Doc>();
+            foreach (long id in docIDs)
+            {
+                Doc doc = GetDoc(id, reload);
+                if (doc != null)
+                {
+                    docs.Add(doc);
+                }
+            }
+            return docs;
+        }
+
+        public static List<Doc> GetDocs(EntityIDDataSet idDS)
+        {
+            return Cache.GetEntities(idDS).ConvertAll(e => (Doc)e);
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Data;
+using SelraNia.Common.Entities;
+
+namespace SelraNia.Common.Helpers
+{
+    public static class DataSetHelper
+    {
+        /// <summary>
+        /// Reads the XML of a data set, its extended properties included.
+        /// </summary>
+        public static void ReadXmlWithExtendedProperties(DataSet ds, string xml) => throw new NotImplementedException();
+    }
+
+    public static class DocHelper
+    {
+        /// <summary>
+        /// The display text of a lookup or bool field's value.
+        /// </summary>
+        public static string TranslateLookupValue(Field field, long value) => throw new NotImplementedException();
+    }
+
+    public static class GuidHelper
+    {
+        /// <summary>
+        /// A new unique document reference.
+        /// </summary>
+        public static string CreateReference()
+        {
+            return Guid.NewGuid().ToString();
+        }
+    }
+}

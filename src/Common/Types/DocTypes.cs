@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+
+namespace SelraNia.Common.Types
+{
+    public enum DocTypeEnum
+    {
+        Task = 1,
+        Meeting = 2
+    }
+
+    /// <summary>
+    /// The document types as the client data sets hold them (an int column).
+    /// </summary>
+    public static class DocType
+    {
+        public const int atiMeeting = (int)DocTypeEnum.Meeting;
+    }
+
+    public enum DocRightsEnum
+    {
+        Administrator = 1,
+        View = 2,
+        To = 3,
+        CC = 4,
+        Responder = 5,
+        InformationCopy = 6,
+        Participant = 7,
+        Absent = 8,
+        CcRecipient = 9
+    }
+
+    /// <summary>
+    /// The right of a user in the client data set's Rights table.
+    /// </summary>
+    public enum RightsEnum
+    {
+        Recipients = 1,
+        Viewers = 2
+    }
+
+    /// <summary>
+    /// Embedded has the value of the Open API's AttachmentType.Embedded: both go into the same column.
+    /// </summary>
+    public enum AttachmentTypeEnum
+    {
+        Embedded = 1,
+        Normal = 2,
+        File = 3
+    }
+
+    public enum ActivityTypeEnum
+    {
+        Response = 1
+    }
+
+    public enum StatusEnum
+    {
+    }
+
+    [Flags]
+    public enum RoleFlags
+    {
+    }
+
+    [Flags]
+    public enum SendEmailOptions
+    {
+        SetFolder = 1
+    }
+
+    [Flags]
+    public enum UpdateFolderOptions
+    {
+        SuppressResult = 1
+    }
+
+    public struct CustomFieldStruct
+    {
+        public long FieldID;
+        public long IntValue;
+        public double FloatValue;
+        public DateTime DateValue;
+        public string StringValue;
+        public string DisplayStringValue;
+    }
+
+    public class DocAssociatedData
+    {
+    }
+
+    public class ActivityBatchItem
+    {
+    }
+
+    public class CalendarReferenceItem
+    {
+    }
+
+    public class LimitedDoc
+    {
+    }
+
+    public class ProcessItem
+    {
+    }
+
+    public class UserReminderDetails
+    {
+    }
+
+    /// <summary>
+    /// Section/key properties of a document or of a user on it.
+    /// </summary>
+    public class DocProperties
+    {
+        public string ToXml() => throw new NotImplementedException();
+    }
+
+    /// <summary>
+    /// Items with their field values: the input and the result of GetInfluencingValues.
+    /// </summary>
+    public class InfluencingField
+    {
+        public List<ItemFields> ItemsFields = new List<ItemFields>();
+    }
+
+    public class ItemFields
+    {
+        public long DocID;
+        public long TemplateID;
+        public List<FieldValue> Fields = new List<FieldValue>();
+    }
+
+    public class FieldValue
+    {
+        public long FieldID;
+        public string Key;
+        public string Value;
+    }
+
+    public class IDValue
+    {
+        public long ID;
+        public string Value;
+    }
+}
