@@ -569,7 +569,7 @@ namespace SelraNia.Server.WebApp
 
 			for (int i = 0; i < attachments.Length; i++)
 			{
-				GlobalSettings.Logic.DocLogic.AddAttachment( itemID, attachments[i].Name, attachments[i].Type,
+				GlobalSettings.Logic.DocLogic.AddAttachment( itemID, attachments[i].Name, (AttachmentTypeEnum)attachments[i].Type,
 													attachments[i].Comments, attachments[i].Data,
 													attachments[i].DisplayText, false, "", 0 );
 			}
@@ -688,7 +688,7 @@ namespace SelraNia.Server.WebApp
 				{
 					FieldDetails newCustomField = new FieldDetails();
 					newCustomField.FieldID = tField.FieldID;
-					newCustomField.DataType = field.DataType;
+					newCustomField.DataType = (FieldType)field.DataType;
 					switch (field.DataType)
 					{
 						case FieldDataTypeEnum.Lookup:
@@ -757,7 +757,7 @@ namespace SelraNia.Server.WebApp
 				{
 					AttachmentDetails t = new AttachmentDetails();
 					t.Name = attach.Name;
-					t.Type = attach.AttachType;
+					t.Type = (AttachmentType)attach.AttachType;
 					t.Data = GlobalSettings.Logic.DocLogic.GetAttachmentData( attach.EntityID );
 					attachments.Add( t );
 				}
@@ -1424,7 +1424,7 @@ namespace SelraNia.Server.WebApp
 
 				att.Name = item.Name;
 				att.Comments = item.Notes;
-				att.Type = item.AttachType;
+				att.Type = (AttachmentType)item.AttachType;
 				att.Data = ( att.Type == AttachmentType.Embedded ) ? GlobalSettings.Logic.DocLogic.GetAttachmentData( item.EntityID ) : null;
 
 				attachments.Add( att );

@@ -52,9 +52,9 @@ namespace SelraNia.Common.Entities
             get { return Get<string>("SysText"); }
         }
 
-        public long TransactionID
+        public Guid TransactionID
         {
-            get { return Get<long>("TransactionID"); }
+            get { return Get<Guid>("TransactionID"); }
         }
 
         /// <summary>

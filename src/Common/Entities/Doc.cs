@@ -16,6 +16,11 @@ namespace SelraNia.Common.Entities
         {
         }
 
+        public new DocDataSet Data
+        {
+            get { return (DocDataSet)base.Data; }
+        }
+
         public DocTypeEnum DocType
         {
             get { return (DocTypeEnum)Get<int>("DocType"); }

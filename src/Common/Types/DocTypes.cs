@@ -54,13 +54,28 @@ namespace SelraNia.Common.Types
         Response = 1
     }
 
+    /// <summary>
+    /// A document's status; the Open API's ItemStatus has the same values.
+    /// </summary>
     public enum StatusEnum
     {
+        Draft = 1,
+        New = 2,
+        InProgress = 4,
+        PendingApproval = 5,
+        Rejected = 6,
+        Completed = 8,
+        Cancelled = 9,
+        Frozen = 10,
+        Sent = 22
     }
 
     [Flags]
     public enum RoleFlags
     {
+        From = 1,
+        To = 2,
+        CC = 4
     }
 
     [Flags]

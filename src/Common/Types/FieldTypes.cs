@@ -22,10 +22,16 @@ namespace SelraNia.Common.Types
 
     public enum FieldAccessRightsEnum
     {
+        None = 0,
+        View = 1,
+        Edit = 2
     }
 
     public enum LookupValueSearchEnum
     {
+        Exact = 1,
+        StartsWith = 2,
+        Contains = 3
     }
 
     public struct CreateFieldStruct

@@ -2,6 +2,8 @@ namespace SelraNia.Common.Types
 {
     public enum TemplateAccessRightsEnum
     {
+        View = 1,
+        Edit = 2
     }
 
     public enum TemplateState

@@ -93,12 +93,16 @@ namespace SelraNia.Server.Data
         }
 
         /// <summary>
-        /// Creates the tables of the DataSet that the database does not have yet.
+        /// Creates the stored (AB) tables of the DataSet that the database does not have yet.
         /// </summary>
         public static void CreateTables(DataSet ds)
         {
             foreach (DataTable table in ds.Tables)
             {
+                if (!table.TableName.StartsWith("AB"))
+                {
+                    continue;
+                }
                 List<string> columns = new List<string>();
                 foreach (DataColumn column in table.Columns)
                 {

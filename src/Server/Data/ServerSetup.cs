@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using SelraNia.Common.Config;
@@ -19,9 +20,19 @@ namespace SelraNia.Server.Data
     {
         public const long SYSTEM_PRINCIPAL_ID = 1;
 
-        private static DataSet[] ServerDataSets()
+        /// <summary>
+        /// The DataSets whose tables the database holds: those of SelraNia.Common.DataSets, with
+        /// their AB tables.
+        /// </summary>
+        private static IEnumerable<DataSet> ServerDataSets()
         {
-            return new DataSet[] { new PrincipalDataSet(), new SystemSettingsDataSet() };
+            foreach (Type type in typeof(ServerSetup).Assembly.GetTypes())
+            {
+                if (type.Namespace == typeof(PrincipalDataSet).Namespace && type.IsSubclassOf(typeof(DataSet)))
+                {
+                    yield return (DataSet)Activator.CreateInstance(type);
+                }
+            }
         }
 
         public static void Setup()
@@ -70,7 +81,7 @@ namespace SelraNia.Server.Data
             if (EntityStore.Load<PrincipalDataSet>(id) == null)
             {
                 PrincipalDataSet ds = new PrincipalDataSet();
-                ds.ABPrincipals.AddABPrincipalsRow(id, 0, name, (int)type, null, loginName, null, isAdministrator);
+                ds.ABPrincipals.AddABPrincipalsRow(id, 0, name, (int)type, null, loginName, null, isAdministrator, null);
                 EntityStore.Save(ds);
             }
         }
