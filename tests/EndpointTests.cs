@@ -1,0 +1,28 @@
+using System;
+using System.Web.Services;
+using System.Web.Services.Description;
+using SelraNia.Server.WebApp;
+using Xunit;
+
+namespace SelraNia.Server.Tests
+{
+    public class EndpointTests
+    {
+        [Fact]
+        public void EveryWebServiceDescribesItself()
+        {
+            int count = 0;
+            foreach (Type type in typeof(BaseAPI).Assembly.GetTypes())
+            {
+                if (type.IsSubclassOf(typeof(WebService)))
+                {
+                    ServiceDescriptionReflector reflector = new ServiceDescriptionReflector();
+                    reflector.Reflect(type, "http://localhost/" + type.Name + ".asmx");
+                    Assert.NotEmpty(reflector.ServiceDescriptions[0].Messages);
+                    count++;
+                }
+            }
+            Assert.Equal(26, count);
+        }
+    }
+}
