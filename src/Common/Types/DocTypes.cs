@@ -125,9 +125,9 @@ namespace SelraNia.Common.Types
     }
 
     /// <summary>
-    /// Section/key properties of a document or of a user on it.
+    /// Property values by section and key, of a document, a user or a principal.
     /// </summary>
-    public class DocProperties
+    public class Properties
     {
         public string ToXml() => throw new NotImplementedException();
     }

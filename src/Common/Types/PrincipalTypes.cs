@@ -33,9 +33,4 @@ namespace SelraNia.Common.Types
         public string[] Emails;
         public string LdapID;
     }
-
-    public class PrincipalProperties
-    {
-        public string ToXml() => throw new NotImplementedException();
-    }
 }

@@ -65,7 +65,7 @@ namespace SelraNia.Server.Logic
 
         public string GetDocProperty(long docID, string section, string key, string defaultValue) => throw new NotImplementedException();
 
-        public DocProperties GetDocProperties(long docID) => throw new NotImplementedException();
+        public Properties GetDocProperties(long docID) => throw new NotImplementedException();
 
         public Doc SetDocProperties(long docID, string properties) => throw new NotImplementedException();
 
@@ -73,7 +73,7 @@ namespace SelraNia.Server.Logic
 
         public string GetUserProperty(long docID, long userID, string section, string key, string defaultValue) => throw new NotImplementedException();
 
-        public DocProperties GetUserProperties(long docID, long userID) => throw new NotImplementedException();
+        public Properties GetUserProperties(long docID, long userID) => throw new NotImplementedException();
 
         public Doc SetUserProperties(long docID, long userID, string properties) => throw new NotImplementedException();
 

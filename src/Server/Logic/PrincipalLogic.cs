@@ -51,7 +51,7 @@ namespace SelraNia.Server.Logic
 
         public string GetProperty(long principalID, string section, string key, string defaultValue) => throw new NotImplementedException();
 
-        public PrincipalProperties GetProperties(long principalID) => throw new NotImplementedException();
+        public Properties GetProperties(long principalID) => throw new NotImplementedException();
 
         public Principal SetProperties(long principalID, string properties) => throw new NotImplementedException();
 
