@@ -1,12 +1,29 @@
 using System.Collections.Generic;
 using SelraNia.Common.Cache;
 using SelraNia.Common.DataSets;
+using SelraNia.Common.Types;
 
 namespace SelraNia.Common.Entities
 {
     public static class DocCache
     {
-        public static readonly EntityCache<DocDataSet, Doc> Cache = new EntityCache<DocDataSet, Doc>(ds => new Doc(ds));
+        public static readonly EntityCache<DocDataSet, Doc> Cache = new EntityCache<DocDataSet, Doc>(Create);
+
+        /// <summary>
+        /// The entity of the document's type: a task, a meeting or a plain document.
+        /// </summary>
+        private static Doc Create(DocDataSet ds)
+        {
+            switch (ds.ABDocs[0].IsDocTypeNull() ? 0 : ds.ABDocs[0].DocType)
+            {
+                case (int)DocTypeEnum.Task:
+                    return new Task(ds);
+                case (int)DocTypeEnum.Meeting:
+                    return new Meeting(ds);
+                default:
+                    return new Doc(ds);
+            }
+        }
 
         public static Doc GetDoc(long docID)
         {
