@@ -3,9 +3,11 @@ using System.IO;
 using System.Reflection;
 using System.Web.Services.Protocols;
 using System.Web.SessionState;
+using SelraNia.Common.DataSets;
 using SelraNia.Common.Logging;
 using SelraNia.Common.Types;
 using SelraNia.Server.AdminConsole.AdminModal;
+using SelraNia.Server.Data;
 using SelraNia.Server.Logic;
 using SelraNia.Server.WebApp;
 using SelraNia.Server.WebApp.Reset;
@@ -34,6 +36,7 @@ namespace SelraNia.Server.Tests
             Run(new Global(), "Application_Start", null, EventArgs.Empty);
             Assert.Equal(ADMIN_ID, PrincipalLogic.GetAccountIDByName("ADMIN"));
             Assert.True(UsersLogic.IsOldPasswordOk(ADMIN_ID, "Admin123"));
+            Assert.NotNull(EntityStore.Load<FolderDataSet>(ServerSetup.ROOT_FOLDER_ID));
             Assert.Equal(ADMIN_ID + 1, AddUser("second"));
         }
 

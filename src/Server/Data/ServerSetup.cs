@@ -21,6 +21,11 @@ namespace SelraNia.Server.Data
         public const long SYSTEM_PRINCIPAL_ID = 1;
 
         /// <summary>
+        /// The folder that folders are created under unless another is named.
+        /// </summary>
+        public const long ROOT_FOLDER_ID = 100;
+
+        /// <summary>
         /// The DataSets whose tables the database holds: those of SelraNia.Common.DataSets, with
         /// their AB tables.
         /// </summary>
@@ -56,6 +61,12 @@ namespace SelraNia.Server.Data
                 }
                 AddPrincipal(SYSTEM_PRINCIPAL_ID, "System", PrincipalTypeEnum.System, null, false);
                 AddPrincipal(GeneralLogic.DEFAULT_ACCOUNT_ID, "Default account", PrincipalTypeEnum.User, null, false);
+                if (EntityStore.Load<FolderDataSet>(ROOT_FOLDER_ID) == null)
+                {
+                    FolderDataSet folders = new FolderDataSet();
+                    folders.ABFolders.AddABFoldersRow(ROOT_FOLDER_ID, 0, "Root");
+                    EntityStore.Save(folders);
+                }
 
                 string login = ConfigReader.GetValue("AdminLoginName", "admin");
                 try
