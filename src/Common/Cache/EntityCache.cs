@@ -47,6 +47,23 @@ namespace SelraNia.Common.Cache
             return entity;
         }
 
+        /// <summary>
+        /// The entities of the IDs that exist, in their order.
+        /// </summary>
+        public List<TEntity> GetEntities(IEnumerable<long> ids)
+        {
+            List<TEntity> result = new List<TEntity>();
+            foreach (long id in ids)
+            {
+                TEntity entity = GetEntity(id);
+                if (entity != null)
+                {
+                    result.Add(entity);
+                }
+            }
+            return result;
+        }
+
         public void Remove(long id)
         {
             lock (entities)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using SelraNia.Common.Cache;
 using SelraNia.Common.DataSets;
@@ -52,16 +53,11 @@ namespace SelraNia.Common.Entities
 
         public static List<Doc> GetDocs(long[] docIDs, bool reload)
         {
-            List<Doc> docs = new List<Doc>();
-            foreach (long id in docIDs)
+            if (reload)
             {
-                Doc doc = GetDoc(id, reload);
-                if (doc != null)
-                {
-                    docs.Add(doc);
-                }
+                Array.ForEach(docIDs, Cache.Remove);
             }
-            return docs;
+            return Cache.GetEntities(docIDs);
         }
 
         public static List<Doc> GetDocs(EntityIDDataSet idDS)

@@ -13,21 +13,9 @@ namespace SelraNia.Common.Entities
             return Cache.GetEntity(principalID);
         }
 
-        /// <summary>
-        /// The principals of the IDs that exist.
-        /// </summary>
         public static List<Principal> GetPrincipals(long[] principalIDs)
         {
-            List<Principal> principals = new List<Principal>();
-            foreach (long id in principalIDs)
-            {
-                Principal principal = GetPrincipal(id);
-                if (principal != null)
-                {
-                    principals.Add(principal);
-                }
-            }
-            return principals;
+            return Cache.GetEntities(principalIDs);
         }
 
         public static class Wrapper

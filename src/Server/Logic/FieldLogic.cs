@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Entities;
 using SelraNia.Common.Types;
@@ -17,7 +16,7 @@ namespace SelraNia.Server.Logic
 
         public List<Field> GetFieldsByIDs(long[] fieldIDs)
         {
-            return fieldIDs.Select(FieldCache.GetField).Where(field => field != null).ToList();
+            return FieldCache.Cache.GetEntities(fieldIDs);
         }
 
         public List<Field> GetFields(EntityIDDataSet idDS)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Entities;
 using SelraNia.Common.Types;
@@ -26,7 +25,7 @@ namespace SelraNia.Server.Logic
 
         public List<LookupValue> GetLookupValuesByIDs(long[] lookupIDs)
         {
-            return lookupIDs.Select(LookupValueCache.GetLookupValue).Where(value => value != null).ToList();
+            return LookupValueCache.Cache.GetEntities(lookupIDs);
         }
 
         public List<LookupValue> GetLookupValues(EntityIDDataSet idDS)
