@@ -6,7 +6,11 @@ using Xunit;
 
 namespace SelraNia.Server.Tests
 {
-    public class EndpointTests
+    /// <summary>
+    /// A TestServer too: under Mono, describing a web service swaps in the web configuration, so the
+    /// test configuration must have been read (TestServer's static constructor) before it runs.
+    /// </summary>
+    public class EndpointTests : TestServer
     {
         [Fact]
         public void EveryWebServiceDescribesItself()
