@@ -37,6 +37,7 @@ namespace SelraNia.Server.Tests
             xml.ABUpdates[0].FilePath = "core.zip";
             xml.WriteXml(Path.Combine(folder, "updates.xml"));
             api.AddUpdates(Path.Combine(folder, "updates.xml"));
+            Assert.Equal(Path.Combine(folder, "core.zip"), api.GetUpdates("core", false).ABUpdates[0].FilePath);
             api.AddUpdates(Updates("core", "1.0.0.0", "addin", "2.0", "core", "2.0"));
 
             UpdatesDataSet.ABUpdatesRow core = api.GetUpdates("core", false).ABUpdates[0];
