@@ -36,5 +36,7 @@ namespace SelraNia.Common.Types
 
     public struct CreateFieldStruct
     {
+        public string Name;
+        public FieldDataTypeEnum DataType;
     }
 }

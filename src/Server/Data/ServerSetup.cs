@@ -64,7 +64,7 @@ namespace SelraNia.Server.Data
                 if (EntityStore.Load<FolderDataSet>(ROOT_FOLDER_ID) == null)
                 {
                     FolderDataSet folders = new FolderDataSet();
-                    folders.ABFolders.AddABFoldersRow(ROOT_FOLDER_ID, 0, "Root");
+                    folders.ABFolders.AddABFoldersRow(ROOT_FOLDER_ID, 0, "Root", 0, 0);
                     EntityStore.Save(folders);
                 }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SelraNia.Common.ClientDataSets;
+using SelraNia.Common.Config;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Entities;
 using SelraNia.Common.Types;
@@ -53,7 +54,13 @@ namespace SelraNia.Server.Logic
         /// </summary>
         public byte[] GetAttachmentData(long attachID) => throw new NotImplementedException();
 
-        public void MoveToFolder(long currentFolderID, long targetFolderID, long[] docIDs) => throw new NotImplementedException();
+        /// <summary>
+        /// Moves the documents of the session's account from one folder to another.
+        /// </summary>
+        public void MoveToFolder(long currentFolderID, long targetFolderID, long[] docIDs)
+        {
+            GlobalSettings.Logic.FolderLogic.MoveToFolder(0, new List<long>(docIDs), targetFolderID, currentFolderID);
+        }
 
         public void MoveToRecycle(long[] docIDs) => throw new NotImplementedException();
 
