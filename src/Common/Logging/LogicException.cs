@@ -10,7 +10,8 @@ namespace SelraNia.Common.Logging
         GeneralError = 1,
         InternalError = 2,
         InvalidSession = 3,
-        OldClientVersion = 4
+        OldClientVersion = 4,
+        LicenseError = 5
     }
 
     /// <summary>

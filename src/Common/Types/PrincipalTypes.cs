@@ -12,7 +12,8 @@ namespace SelraNia.Common.Types
 
     public enum UserAccessRightsEnum
     {
-        None = 0
+        None = 0,
+        Delegate = 1
     }
 
     public enum UserStatusEnum

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.Entities;
+using SelraNia.Common.Types;
+using SelraNia.Server.Logic;
 
 namespace SelraNia.Server.Data
 {
@@ -31,9 +33,28 @@ namespace SelraNia.Server.Data
         /// <summary>
         /// The default account's settings.
         /// </summary>
-        public static CSettingsDataSet GetSettingsDataSet() => throw new NotImplementedException();
+        public static CSettingsDataSet GetSettingsDataSet()
+        {
+            return GetSettingsDataSet(GeneralLogic.DEFAULT_ACCOUNT_ID);
+        }
 
-        public static CSettingsDataSet GetSettingsDataSet(long accountID) => throw new NotImplementedException();
+        /// <summary>
+        /// The account's settings (0: the session's account) over the default account's.
+        /// </summary>
+        public static CSettingsDataSet GetSettingsDataSet(long accountID)
+        {
+            if (accountID == 0)
+            {
+                accountID = CommonSessionInfo.GetThreadSession().AccountID;
+            }
+            CSettingsDataSet ds = new CSettingsDataSet();
+            CopyToClient(PrincipalCache.GetPrincipal(GeneralLogic.DEFAULT_ACCOUNT_ID).Data, ds);
+            CSettingsDataSet own = new CSettingsDataSet();
+            CopyToClient(PrincipalCache.GetPrincipal(accountID).Data, own);
+            ds.Merge(own);
+            ds.AcceptChanges();
+            return ds;
+        }
 
         /// <summary>
         /// Copies the rows of each server table ABX into the client table X, column by column by name.

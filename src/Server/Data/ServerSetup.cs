@@ -78,6 +78,10 @@ namespace SelraNia.Server.Data
                     long adminID = EntityStore.NewID(new PrincipalDataSet().ABPrincipals);
                     AddPrincipal(adminID, login, PrincipalTypeEnum.User, login, true);
                     UsersLogic.ChangePassword(adminID, ConfigReader.GetValue("AdminPassword", string.Empty));
+                    // The administrator may act for the default account, whose settings are everyone's defaults.
+                    PrincipalDataSet account = EntityStore.Load<PrincipalDataSet>(GeneralLogic.DEFAULT_ACCOUNT_ID);
+                    account.ABAccessRights.AddABAccessRightsRow(account.ABPrincipals[0], adminID, (int)UserAccessRightsEnum.Delegate);
+                    EntityStore.Save(account);
                 }
                 conn.Commit();
             }
@@ -92,7 +96,7 @@ namespace SelraNia.Server.Data
             if (EntityStore.Load<PrincipalDataSet>(id) == null)
             {
                 PrincipalDataSet ds = new PrincipalDataSet();
-                ds.ABPrincipals.AddABPrincipalsRow(id, 0, name, (int)type, null, loginName, null, isAdministrator, null);
+                ds.ABPrincipals.AddABPrincipalsRow(id, 0, name, (int)type, null, loginName, null, isAdministrator, null, null);
                 EntityStore.Save(ds);
             }
         }

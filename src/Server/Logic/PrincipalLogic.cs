@@ -5,6 +5,7 @@ using SelraNia.Common.DataSets;
 using SelraNia.Common.Entities;
 using SelraNia.Common.Logging;
 using SelraNia.Common.Types;
+using SelraNia.Server.AdminConsole.AdminModal;
 using SelraNia.Server.Data;
 
 namespace SelraNia.Server.Logic
@@ -38,14 +39,49 @@ namespace SelraNia.Server.Logic
         /// <summary>
         /// The principal with the e-mail address; with create, a new user when there is none.
         /// </summary>
-        public Principal PrincipalByEmail(string email, bool create) => throw new NotImplementedException();
+        public Principal PrincipalByEmail(string email, bool create)
+        {
+            PrincipalDataSet ds = new PrincipalDataSet();
+            EntityStore.Fill(ds.ABPrincipals, EntityStore.Select(ds.ABPrincipals, "Email = @p0 COLLATE NOCASE"), email);
+            if (ds.ABPrincipals.Count == 0 && create)
+            {
+                return GetPrincipal(UsersLogic.CreateUser(email, string.Empty, email, string.Empty, -1).PrincipalID);
+            }
+            return ds.ABPrincipals.Count == 0 ? null : GetPrincipal(ds.ABPrincipals[0].PrincipalID);
+        }
 
-        public CSettingsDataSet UpdateSettings(CSettingsDataSet settings) => throw new NotImplementedException();
+        /// <summary>
+        /// Adds or replaces the settings of the session's account; gives back all its settings.
+        /// </summary>
+        public CSettingsDataSet UpdateSettings(CSettingsDataSet settings)
+        {
+            long accountID = CommonSessionInfo.GetThreadSession().AccountID;
+            PrincipalDataSet ds = EntityStore.Load<PrincipalDataSet>(accountID);
+            foreach (CSettingsDataSet.SettingsRow setting in settings.Settings)
+            {
+                PrincipalDataSet.ABSettingsRow row = ds.ABSettings.FindByPrincipalIDSettingKey(accountID, setting.SettingKey);
+                if (row == null)
+                {
+                    row = ds.ABSettings.AddABSettingsRow(ds.ABPrincipals[0], setting.SettingKey, null);
+                }
+                row["SettingValue"] = setting["SettingValue"];
+            }
+            EntityStore.Save(ds);
+            PrincipalCache.Cache.Remove(accountID);
+            return DataUtil.GetSettingsDataSet(accountID);
+        }
 
         /// <summary>
         /// The display names of the e-mail addresses' principals, in their order.
         /// </summary>
-        public string[] GetFormattedNames(string[] emails) => throw new NotImplementedException();
+        public string[] GetFormattedNames(string[] emails)
+        {
+            return Array.ConvertAll(emails, email =>
+            {
+                Principal principal = PrincipalByEmail(email, false);
+                return principal == null || principal.PrincipalName == string.Empty ? email : principal.PrincipalName;
+            });
+        }
 
         public Principal SetProperty(long principalID, string section, string key, string value) => throw new NotImplementedException();
 
@@ -59,6 +95,30 @@ namespace SelraNia.Server.Logic
 
         public EntityIDDataSet GetDirtyCountByFolder(long principalID) => throw new NotImplementedException();
 
-        public long[] GetContainingGroups(long principalID, bool alsoNested, bool forceRequery) => throw new NotImplementedException();
+        /// <summary>
+        /// The groups the principal is a member of; alsoNested adds the groups that contain those.
+        /// </summary>
+        public long[] GetContainingGroups(long principalID, bool alsoNested, bool forceRequery)
+        {
+            List<long> groups = new List<long>();
+            List<long> members = new List<long> { principalID };
+            for (int i = 0; i < members.Count; i++)
+            {
+                PrincipalDataSet ds = new PrincipalDataSet();
+                EntityStore.Fill(ds.ABGroupMembers, EntityStore.Select(ds.ABGroupMembers, "PrincipalID = @p0"), members[i]);
+                foreach (PrincipalDataSet.ABGroupMembersRow row in ds.ABGroupMembers)
+                {
+                    if (!groups.Contains(row.GroupID))
+                    {
+                        groups.Add(row.GroupID);
+                        if (alsoNested)
+                        {
+                            members.Add(row.GroupID);
+                        }
+                    }
+                }
+            }
+            return groups.ToArray();
+        }
     }
 }

@@ -7,6 +7,10 @@ namespace SelraNia.Server.AdminConsole.AdminModal
         /// </summary>
         public class UserInfo
         {
+            public long UserID;
+            public string Name;
+            public string Email;
+            public int SortIndex;
         }
     }
 }
