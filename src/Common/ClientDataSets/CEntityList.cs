@@ -1,3 +1,5 @@
+using SelraNia.Common.DataSets;
+
 namespace SelraNia.Common.ClientDataSets
 {
     /// <summary>
@@ -5,5 +7,9 @@ namespace SelraNia.Common.ClientDataSets
     /// </summary>
     public class CEntityList
     {
+        /// <summary>
+        /// Each entity's ID, name and timestamp.
+        /// </summary>
+        public EntityNameDataSet Entities = new EntityNameDataSet();
     }
 }

@@ -18,6 +18,28 @@ namespace SelraNia.Common.Entities
             get { return (TemplateDataSet)base.Data; }
         }
 
+        public string Name
+        {
+            get { return Get<string>("Name"); }
+        }
+
+        /// <summary>
+        /// A template is active unless it was disabled.
+        /// </summary>
+        public bool IsActive
+        {
+            get { return Row.IsNull("IsActive") || (bool)Row["IsActive"]; }
+        }
+
+        /// <summary>
+        /// Whether the principal has all the rights of the mask (TemplateAccessRightsEnum values or'ed).
+        /// </summary>
+        public bool HasRights(long principalID, int rights)
+        {
+            TemplateDataSet.ABTemplateRightsRow row = Data.ABTemplateRights.FindByTemplateIDPrincipalID(EntityID, principalID);
+            return row != null && !row.IsRightsNull() && (row.Rights & rights) == rights;
+        }
+
         public List<TemplateField> Fields
         {
             get

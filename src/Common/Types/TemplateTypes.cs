@@ -11,7 +11,13 @@ namespace SelraNia.Common.Types
         Active = 1
     }
 
+    /// <summary>
+    /// A field as a template holds it (see TemplateField).
+    /// </summary>
     public struct FieldDetailsForTemplate
     {
+        public long FieldID;
+        public FieldUsageEnum Usage;
+        public bool Enabled;
     }
 }

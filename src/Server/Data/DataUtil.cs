@@ -38,7 +38,7 @@ namespace SelraNia.Server.Data
         /// <summary>
         /// Copies the rows of each server table ABX into the client table X, column by column by name.
         /// </summary>
-        private static void CopyToClient(DataSet server, DataSet client)
+        internal static void CopyToClient(DataSet server, DataSet client)
         {
             client.EnforceConstraints = false;
             foreach (DataTable target in client.Tables)

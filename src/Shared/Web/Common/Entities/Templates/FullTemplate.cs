@@ -14,16 +14,30 @@ namespace SelraNia.Shared.Web.Common.Entities.Templates
         public List<FieldDefault> FieldDefaults { get; set; }
     }
 
+    /// <summary>
+    /// An influencing field's value sets the related field's.
+    /// </summary>
     public class FieldsRelation
     {
+        public long FieldID { get; set; }
+
+        public long RelatedFieldID { get; set; }
+
         public bool IsInfluencing { get; set; }
     }
 
     public class FieldDefault
     {
         /// <summary>
-        /// -1 unless the default is a custom field's.
+        /// The custom field, or the item's own field as the client numbers them.
+        /// </summary>
+        public long FieldID { get; set; }
+
+        /// <summary>
+        /// -1 unless the default is a custom field's: then the lookup value it starts with, 0 when it is no lookup.
         /// </summary>
         public long LookupID { get; set; }
+
+        public string Value { get; set; }
     }
 }
