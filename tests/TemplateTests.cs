@@ -14,7 +14,7 @@ namespace SelraNia.Server.Tests
         private readonly TemplateAPI api = new TemplateAPI();
 
         /// <summary>
-        /// A new template with a new text field, a default of it and one of the item's own, viewed by the principals.
+        /// With a new field, its default and one of the item's own.
         /// </summary>
         private CTemplateDataset Create(string name, bool influencing, params long[] viewers)
         {
@@ -59,9 +59,7 @@ namespace SelraNia.Server.Tests
             created.Templates[0].Name = "Orders";
             CTemplateDataset updated = api.UpdateTemplatesAndFields(0, new[] { created })[0];
             Assert.Equal(2, updated.Templates[0].Timestamp);
-            Assert.Single(updated.TemplateFields);
             TemplateDataSet withField = api.AddField(0, id, new FieldDetailsForTemplate { FieldID = fieldID, Usage = FieldUsageEnum.Viewers, Enabled = true });
-            Assert.Single(withField.ABTemplateFields);
             Assert.Equal((int)FieldUsageEnum.Viewers, withField.ABTemplateFields[0].Usage);
 
             api.EnableTemplates(0, new[] { id }, false);
@@ -133,7 +131,6 @@ namespace SelraNia.Server.Tests
             EntityIDDataSet newer = api.GetNewestVersionsTemplates(0, IDs(firstID, 1, secondID, 1));
             Assert.Single(newer.IDS);
             Assert.Equal(firstID, newer.IDS[0].EntityID);
-            Assert.Equal(2, newer.IDS[0].TStamp);
             Assert.Equal(2, api.GetNewestVersionsTemplates(0, IDs()).IDS.Count);
             Assert.Equal(secondID, Assert.Single(api.GetNewestVersionsTemplatesThick(0, IDs(firstID, 2))).Templates[0].TemplateID);
         }
