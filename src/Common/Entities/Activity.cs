@@ -14,6 +14,11 @@ namespace SelraNia.Common.Entities
         {
         }
 
+        public long DocID
+        {
+            get { return Get<long>("DocID"); }
+        }
+
         public DateTime CreatedOn
         {
             get { return Get<DateTime>("CreatedOn"); }
@@ -60,11 +65,17 @@ namespace SelraNia.Common.Entities
         /// <summary>
         /// Whether the current user may edit the activity.
         /// </summary>
-        public bool CanEdit => throw new NotImplementedException();
+        public bool CanEdit
+        {
+            get { return CreatedBy == Doc.Account(0); }
+        }
 
         /// <summary>
         /// Whether the current user may delete the activity.
         /// </summary>
-        public bool CanDelete => throw new NotImplementedException();
+        public bool CanDelete
+        {
+            get { return CanEdit; }
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Types;
+using SelraNia.Server.Data;
 
 namespace SelraNia.Common.Entities
 {
@@ -34,21 +35,62 @@ namespace SelraNia.Common.Entities
         /// <summary>
         /// The timestamp of the document's details, which does not grow on changes that leave them as they were.
         /// </summary>
-        public int DetailsTimestamp => throw new NotImplementedException();
+        public int DetailsTimestamp
+        {
+            get { return Get<int>("DetailsTimestamp"); }
+        }
+
+        public StatusEnum Status
+        {
+            get { return (StatusEnum)Get<int>("Status"); }
+        }
 
         /// <summary>
         /// Whether the current user may see the document.
         /// </summary>
-        public bool CanViewDoc => throw new NotImplementedException();
+        public bool CanViewDoc
+        {
+            get
+            {
+                DocRight right = GetAccessRight(0);
+                return right != null && (Status != StatusEnum.Draft || right.AccessRight == DocRightsEnum.Administrator);
+            }
+        }
 
         /// <summary>
         /// Whether the document lies in the current user's recycle folder.
         /// </summary>
-        public bool IsInRecycleFolder => throw new NotImplementedException();
+        public bool IsInRecycleFolder
+        {
+            get
+            {
+                DocDataSet.ABDocFoldersRow folder = Data.ABDocFolders.FindByDocIDPrincipalID(EntityID, Account(0));
+                return folder != null && folder.FolderID == ServerSetup.RECYCLE_FOLDER_ID;
+            }
+        }
 
-        public List<Doc> ParentDocs => throw new NotImplementedException();
+        public List<Doc> ParentDocs
+        {
+            get { return DocCache.GetDocs(LinkedIDs("ChildID", "ParentID")); }
+        }
 
-        public List<Doc> ChildDocs => throw new NotImplementedException();
+        public List<Doc> ChildDocs
+        {
+            get { return DocCache.GetDocs(LinkedIDs("ParentID", "ChildID")); }
+        }
+
+        /// <summary>
+        /// The documents linked to this one where it stands in the column ownColumn.
+        /// </summary>
+        private long[] LinkedIDs(string ownColumn, string otherColumn)
+        {
+            List<long> ids = new List<long>();
+            foreach (DataRow row in Data.ABDocLinks.Select(ownColumn + " = " + EntityID))
+            {
+                ids.Add((long)row[otherColumn]);
+            }
+            return ids.ToArray();
+        }
 
         public List<Attachment> Attachments
         {
@@ -76,16 +118,54 @@ namespace SelraNia.Common.Entities
             }
         }
 
-        public bool HasRight(long principalID, DocRightsEnum right) => throw new NotImplementedException();
+        public bool HasRight(long principalID, DocRightsEnum right)
+        {
+            return Data.ABRights.FindByDocIDPrincipalIDRight(EntityID, Account(principalID), (int)right) != null;
+        }
 
         /// <summary>
         /// The principal's right on the document; null when it has none.
         /// </summary>
-        public DocRight GetAccessRight(long principalID) => throw new NotImplementedException();
+        public DocRight GetAccessRight(long principalID)
+        {
+            DataRow[] rows = Data.ABRights.Select("PrincipalID = " + Account(principalID), "[Right]");
+            return rows.Length == 0 ? null : new DocRight { AccessRight = (DocRightsEnum)(int)rows[0]["Right"] };
+        }
 
         /// <summary>
         /// The document's latest activities after fromActivityID, at most count of them.
         /// </summary>
-        public List<Activity> GetLatestActivities(long fromActivityID, int count, bool responsesOnly, bool includeDeleted) => throw new NotImplementedException();
+        public List<Activity> GetLatestActivities(long fromActivityID, int count, bool responsesOnly, bool includeDeleted)
+        {
+            EntityIDDataSet ids = new EntityIDDataSet();
+            EntityStore.Fill(ids.IDS, "SELECT ActivityID AS EntityID FROM ABActivities WHERE DocID = @p0 AND ActivityID > @p1 AND (@p2 = 0 OR ActivityType = @p2) ORDER BY ActivityID DESC LIMIT @p3",
+                EntityID, fromActivityID, responsesOnly ? (int)ActivityTypeEnum.Response : 0, count < 0 ? -1 : count);
+            List<Activity> activities = ActivityCache.Wrapper.AccountCache.GetEntities(ids).ConvertAll(a => (Activity)a);
+            activities.Reverse();
+            return activities;
+        }
+
+        /// <summary>
+        /// The row of the principal's own state of the document (its properties for principal 0);
+        /// with create, a new one when there is none.
+        /// </summary>
+        public DocDataSet.ABDocUsersRow GetUserRow(long principalID, bool create)
+        {
+            DocDataSet.ABDocUsersRow row = Data.ABDocUsers.FindByDocIDPrincipalID(EntityID, principalID);
+            if (row == null && create)
+            {
+                row = Data.ABDocUsers.AddABDocUsersRow(Data.ABDocs[0], principalID, false, false, null);
+            }
+            return row;
+        }
+
+        /// <summary>
+        /// The principal; 0 stands for the account of the current session.
+        /// </summary>
+        public static long Account(long principalID)
+        {
+            CommonSessionInfo session = CommonSessionInfo.GetThreadSession();
+            return principalID != 0 || session == null ? principalID : session.AccountID;
+        }
     }
 }

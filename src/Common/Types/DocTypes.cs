@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Xml;
 
 namespace SelraNia.Common.Types
 {
@@ -31,12 +32,12 @@ namespace SelraNia.Common.Types
     }
 
     /// <summary>
-    /// The right of a user in the client data set's Rights table.
+    /// The right of a user in the client data set's Rights table: the server's rights, as they are copied.
     /// </summary>
     public enum RightsEnum
     {
-        Recipients = 1,
-        Viewers = 2
+        Recipients = DocRightsEnum.To,
+        Viewers = DocRightsEnum.CC
     }
 
     /// <summary>
@@ -104,8 +105,16 @@ namespace SelraNia.Common.Types
     {
     }
 
+    /// <summary>
+    /// An activity to change, or with an ActivityID of 0 or less a new one on DocID.
+    /// </summary>
     public class ActivityBatchItem
     {
+        public long ActivityID;
+        public long DocID;
+        public ActivityTypeEnum ActivityType;
+        public string Description;
+        public string RichDescription;
     }
 
     public class CalendarReferenceItem
@@ -129,7 +138,47 @@ namespace SelraNia.Common.Types
     /// </summary>
     public class Properties
     {
-        public string ToXml() => throw new NotImplementedException();
+        private readonly XmlDocument xml = new XmlDocument();
+
+        public Properties(string xmlText)
+        {
+            xml.LoadXml(string.IsNullOrEmpty(xmlText) ? "<Properties />" : xmlText);
+        }
+
+        public string Get(string section, string key, string defaultValue)
+        {
+            XmlElement property = Find(section, key, false);
+            return property == null ? defaultValue : property.GetAttribute("Value");
+        }
+
+        public void Set(string section, string key, string value)
+        {
+            Find(section, key, true).SetAttribute("Value", value);
+        }
+
+        private XmlElement Find(string section, string key, bool create)
+        {
+            foreach (XmlElement property in xml.DocumentElement.GetElementsByTagName("Property"))
+            {
+                if (property.GetAttribute("Section") == section && property.GetAttribute("Key") == key)
+                {
+                    return property;
+                }
+            }
+            if (!create)
+            {
+                return null;
+            }
+            XmlElement added = (XmlElement)xml.DocumentElement.AppendChild(xml.CreateElement("Property"));
+            added.SetAttribute("Section", section);
+            added.SetAttribute("Key", key);
+            return added;
+        }
+
+        public string ToXml()
+        {
+            return xml.OuterXml;
+        }
     }
 
     /// <summary>

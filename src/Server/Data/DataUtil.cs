@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using SelraNia.Common.ClientDataSets;
+using SelraNia.Common.DataSets;
 using SelraNia.Common.Entities;
 
 namespace SelraNia.Server.Data
@@ -11,10 +12,20 @@ namespace SelraNia.Server.Data
     /// </summary>
     public static class DataUtil
     {
+        /// <summary>
+        /// The document's rows, its users, and its dirty and deleted state for the current account.
+        /// </summary>
         public static CDocDataSet ConvertToClientDocDataSet(Doc doc)
         {
             CDocDataSet ds = new CDocDataSet();
             CopyToClient(doc.Data, ds);
+            DocDataSet.ABDocUsersRow user = doc.GetUserRow(Doc.Account(0), false);
+            ds.Docs[0].Dirty = user != null && !user.IsDirtyNull() && user.Dirty;
+            ds.Docs[0].Deleted = user != null && !user.IsDeletedNull() && user.Deleted;
+            foreach (CDocDataSet.RightsRow right in ds.Rights)
+            {
+                AddUser(ds, right.PrincipalID);
+            }
             return ds;
         }
 
@@ -26,7 +37,34 @@ namespace SelraNia.Server.Data
         /// <summary>
         /// With the activities after lastActivityID, at most activityCount of them.
         /// </summary>
-        public static CDocDataSet[] ConvertToClientDocDataSet(List<Doc> docs, ClientDataSetOptions options, long lastActivityID, int activityCount) => throw new NotImplementedException();
+        /// <remarks>Only the documents that the current user may view; a negative count means all.</remarks>
+        public static CDocDataSet[] ConvertToClientDocDataSet(List<Doc> docs, ClientDataSetOptions options, long lastActivityID, int activityCount)
+        {
+            List<CDocDataSet> result = new List<CDocDataSet>();
+            foreach (Doc doc in docs.FindAll(d => d.CanViewDoc))
+            {
+                CDocDataSet ds = ConvertToClientDocDataSet(doc);
+                foreach (Activity activity in doc.GetLatestActivities(lastActivityID, activityCount, false, false))
+                {
+                    CopyRows(activity.Data.Tables[0], ds.Activities);
+                    CDocDataSet.ActivitiesRow row = ds.Activities[ds.Activities.Count - 1];
+                    row.CanEdit = activity.CanEdit;
+                    row.CanDelete = activity.CanDelete;
+                    AddUser(ds, activity.CreatedBy);
+                }
+                result.Add(ds);
+            }
+            return result.ToArray();
+        }
+
+        private static void AddUser(CDocDataSet ds, long principalID)
+        {
+            Principal principal = PrincipalCache.GetPrincipal(principalID);
+            if (principal != null && ds.Users.FindByPrincipalID(principalID) == null)
+            {
+                CopyRows(principal.Data.Tables[0], ds.Users);
+            }
+        }
 
         /// <summary>
         /// The default account's settings.
@@ -44,26 +82,34 @@ namespace SelraNia.Server.Data
             foreach (DataTable target in client.Tables)
             {
                 DataTable source = server.Tables["AB" + target.TableName];
-                if (source == null)
+                if (source != null)
+                {
+                    CopyRows(source, target);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The server's Timestamp is the client's TStamp; binary data (attachments') is read apart.
+        /// </summary>
+        private static void CopyRows(DataTable source, DataTable target)
+        {
+            foreach (DataRow row in source.Rows)
+            {
+                if (row.RowState == DataRowState.Deleted)
                 {
                     continue;
                 }
-                foreach (DataRow row in source.Rows)
+                DataRow copy = target.NewRow();
+                foreach (DataColumn column in source.Columns)
                 {
-                    if (row.RowState == DataRowState.Deleted)
+                    string name = column.ColumnName == EntityStore.TIMESTAMP ? "TStamp" : column.ColumnName;
+                    if (target.Columns.Contains(name) && column.DataType != typeof(byte[]))
                     {
-                        continue;
+                        copy[name] = row[column];
                     }
-                    DataRow copy = target.NewRow();
-                    foreach (DataColumn column in source.Columns)
-                    {
-                        if (target.Columns.Contains(column.ColumnName))
-                        {
-                            copy[column.ColumnName] = row[column];
-                        }
-                    }
-                    target.Rows.Add(copy);
                 }
+                target.Rows.Add(copy);
             }
         }
     }

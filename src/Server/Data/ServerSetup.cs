@@ -26,6 +26,11 @@ namespace SelraNia.Server.Data
         public const long ROOT_FOLDER_ID = 100;
 
         /// <summary>
+        /// The folder of the documents that a user moved to the recycle bin.
+        /// </summary>
+        public const long RECYCLE_FOLDER_ID = 101;
+
+        /// <summary>
         /// The DataSets whose tables the database holds: those of SelraNia.Common.DataSets, with
         /// their AB tables.
         /// </summary>
@@ -66,6 +71,12 @@ namespace SelraNia.Server.Data
                     FolderDataSet folders = new FolderDataSet();
                     folders.ABFolders.AddABFoldersRow(ROOT_FOLDER_ID, 0, "Root");
                     EntityStore.Save(folders);
+                }
+                if (EntityStore.Load<FolderDataSet>(RECYCLE_FOLDER_ID) == null)
+                {
+                    FolderDataSet recycle = new FolderDataSet();
+                    recycle.ABFolders.Rows.Add(RECYCLE_FOLDER_ID, 0, "Recycle");
+                    EntityStore.Save(recycle);
                 }
 
                 string login = ConfigReader.GetValue("AdminLoginName", "admin");

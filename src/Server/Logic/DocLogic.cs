@@ -1,88 +1,638 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Entities;
+using SelraNia.Common.Helpers;
+using SelraNia.Common.Logging;
 using SelraNia.Common.Types;
+using SelraNia.Common.Utilities.Compressors;
+using SelraNia.Server.Data;
 
 namespace SelraNia.Server.Logic
 {
     public class DocLogic
     {
-        public Doc GetDoc(long docID) => throw new NotImplementedException();
+        #region Reading, creating and saving: the path every kind of document goes
 
-        public List<Doc> GetDocs(EntityIDDataSet ids) => throw new NotImplementedException();
+        /// <summary>
+        /// The document, when the current user may view it; a LogicException otherwise.
+        /// </summary>
+        public Doc GetDoc(long docID)
+        {
+            Doc doc = DocCache.GetDoc(docID);
+            if (doc == null || !doc.CanViewDoc)
+            {
+                throw new LogicException(string.Format("Document {0} does not exist or may not be viewed.", docID), ServerErrorCodes.GeneralError);
+            }
+            return doc;
+        }
 
-        public CDocDataSet[] CreateDoc(long accountID, CDocDataSet ds) => throw new NotImplementedException();
+        /// <summary>
+        /// The documents of the IDs that the current user may view.
+        /// </summary>
+        public List<Doc> GetDocs(EntityIDDataSet ids)
+        {
+            return DocCache.GetDocs(ids).FindAll(doc => doc.CanViewDoc);
+        }
 
-        public CDocDataSet[] UpdateDocs(long accountID, CDocDataSet[] docs) => throw new NotImplementedException();
+        public CDocDataSet[] CreateDoc(long accountID, CDocDataSet ds)
+        {
+            return new CDocDataSet[] { DataUtil.ConvertToClientDocDataSet(NewDoc(accountID, ds)) };
+        }
+
+        /// <summary>
+        /// Creates the document of the client data set's rows: a new reference unless it has one,
+        /// published (New) unless it is a draft, the account its administrator.
+        /// </summary>
+        public Doc NewDoc(long accountID, CDocDataSet ds)
+        {
+            DocDataSet data = new DocDataSet();
+            DocDataSet.ABDocsRow row = data.ABDocs.NewABDocsRow();
+            row.DocID = EntityStore.NewID(data.ABDocs);
+            data.ABDocs.AddABDocsRow(row);
+            ApplyChanges(ds, data, true);
+            if (row.IsReferenceNull())
+            {
+                row.Reference = GuidHelper.CreateReference();
+            }
+            if (row.IsStatusNull())
+            {
+                row.Status = (int)StatusEnum.New;
+            }
+            long creator = Doc.Account(accountID);
+            if (data.ABRights.FindByDocIDPrincipalIDRight(row.DocID, creator, (int)DocRightsEnum.Administrator) == null)
+            {
+                data.ABRights.Rows.Add(row.DocID, creator, (int)DocRightsEnum.Administrator);
+            }
+            Save(data);
+            return DocCache.GetDoc(row.DocID);
+        }
+
+        public CDocDataSet[] UpdateDocs(long accountID, CDocDataSet[] docs)
+        {
+            return Each(docs, ds =>
+            {
+                Doc doc = Update(ds.PrimaryDoc.DocID, ds);
+                SaveDoc(doc);
+                return doc;
+            });
+        }
+
+        /// <summary>
+        /// Saves the document's changes in the cached entity: its timestamp grows, and its details
+        /// timestamp with it when its details (the document's row, rights or custom fields) changed.
+        /// </summary>
+        public void SaveDoc(Doc doc)
+        {
+            try
+            {
+                Save(doc.Data);
+            }
+            catch
+            {
+                DocCache.Cache.Remove(doc.EntityID);
+                throw;
+            }
+        }
+
+        /// <remarks>Each principal with a right keeps the document in a folder, the root folder at first.</remarks>
+        private static void Save(DocDataSet ds)
+        {
+            DocDataSet.ABDocsRow row = ds.ABDocs[0];
+            if (DetailsChanged(ds))
+            {
+                row.DetailsTimestamp = (row.IsTimestampNull() ? 0 : row.Timestamp) + 1;
+            }
+            foreach (DocDataSet.ABDocFoldersRow folder in ds.ABDocFolders.Select())
+            {
+                if (ds.ABRights.Select("PrincipalID = " + folder.PrincipalID).Length == 0)
+                {
+                    folder.Delete();
+                }
+            }
+            foreach (DocDataSet.ABRightsRow right in ds.ABRights.Select())
+            {
+                if (ds.ABDocFolders.FindByDocIDPrincipalID(row.DocID, right.PrincipalID) == null)
+                {
+                    ds.ABDocFolders.AddABDocFoldersRow(row, right.PrincipalID, ServerSetup.ROOT_FOLDER_ID);
+                }
+            }
+            EntityStore.Save(ds);
+        }
+
+        private static bool DetailsChanged(DocDataSet ds)
+        {
+            foreach (DataTable table in new DataTable[] { ds.ABDocs, ds.ABRights, ds.ABCustomFields })
+            {
+                foreach (DataRow row in table.Rows)
+                {
+                    if (row.RowState == DataRowState.Added || row.RowState == DataRowState.Deleted)
+                    {
+                        return true;
+                    }
+                    foreach (DataColumn column in table.Columns)
+                    {
+                        if (row.RowState == DataRowState.Modified && column.ColumnName != EntityStore.TIMESTAMP && column != ds.ABDocs.DetailsTimestampColumn
+                            && !Equals(row[column, DataRowVersion.Original], row[column]))
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The document with the client's changes, refused when the client changed an older version.
+        /// </summary>
+        private Doc Update(long docID, CDocDataSet ds)
+        {
+            Doc doc = GetDoc(docID);
+            if (ds != null)
+            {
+                if (!ds.PrimaryDoc.IsTStampNull())
+                {
+                    StandAloneLogic.ValidateTimestampForUpdate(doc, ds.PrimaryDoc.TStamp);
+                }
+                ApplyChanges(ds, doc.Data, false);
+            }
+            return doc;
+        }
+
+        /// <summary>
+        /// Copies the client's added, changed and deleted rows (all rows when all) of the document,
+        /// its rights, attachments and custom fields into the server's tables, column by column by
+        /// name; attachment data that the client left out stays as it is.
+        /// </summary>
+        private static void ApplyChanges(CDocDataSet client, DocDataSet server, bool all)
+        {
+            long docID = server.ABDocs[0].DocID;
+            foreach (DataTable source in new DataTable[] { client.Docs, client.Rights, client.Attachments, client.CustomFields })
+            {
+                DataTable target = server.Tables["AB" + source.TableName];
+                foreach (DataRow row in source.Rows)
+                {
+                    DataRowVersion version = row.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Current;
+                    DataRow found = target.Rows.Find(Array.ConvertAll(target.PrimaryKey, c => c.ColumnName == "DocID" ? docID : row[c.ColumnName, version]));
+                    if (row.RowState == DataRowState.Deleted)
+                    {
+                        found?.Delete();
+                        continue;
+                    }
+                    if (row.RowState == DataRowState.Unchanged && !all)
+                    {
+                        continue;
+                    }
+                    DataRow copy = found ?? target.NewRow();
+                    foreach (DataColumn column in source.Columns)
+                    {
+                        if (target.Columns.Contains(column.ColumnName) && !(column.DataType == typeof(byte[]) && row.IsNull(column)))
+                        {
+                            copy[column.ColumnName] = row[column];
+                        }
+                    }
+                    if (target.Columns.Contains("DocID"))
+                    {
+                        copy["DocID"] = docID;
+                    }
+                    if (found == null)
+                    {
+                        if (target == server.ABAttachments)
+                        {
+                            copy["AttachID"] = NewAttachID(server);
+                        }
+                        target.Rows.Add(copy);
+                    }
+                }
+            }
+        }
+
+        private static long NewAttachID(DocDataSet ds)
+        {
+            object max = ds.ABAttachments.Compute("MAX(AttachID)", null);
+            return Math.Max(EntityStore.NewID(ds.ABAttachments), max is long ? (long)max + 1 : 0);
+        }
+
+        /// <summary>
+        /// Runs the action in one transaction; the cached documents are dropped when it fails.
+        /// </summary>
+        internal static void Transaction(Action action)
+        {
+            ConnectionContext conn = ConnectionContext.Current;
+            conn.Open();
+            try
+            {
+                conn.BeginTransaction();
+                action();
+                conn.Commit();
+            }
+            catch
+            {
+                DocCache.Cache.Clear();
+                throw;
+            }
+            finally
+            {
+                conn.Close();
+            }
+        }
+
+        private static CDocDataSet[] Each(CDocDataSet[] docs, Func<CDocDataSet, Doc> action)
+        {
+            List<Doc> done = new List<Doc>();
+            Transaction(() => Array.ForEach(docs, ds => done.Add(action(ds))));
+            return DataUtil.ConvertToClientDocDataSet(done);
+        }
+
+        /// <summary>
+        /// Changes the document that the current user may view and saves it.
+        /// </summary>
+        private Doc Change(long docID, Action<Doc> change)
+        {
+            Doc doc = GetDoc(docID);
+            change(doc);
+            SaveDoc(doc);
+            return doc;
+        }
+
+        private void Change(long[] docIDs, Action<Doc> change)
+        {
+            Transaction(() => Array.ForEach(docIDs, docID => Change(docID, change)));
+        }
+
+        /// <summary>
+        /// Puts the document in the folder for the current account.
+        /// </summary>
+        public static void SetUserFolder(Doc doc, long folderID)
+        {
+            DocDataSet.ABDocFoldersRow row = doc.Data.ABDocFolders.FindByDocIDPrincipalID(doc.EntityID, Doc.Account(0));
+            if (row == null)
+            {
+                doc.Data.ABDocFolders.AddABDocFoldersRow(doc.Data.ABDocs[0], Doc.Account(0), folderID);
+            }
+            else
+            {
+                row.FolderID = folderID;
+            }
+        }
+
+        /// <summary>
+        /// The document is dirty (changed) for every principal with a right on it but the current account.
+        /// </summary>
+        private static void MarkDirty(Doc doc)
+        {
+            foreach (DocDataSet.ABRightsRow right in doc.Data.ABRights)
+            {
+                if (right.PrincipalID != Doc.Account(0))
+                {
+                    doc.GetUserRow(right.PrincipalID, true).Dirty = true;
+                }
+            }
+        }
+
+        #endregion
 
         /// <summary>
         /// Publishes the document, with the client's changes when given.
         /// </summary>
-        public Doc PublishDoc(long docID, CDocDataSet ds) => throw new NotImplementedException();
+        /// <remarks>A draft becomes New, and the document dirty for its other users.</remarks>
+        public Doc PublishDoc(long docID, CDocDataSet ds)
+        {
+            Doc doc = Update(docID, ds);
+            if (doc.Status == StatusEnum.Draft)
+            {
+                doc.Data.ABDocs[0].Status = (int)StatusEnum.New;
+            }
+            MarkDirty(doc);
+            SaveDoc(doc);
+            return doc;
+        }
 
-        public CDocDataSet[] PublishDocs(long accountID, CDocDataSet[] docs) => throw new NotImplementedException();
+        public CDocDataSet[] PublishDocs(long accountID, CDocDataSet[] docs)
+        {
+            return Each(docs, ds => PublishDoc(ds.PrimaryDoc.DocID, ds));
+        }
 
-        public Doc SetCustomFieldValues(long docID, CustomFieldStruct[] customFields, bool isNew, bool checkRights, bool save, long templateID) => throw new NotImplementedException();
+        /// <summary>
+        /// Sets the document's values of the fields (for all its users); a template given becomes the document's.
+        /// </summary>
+        public Doc SetCustomFieldValues(long docID, CustomFieldStruct[] customFields, bool isNew, bool checkRights, bool save, long templateID)
+        {
+            Doc doc = checkRights ? GetDoc(docID) : DocCache.GetDoc(docID);
+            DocDataSet ds = doc.Data;
+            if (templateID != 0)
+            {
+                ds.ABDocs[0].CustomTemplateID = templateID;
+            }
+            foreach (CustomFieldStruct field in customFields)
+            {
+                DocDataSet.ABCustomFieldsRow row = ds.ABCustomFields.FindByDocIDFieldIDPrincipalID(docID, field.FieldID, 0);
+                if (row == null)
+                {
+                    row = (DocDataSet.ABCustomFieldsRow)ds.ABCustomFields.Rows.Add(docID, field.FieldID, 0);
+                }
+                Field definition = FieldCache.GetField(field.FieldID);
+                if (definition != null)
+                {
+                    row.FieldDataType = (int)definition.DataType;
+                }
+                row.IntValue = field.IntValue;
+                row.FloatValue = field.FloatValue;
+                row.StringValue = field.StringValue;
+                row["DateValue"] = Entity.IsNullDate(field.DateValue) ? (object)DBNull.Value : field.DateValue;
+            }
+            if (save)
+            {
+                SaveDoc(doc);
+            }
+            return doc;
+        }
 
-        public Doc AddUsers(long docID, long[] users, DocRightsEnum role, bool save) => throw new NotImplementedException();
+        public Doc AddUsers(long docID, long[] users, DocRightsEnum role, bool save)
+        {
+            Doc doc = GetDoc(docID);
+            foreach (long user in users)
+            {
+                if (!doc.HasRight(user, role))
+                {
+                    doc.Data.ABRights.Rows.Add(docID, user, (int)role);
+                }
+            }
+            if (save)
+            {
+                SaveDoc(doc);
+            }
+            return doc;
+        }
 
-        public Doc RemoveUsers(long docID, long[] users, DocRightsEnum role, bool save) => throw new NotImplementedException();
+        public Doc RemoveUsers(long docID, long[] users, DocRightsEnum role, bool save)
+        {
+            Doc doc = GetDoc(docID);
+            foreach (long user in users)
+            {
+                doc.Data.ABRights.FindByDocIDPrincipalIDRight(docID, user, (int)role)?.Delete();
+            }
+            if (save)
+            {
+                SaveDoc(doc);
+            }
+            return doc;
+        }
 
-        public void SetDocDirty(long docID) => throw new NotImplementedException();
+        public void SetDocDirty(long docID)
+        {
+            Change(docID, MarkDirty);
+        }
 
-        public void SetAccountDirtyState(long[] docIDs, bool dirty) => throw new NotImplementedException();
+        /// <summary>
+        /// Sets whether the documents are dirty (changed, unread) for the current account.
+        /// </summary>
+        public void SetAccountDirtyState(long[] docIDs, bool dirty)
+        {
+            Change(docIDs, doc => doc.GetUserRow(Doc.Account(0), true).Dirty = dirty);
+        }
 
-        public EntityIDDataSet DocIDsByReferences(string[] references) => throw new NotImplementedException();
+        public EntityIDDataSet DocIDsByReferences(string[] references)
+        {
+            EntityIDDataSet ids = new EntityIDDataSet();
+            foreach (string reference in references)
+            {
+                EntityStore.Fill(ids.IDS, "SELECT DocID AS EntityID, Timestamp AS TStamp FROM ABDocs WHERE Reference = @p0", reference);
+            }
+            return ids;
+        }
 
-        public Doc AddToParent(long parentID, long childID, bool save, bool copyFromParent) => throw new NotImplementedException();
+        #region Links
 
-        public Doc RemoveFromParent(long parentID, long childID) => throw new NotImplementedException();
+        /// <summary>
+        /// Links the child to the parent at once, and with copyFromParent gives the child the parent's
+        /// rights it lacks; with save the child is saved too (its timestamp grows).
+        /// </summary>
+        public Doc AddToParent(long parentID, long childID, bool save, bool copyFromParent)
+        {
+            Doc parent = GetDoc(parentID);
+            Doc child = GetDoc(childID);
+            DocDataSet added = new DocDataSet();
+            added.EnforceConstraints = false;
+            if (child.Data.ABDocLinks.FindByParentIDChildID(parentID, childID) == null)
+            {
+                added.ABDocLinks.Rows.Add(parentID, childID);
+            }
+            foreach (DocDataSet.ABRightsRow right in copyFromParent ? parent.Data.ABRights.Select() : new DataRow[0])
+            {
+                if (child.Data.ABRights.FindByDocIDPrincipalIDRight(childID, right.PrincipalID, right.Right) == null)
+                {
+                    object[] values = right.ItemArray;
+                    values[0] = childID;
+                    added.ABRights.Rows.Add(values);
+                }
+            }
+            EntityStore.Save(added);
+            child.Data.Merge(added);
+            return SaveLink(parentID, child, save);
+        }
 
-        public Doc ChangeParent(long oldParentID, long newParentID, long childID) => throw new NotImplementedException();
+        public Doc RemoveFromParent(long parentID, long childID)
+        {
+            Doc child = GetDoc(childID);
+            child.Data.ABDocLinks.FindByParentIDChildID(parentID, childID)?.Delete();
+            return SaveLink(parentID, child, true);
+        }
 
-        public EntityIDDataSet GetSubDocs(long docID) => throw new NotImplementedException();
+        /// <summary>
+        /// The link is saved with the child; the parent is read again for its changed children.
+        /// </summary>
+        private Doc SaveLink(long parentID, Doc child, bool save)
+        {
+            if (save)
+            {
+                SaveDoc(child);
+            }
+            DocCache.Cache.Remove(parentID);
+            return child;
+        }
 
-        public EntityIDDataSet GetParentDocs(long docID) => throw new NotImplementedException();
+        public Doc ChangeParent(long oldParentID, long newParentID, long childID)
+        {
+            Doc child = null;
+            Transaction(() =>
+            {
+                RemoveFromParent(oldParentID, childID);
+                child = AddToParent(newParentID, childID, true, false);
+            });
+            return child;
+        }
 
-        public void AddAttachment(long docID, string fileName, AttachmentTypeEnum type, string comment, byte[] data, string displayText, bool save, string link, int size) => throw new NotImplementedException();
+        public EntityIDDataSet GetSubDocs(long docID)
+        {
+            return ToIDs(GetDoc(docID).ChildDocs);
+        }
+
+        public EntityIDDataSet GetParentDocs(long docID)
+        {
+            return ToIDs(GetDoc(docID).ParentDocs);
+        }
+
+        /// <summary>
+        /// The IDs and timestamps of the documents that the current user may view.
+        /// </summary>
+        private static EntityIDDataSet ToIDs(List<Doc> docs)
+        {
+            EntityIDDataSet ids = new EntityIDDataSet();
+            docs.FindAll(doc => doc.CanViewDoc).ForEach(doc => ids.IDS.AddIDSRow(doc.EntityID, doc.Timestamp));
+            return ids;
+        }
+
+        #endregion
+
+        public void AddAttachment(long docID, string fileName, AttachmentTypeEnum type, string comment, byte[] data, string displayText, bool save, string link, int size)
+        {
+            Doc doc = GetDoc(docID);
+            doc.Data.ABAttachments.AddABAttachmentsRow(NewAttachID(doc.Data), doc.Data.ABDocs[0], fileName, (int)type, data, comment);
+            if (save)
+            {
+                SaveDoc(doc);
+            }
+        }
 
         /// <summary>
         /// The stored data of the attachment, whole (decompressed when stored compressed).
         /// </summary>
-        public byte[] GetAttachmentData(long attachID) => throw new NotImplementedException();
+        public byte[] GetAttachmentData(long attachID)
+        {
+            EntityIDDataSet owner = new EntityIDDataSet();
+            EntityStore.Fill(owner.IDS, "SELECT DocID AS EntityID FROM ABAttachments WHERE AttachID = @p0", attachID);
+            if (owner.IDS.Count == 0)
+            {
+                throw new LogicException(string.Format("Attachment {0} does not exist.", attachID), ServerErrorCodes.GeneralError);
+            }
+            DocDataSet.ABAttachmentsRow row = GetDoc(owner.IDS[0].EntityID).Data.ABAttachments.FindByAttachID(attachID);
+            byte[] data = row.IsBinaryDataNull() ? null : row.BinaryData;
+            return ABCompressor.Instance.IsCompressed(data) ? ABCompressor.Instance.Decompress(data) : data;
+        }
 
         public void MoveToFolder(long currentFolderID, long targetFolderID, long[] docIDs) => throw new NotImplementedException();
 
-        public void MoveToRecycle(long[] docIDs) => throw new NotImplementedException();
+        /// <summary>
+        /// Moves the documents to the current account's recycle folder.
+        /// </summary>
+        public void MoveToRecycle(long[] docIDs)
+        {
+            Change(docIDs, doc => SetUserFolder(doc, ServerSetup.RECYCLE_FOLDER_ID));
+        }
 
-        public void RestoreFromRecycle(long[] docIDs) => throw new NotImplementedException();
+        /// <summary>
+        /// Moves the documents of the current account's recycle folder to the root folder.
+        /// </summary>
+        public void RestoreFromRecycle(long[] docIDs)
+        {
+            Change(docIDs, doc =>
+            {
+                if (doc.IsInRecycleFolder)
+                {
+                    SetUserFolder(doc, ServerSetup.ROOT_FOLDER_ID);
+                }
+            });
+        }
 
-        public void SetDocDeletedState(long accountID, long[] docIDs, bool delete) => throw new NotImplementedException();
+        /// <summary>
+        /// Hides the documents from the account (deleted), or shows them again.
+        /// </summary>
+        public void SetDocDeletedState(long accountID, long[] docIDs, bool delete)
+        {
+            Change(docIDs, doc => doc.GetUserRow(Doc.Account(accountID), true).Deleted = delete);
+        }
 
-        public Doc SetDocProperty(long docID, string section, string key, string value) => throw new NotImplementedException();
+        #region Properties: the document's (principal 0) and each user's
 
-        public string GetDocProperty(long docID, string section, string key, string defaultValue) => throw new NotImplementedException();
+        public Doc SetDocProperty(long docID, string section, string key, string value)
+        {
+            return SetProperty(docID, 0, section, key, value);
+        }
 
-        public Properties GetDocProperties(long docID) => throw new NotImplementedException();
+        public string GetDocProperty(long docID, string section, string key, string defaultValue)
+        {
+            return GetDocProperties(docID).Get(section, key, defaultValue);
+        }
 
-        public Doc SetDocProperties(long docID, string properties) => throw new NotImplementedException();
+        public Properties GetDocProperties(long docID)
+        {
+            return GetProperties(docID, 0);
+        }
 
-        public Doc SetUserProperty(long docID, long userID, string section, string key, string value) => throw new NotImplementedException();
+        public Doc SetDocProperties(long docID, string properties)
+        {
+            return SetProperties(docID, 0, new Properties(properties));
+        }
 
-        public string GetUserProperty(long docID, long userID, string section, string key, string defaultValue) => throw new NotImplementedException();
+        public Doc SetUserProperty(long docID, long userID, string section, string key, string value)
+        {
+            return SetProperty(docID, Doc.Account(userID), section, key, value);
+        }
 
-        public Properties GetUserProperties(long docID, long userID) => throw new NotImplementedException();
+        public string GetUserProperty(long docID, long userID, string section, string key, string defaultValue)
+        {
+            return GetUserProperties(docID, userID).Get(section, key, defaultValue);
+        }
 
-        public Doc SetUserProperties(long docID, long userID, string properties) => throw new NotImplementedException();
+        public Properties GetUserProperties(long docID, long userID)
+        {
+            return GetProperties(docID, Doc.Account(userID));
+        }
+
+        public Doc SetUserProperties(long docID, long userID, string properties)
+        {
+            return SetProperties(docID, Doc.Account(userID), new Properties(properties));
+        }
+
+        private Properties GetProperties(long docID, long principalID)
+        {
+            DocDataSet.ABDocUsersRow row = GetDoc(docID).GetUserRow(principalID, false);
+            return new Properties(row == null || row.IsPropertiesNull() ? null : row.Properties);
+        }
+
+        private Doc SetProperty(long docID, long principalID, string section, string key, string value)
+        {
+            Properties properties = GetProperties(docID, principalID);
+            properties.Set(section, key, value);
+            return SetProperties(docID, principalID, properties);
+        }
+
+        private Doc SetProperties(long docID, long principalID, Properties properties)
+        {
+            return Change(docID, doc => doc.GetUserRow(principalID, true).Properties = properties.ToXml());
+        }
+
+        #endregion
 
         /// <summary>
         /// The IDs and timestamps of the user's documents that are new or changed against the client's.
         /// </summary>
-        public EntityIDDataSet DocumentsSendReceive(long userID, EntityIDDataSet existing) => throw new NotImplementedException();
+        /// <remarks>The user's documents are those the user has a right on, out of the user's recycle folder.</remarks>
+        public EntityIDDataSet DocumentsSendReceive(long userID, EntityIDDataSet existing)
+        {
+            EntityIDDataSet ids = new EntityIDDataSet();
+            EntityStore.Fill(ids.IDS, "SELECT DocID AS EntityID, Timestamp AS TStamp FROM ABDocs WHERE DocID IN (SELECT DocID FROM ABRights WHERE PrincipalID = @p0)" +
+                " AND DocID NOT IN (SELECT DocID FROM ABDocFolders WHERE PrincipalID = @p0 AND FolderID = @p1)", Doc.Account(userID), ServerSetup.RECYCLE_FOLDER_ID);
+            foreach (EntityIDDataSet.IDSRow row in ids.IDS.Select())
+            {
+                EntityIDDataSet.IDSRow known = existing == null ? null : existing.IDS.FindByEntityID(row.EntityID);
+                if ((known != null && !known.IsTStampNull() && known.TStamp == row.TStamp) || !DocCache.GetDoc(row.EntityID).CanViewDoc)
+                {
+                    row.Delete();
+                }
+            }
+            ids.AcceptChanges();
+            return ids;
+        }
 
-        public CDocDataSet[] DocumentsSendReceiveThick(long userID, EntityIDDataSet existing) => throw new NotImplementedException();
+        public CDocDataSet[] DocumentsSendReceiveThick(long userID, EntityIDDataSet existing)
+        {
+            return DataUtil.ConvertToClientDocDataSet(DocCache.GetDocs(DocumentsSendReceive(userID, existing)));
+        }
 
         public EntityIDDataSet GetDocsInFolder(long accountID, long folderID, bool showModifyOnly, RoleFlags role, StatusEnum status) => throw new NotImplementedException();
 
