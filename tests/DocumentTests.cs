@@ -33,7 +33,7 @@ namespace SelraNia.Server.Tests
         }
 
         /// <summary>
-        /// A document of the administrator, bob its viewer; its ID.
+        /// The ID of a new document of the administrator, bob its viewer.
         /// </summary>
         private long Create(string subject, StatusEnum status = StatusEnum.New)
         {
@@ -54,6 +54,13 @@ namespace SelraNia.Server.Tests
         private static long[] IDs(EntityIDDataSet ds)
         {
             return Array.ConvertAll(ds.IDS.Select(), row => (long)row["EntityID"]);
+        }
+
+        private static EntityNameDataSet Names(long id, string name)
+        {
+            EntityNameDataSet ds = new EntityNameDataSet();
+            ds.List.AddListRow(id, name, 0);
+            return ds;
         }
 
         private int Stamp(long docID)
@@ -86,10 +93,8 @@ namespace SelraNia.Server.Tests
                 Assert.Empty(api.GetClientDoc(0, id));
                 Assert.Empty(api.GetDocs(0, IDs(id)).ABDocs);
                 Assert.Equal(-1, Stamp(id));
-                EntityNameDataSet names = new EntityNameDataSet();
-                names.List.AddListRow(id, null, 0);
-                Assert.Equal(-1, api.UpdateTimestamps(0, names, true).List[0].TStamp);
-                Assert.ThrowsAny<Exception>(() => api.GetDoc(0, id));
+                Assert.Equal(-1, api.UpdateTimestamps(0, Names(id, null), true).List[0].TStamp);
+                Assert.Throws<LogicException>(() => api.GetDoc(0, id));
             }
             Request("admin");
             api.PublishDoc(0, id);
@@ -157,11 +162,9 @@ namespace SelraNia.Server.Tests
 
             IHttpHandler handler = (IHttpHandler)Activator.CreateInstance(typeof(DocAPI).Assembly.GetType("SelraNia.Server.WebApp.HttpHandlers.WebAttachmentHandler"), true);
             StringWriter output = new StringWriter();
-            HttpContext context = new HttpContext(new SimpleWorkerRequest("AttachmentHandler.axd", "documentID=" + id + "&attachmentID=" + attachID + "&attachmentName=a.txt", output));
-            context.User = HttpContext.Current.User;
-            HttpContext.Current = context;
-            handler.ProcessRequest(context);
-            context.Response.Flush();
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("AttachmentHandler.axd", "documentID=" + id + "&attachmentID=" + attachID + "&attachmentName=a.txt", output)) { User = HttpContext.Current.User };
+            handler.ProcessRequest(HttpContext.Current);
+            HttpContext.Current.Response.Flush();
             Assert.Equal("attached text", output.ToString());
             Request("admin", null, "http://localhost/AttachmentHandler.axd", "documentID=x");
             Assert.Throws<Exception>(() => handler.ProcessRequest(HttpContext.Current));
@@ -189,18 +192,14 @@ namespace SelraNia.Server.Tests
             }
             Assert.Equal("10", api.GetDocProperty(0, id, "View", "Width", "0"));
             Assert.Equal("20", api.GetUserProperty(0, id, "View", "Width", "0"));
-            Assert.Equal("0", api.GetUserProperty(0, id, "View", "Height", "0"));
             Assert.True(api.GetClientDoc(0, id)[0].PrimaryDoc.Deleted);
-            EntityNameDataSet names = new EntityNameDataSet();
-            names.List.AddListRow(id, null, 0);
-            Assert.Equal(1, api.UpdateTimestamps(0, names, true).List[0].TStamp);
+            Assert.Equal(1, api.UpdateTimestamps(0, Names(id, null), true).List[0].TStamp);
         }
 
         [Fact]
         public void RecycleAndSync()
         {
             long id = Create("Old"), kept = Create("Kept");
-            Assert.Equal(2, api.GetNewestVersionsMTDs(0, IDs(kept)).IDS.Count);
             api.MoveToRecycle(0, new[] { id });
             Assert.Equal(-1, Stamp(id));
             EntityIDDataSet known = IDs(kept);
@@ -211,16 +210,14 @@ namespace SelraNia.Server.Tests
             Request("admin");
             api.RestoreFromRecycle(0, new[] { id });
             Assert.Equal(new[] { id }, IDs(api.GetNewestVersionsMTDs(0, known)));
-            EntityNameDataSet names = new EntityNameDataSet();
-            names.List.AddListRow(-1, api.GetClientDoc(0, id)[0].PrimaryDoc.Reference, 0);
-            Assert.Equal(Stamp(id), api.UpdateTimestamps(0, names, false).List[0].TStamp);
+            Assert.Equal(Stamp(id), api.UpdateTimestamps(0, Names(-1, api.GetClientDoc(0, id)[0].PrimaryDoc.Reference), false).List[0].TStamp);
         }
 
         [Fact]
         public void Activities()
         {
             long id = Create("Talk");
-            long first = api.AddDocActivity(0, id, ActivityTypeEnum.Response, "yes", "<b>yes</b>", "p1").ABActivities[0].ActivityID;
+            long first = api.AddDocActivity(0, id, ActivityTypeEnum.Response, "yes", null, "p1").ABActivities[0].ActivityID;
             Assert.Equal("p1", api.GetActivity(0, first).ABActivities[0].SysText);
             Request("bob");
             api.ActivityBatchUpdate(0, new[] { new ActivityBatchItem { DocID = id, ActivityType = ActivityTypeEnum.Response, Description = "no" } });

@@ -137,8 +137,7 @@ namespace SelraNia.Common.Entities
         /// </summary>
         public List<Activity> GetLatestActivities(long fromActivityID, int count, bool responsesOnly, bool includeDeleted)
         {
-            EntityIDDataSet ids = new EntityIDDataSet();
-            EntityStore.Fill(ids.IDS, "SELECT ActivityID AS EntityID FROM ABActivities WHERE DocID = @p0 AND ActivityID > @p1 AND (@p2 = 0 OR ActivityType = @p2) ORDER BY ActivityID DESC LIMIT @p3",
+            EntityIDDataSet ids = EntityReader.GetIDs(new ActivityDataSet().ABActivities, "DocID = @p0 AND ActivityID > @p1 AND (@p2 = 0 OR ActivityType = @p2) ORDER BY ActivityID DESC LIMIT @p3",
                 EntityID, fromActivityID, responsesOnly ? (int)ActivityTypeEnum.Response : 0, count < 0 ? -1 : count);
             List<Activity> activities = ActivityCache.Wrapper.AccountCache.GetEntities(ids).ConvertAll(a => (Activity)a);
             activities.Reverse();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using SelraNia.Common.DataSets;
 
 namespace SelraNia.Server.Data
@@ -23,6 +24,17 @@ namespace SelraNia.Server.Data
                 EntityStore.Fill(result.IDS, "SELECT " + idColumn + " AS EntityID, " + EntityStore.TIMESTAMP + " AS TStamp FROM " + tableName +
                     " WHERE " + idColumn + " IN (" + string.Join(", ", names) + ")", ids.ToArray());
             }
+            return result;
+        }
+
+        /// <summary>
+        /// The IDs and timestamps of the entity table's rows that the condition selects.
+        /// </summary>
+        public static EntityIDDataSet GetIDs(DataTable table, string where, params object[] values)
+        {
+            EntityIDDataSet result = new EntityIDDataSet();
+            EntityStore.Fill(result.IDS, "SELECT " + table.Columns[0].ColumnName + " AS EntityID, " + EntityStore.TIMESTAMP + " AS TStamp FROM " + table.TableName +
+                " WHERE " + where, values);
             return result;
         }
     }

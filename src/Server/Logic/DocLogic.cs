@@ -284,7 +284,7 @@ namespace SelraNia.Server.Logic
         /// </summary>
         private static void MarkDirty(Doc doc)
         {
-            foreach (DocDataSet.ABRightsRow right in doc.Data.ABRights)
+            foreach (DocDataSet.ABRightsRow right in doc.Data.ABRights.Select())
             {
                 if (right.PrincipalID != Doc.Account(0))
                 {
@@ -400,7 +400,7 @@ namespace SelraNia.Server.Logic
             EntityIDDataSet ids = new EntityIDDataSet();
             foreach (string reference in references)
             {
-                EntityStore.Fill(ids.IDS, "SELECT DocID AS EntityID, Timestamp AS TStamp FROM ABDocs WHERE Reference = @p0", reference);
+                ids.Merge(EntityReader.GetIDs(new DocDataSet().ABDocs, "Reference = @p0", reference));
             }
             return ids;
         }
@@ -614,8 +614,7 @@ namespace SelraNia.Server.Logic
         /// <remarks>The user's documents are those the user has a right on, out of the user's recycle folder.</remarks>
         public EntityIDDataSet DocumentsSendReceive(long userID, EntityIDDataSet existing)
         {
-            EntityIDDataSet ids = new EntityIDDataSet();
-            EntityStore.Fill(ids.IDS, "SELECT DocID AS EntityID, Timestamp AS TStamp FROM ABDocs WHERE DocID IN (SELECT DocID FROM ABRights WHERE PrincipalID = @p0)" +
+            EntityIDDataSet ids = EntityReader.GetIDs(new DocDataSet().ABDocs, "DocID IN (SELECT DocID FROM ABRights WHERE PrincipalID = @p0)" +
                 " AND DocID NOT IN (SELECT DocID FROM ABDocFolders WHERE PrincipalID = @p0 AND FolderID = @p1)", Doc.Account(userID), ServerSetup.RECYCLE_FOLDER_ID);
             foreach (EntityIDDataSet.IDSRow row in ids.IDS.Select())
             {
