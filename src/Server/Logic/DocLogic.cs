@@ -165,7 +165,7 @@ namespace SelraNia.Server.Logic
         /// <summary>
         /// Copies the client's added, changed and deleted rows (all rows when all) of the document,
         /// its rights, attachments and custom fields into the server's tables, column by column by
-        /// name; attachment data that the client left out stays as it is.
+        /// name: of a changed row the values changed; attachment data that the client left out stays.
         /// </summary>
         private static void ApplyChanges(CDocDataSet client, DocDataSet server, bool all)
         {
@@ -189,7 +189,8 @@ namespace SelraNia.Server.Logic
                     DataRow copy = found ?? target.NewRow();
                     foreach (DataColumn column in source.Columns)
                     {
-                        if (target.Columns.Contains(column.ColumnName) && !(column.DataType == typeof(byte[]) && row.IsNull(column)))
+                        if (target.Columns.Contains(column.ColumnName) && !(column.DataType == typeof(byte[]) && row.IsNull(column))
+                            && (all || row.RowState != DataRowState.Modified || !Equals(row[column, DataRowVersion.Original], row[column])))
                         {
                             copy[column.ColumnName] = row[column];
                         }
@@ -245,6 +246,15 @@ namespace SelraNia.Server.Logic
             List<Doc> done = new List<Doc>();
             Transaction(() => Array.ForEach(docs, ds => done.Add(action(ds))));
             return DataUtil.ConvertToClientDocDataSet(done);
+        }
+
+        private Doc Saved(Doc doc, bool save)
+        {
+            if (save)
+            {
+                SaveDoc(doc);
+            }
+            return doc;
         }
 
         /// <summary>
@@ -344,11 +354,7 @@ namespace SelraNia.Server.Logic
                 row.StringValue = field.StringValue;
                 row["DateValue"] = Entity.IsNullDate(field.DateValue) ? (object)DBNull.Value : field.DateValue;
             }
-            if (save)
-            {
-                SaveDoc(doc);
-            }
-            return doc;
+            return Saved(doc, save);
         }
 
         public Doc AddUsers(long docID, long[] users, DocRightsEnum role, bool save)
@@ -361,11 +367,7 @@ namespace SelraNia.Server.Logic
                     doc.Data.ABRights.Rows.Add(docID, user, (int)role);
                 }
             }
-            if (save)
-            {
-                SaveDoc(doc);
-            }
-            return doc;
+            return Saved(doc, save);
         }
 
         public Doc RemoveUsers(long docID, long[] users, DocRightsEnum role, bool save)
@@ -375,11 +377,7 @@ namespace SelraNia.Server.Logic
             {
                 doc.Data.ABRights.FindByDocIDPrincipalIDRight(docID, user, (int)role)?.Delete();
             }
-            if (save)
-            {
-                SaveDoc(doc);
-            }
-            return doc;
+            return Saved(doc, save);
         }
 
         public void SetDocDirty(long docID)
@@ -447,12 +445,8 @@ namespace SelraNia.Server.Logic
         /// </summary>
         private Doc SaveLink(long parentID, Doc child, bool save)
         {
-            if (save)
-            {
-                SaveDoc(child);
-            }
             DocCache.Cache.Remove(parentID);
-            return child;
+            return Saved(child, save);
         }
 
         public Doc ChangeParent(long oldParentID, long newParentID, long childID)
@@ -492,10 +486,7 @@ namespace SelraNia.Server.Logic
         {
             Doc doc = GetDoc(docID);
             doc.Data.ABAttachments.AddABAttachmentsRow(NewAttachID(doc.Data), doc.Data.ABDocs[0], fileName, (int)type, data, comment);
-            if (save)
-            {
-                SaveDoc(doc);
-            }
+            Saved(doc, save);
         }
 
         /// <summary>
