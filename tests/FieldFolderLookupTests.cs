@@ -73,7 +73,7 @@ namespace SelraNia.Server.Tests
             doc.ABDocFolders.AddABDocFoldersRow(docRow, userID, otherID);
             EntityStore.Save(doc);
 
-            Assert.Equal(4, api.GetUserFolders(ADMIN_ID, false).Count);
+            Assert.Equal(5, api.GetUserFolders(ADMIN_ID, false).Count);
             Assert.True(api.MoveToFolder(ADMIN_ID, new List<long> { 1 }, doneID, projectsID));
             Assert.False(api.MoveToFolder(ADMIN_ID, new List<long> { 1 }, emptyID, projectsID));
             List<FolderItem> tree = api.GetUserFolders(ADMIN_ID, true);

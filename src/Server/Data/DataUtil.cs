@@ -111,7 +111,7 @@ namespace SelraNia.Server.Data
         }
 
         /// <summary>
-        /// The server's Timestamp is the client's TStamp; binary data (attachments') is read apart.
+        /// The server's Timestamp is the client's TStamp where the client has no Timestamp; binary data (attachments') is read apart.
         /// </summary>
         private static void CopyRows(DataTable source, DataTable target)
         {
@@ -124,7 +124,7 @@ namespace SelraNia.Server.Data
                 DataRow copy = target.NewRow();
                 foreach (DataColumn column in source.Columns)
                 {
-                    string name = column.ColumnName == EntityStore.TIMESTAMP ? "TStamp" : column.ColumnName;
+                    string name = column.ColumnName == EntityStore.TIMESTAMP && !target.Columns.Contains(column.ColumnName) ? "TStamp" : column.ColumnName;
                     if (target.Columns.Contains(name) && column.DataType != typeof(byte[]))
                     {
                         copy[name] = row[column];

@@ -66,18 +66,8 @@ namespace SelraNia.Server.Data
                 }
                 AddPrincipal(SYSTEM_PRINCIPAL_ID, "System", PrincipalTypeEnum.System, null, false);
                 AddPrincipal(GeneralLogic.DEFAULT_ACCOUNT_ID, "Default account", PrincipalTypeEnum.User, null, false);
-                if (EntityStore.Load<FolderDataSet>(ROOT_FOLDER_ID) == null)
-                {
-                    FolderDataSet folders = new FolderDataSet();
-                    folders.ABFolders.AddABFoldersRow(ROOT_FOLDER_ID, 0, "Root", 0, 0);
-                    EntityStore.Save(folders);
-                }
-                if (EntityStore.Load<FolderDataSet>(RECYCLE_FOLDER_ID) == null)
-                {
-                    FolderDataSet recycle = new FolderDataSet();
-                    recycle.ABFolders.Rows.Add(RECYCLE_FOLDER_ID, 0, "Recycle");
-                    EntityStore.Save(recycle);
-                }
+                AddFolder(ROOT_FOLDER_ID, "Root");
+                AddFolder(RECYCLE_FOLDER_ID, "Recycle");
 
                 string login = ConfigReader.GetValue("AdminLoginName", "admin");
                 try
@@ -99,6 +89,16 @@ namespace SelraNia.Server.Data
             finally
             {
                 conn.Close();
+            }
+        }
+
+        private static void AddFolder(long id, string name)
+        {
+            if (EntityStore.Load<FolderDataSet>(id) == null)
+            {
+                FolderDataSet folders = new FolderDataSet();
+                folders.ABFolders.AddABFoldersRow(id, 0, name, 0, 0);
+                EntityStore.Save(folders);
             }
         }
 
