@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Security.Principal;
 using System.Web;
 using System.Web.SessionState;
@@ -9,6 +10,7 @@ using SelraNia.Common.Entities;
 using SelraNia.Common.Logging;
 using SelraNia.Common.Types;
 using SelraNia.Server.Data;
+using SelraNia.Server.Logic;
 using SelraNia.Server.Utilities;
 using Xunit;
 
@@ -30,6 +32,7 @@ namespace SelraNia.Server.Tests
         static TestServer()
         {
             Log.GetLog();
+            RuntimeHelpers.RunClassConstructor(typeof(DocMail).TypeHandle);
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
         }
