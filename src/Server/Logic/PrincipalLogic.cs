@@ -91,9 +91,25 @@ namespace SelraNia.Server.Logic
 
         public Principal SetProperties(long principalID, string properties) => throw new NotImplementedException();
 
-        public EntityIDDataSet GetFolders(long principalID) => throw new NotImplementedException();
+        /// <summary>
+        /// The IDs and timestamps of the principal's folders and of those shared by all.
+        /// </summary>
+        public EntityIDDataSet GetFolders(long principalID)
+        {
+            return EntityReader.GetIDs(new FolderDataSet().ABFolders, "PrincipalID IN (0, @p0)", principalID);
+        }
 
-        public EntityIDDataSet GetDirtyCountByFolder(long principalID) => throw new NotImplementedException();
+        /// <summary>
+        /// For each folder holding documents that are dirty for the principal, the folder's ID and
+        /// (in TStamp) their count.
+        /// </summary>
+        public EntityIDDataSet GetDirtyCountByFolder(long principalID)
+        {
+            EntityIDDataSet result = new EntityIDDataSet();
+            EntityStore.Fill(result.IDS, "SELECT f.FolderID AS EntityID, COUNT(*) AS TStamp FROM ABDocFolders f JOIN ABDocUsers u" +
+                " ON u.DocID = f.DocID AND u.PrincipalID = f.PrincipalID WHERE f.PrincipalID = @p0 AND u.Dirty = 1 GROUP BY f.FolderID", principalID);
+            return result;
+        }
 
         /// <summary>
         /// The groups the principal is a member of; alsoNested adds the groups that contain those.
