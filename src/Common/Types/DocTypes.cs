@@ -7,7 +7,8 @@ namespace SelraNia.Common.Types
     public enum DocTypeEnum
     {
         Task = 1,
-        Meeting = 2
+        Meeting = 2,
+        Decision = 3
     }
 
     /// <summary>

@@ -1,35 +1,259 @@
 using System;
 using System.Collections.Generic;
 using SelraNia.Common.ClientDataSets;
+using SelraNia.Common.Config;
+using SelraNia.Common.DataSets;
 using SelraNia.Common.Entities;
+using SelraNia.Common.Logging;
 using SelraNia.Common.Types;
+using SelraNia.Server.Data;
 
 namespace SelraNia.Server.Logic
 {
+    /// <summary>
+    /// Decisions: documents whose To recipients have the Responder right and CC recipients the
+    /// InformationCopy right. A decision is frozen and unfrozen, deleted (Cancelled) and reopened.
+    /// </summary>
     public class DecisionLogic
     {
-        public Doc CreateDecision(DecisionDetails details, CustomFieldStruct[] customFields) => throw new NotImplementedException();
+        private static DocLogic Docs
+        {
+            get { return GlobalSettings.Logic.DocLogic; }
+        }
 
-        public Doc UpdateUsers(long decisionID, long[] toRecipients, long[] ccRecipients) => throw new NotImplementedException();
+        /// <summary>
+        /// A new decision of the current account, published (New) unless saved as a draft; its
+        /// recipients get it by mail when it is published.
+        /// </summary>
+        public Doc CreateDecision(DecisionDetails details, CustomFieldStruct[] customFields)
+        {
+            CDocDataSet ds = new CDocDataSet();
+            CDocDataSet.DocsRow row = ds.Docs.NewDocsRow();
+            row.DocID = 0;
+            row.DocType = (int)DocTypeEnum.Decision;
+            row.Status = (int)(details.SaveAsDraft ? StatusEnum.Draft : StatusEnum.New);
+            ds.Docs.AddDocsRow(row);
+            Doc decision = null;
+            DocLogic.Transaction(() => decision = SetDetails(Docs.NewDoc(0, ds), details, customFields));
+            if (!details.SaveAsDraft)
+            {
+                DocMail.Send(decision, Recipients(decision), null);
+            }
+            return decision;
+        }
 
-        public Doc SetDecisionDetails(long decisionID, DecisionDetails decisionDetails, CustomFieldStruct[] customFields) => throw new NotImplementedException();
+        /// <summary>
+        /// The decision's To and CC recipients become those listed; a null list stays as it is.
+        /// </summary>
+        public Doc UpdateUsers(long decisionID, long[] toRecipients, long[] ccRecipients)
+        {
+            return SetDecisionDetails(decisionID, new DecisionDetails { ToRecipients = toRecipients, CcRecipients = ccRecipients }, null);
+        }
 
-        public Doc DuplicateDecision(long decisionID, bool copyAttachment) => throw new NotImplementedException();
+        public Doc SetDecisionDetails(long decisionID, DecisionDetails decisionDetails, CustomFieldStruct[] customFields)
+        {
+            Doc decision = null;
+            DocLogic.Transaction(() => decision = SetDetails(Docs.GetDoc(decisionID), decisionDetails, customFields));
+            return decision;
+        }
 
-        public List<Doc> DeleteDecision(long[] decisionIDs, DecisionDelete[] deleteParams) => throw new NotImplementedException();
+        private static Doc SetDetails(Doc decision, DecisionDetails details, CustomFieldStruct[] customFields)
+        {
+            DocDataSet.ABDocsRow row = decision.Data.ABDocs[0];
+            if (details.Subject != null)
+            {
+                row.Subject = details.Subject;
+            }
+            if (details.DescriptionHtml != null)
+            {
+                row.DescriptionHTML = details.DescriptionHtml;
+            }
+            SetRecipients(decision, details.ToRecipients, DocRightsEnum.Responder);
+            SetRecipients(decision, details.CcRecipients, DocRightsEnum.InformationCopy);
+            if (customFields != null || details.TemplateID != 0)
+            {
+                Docs.SetCustomFieldValues(decision.EntityID, customFields ?? new CustomFieldStruct[0], false, true, false, details.TemplateID);
+            }
+            Docs.SaveDoc(decision);
+            return decision;
+        }
 
-        public List<Doc> ReopenDecision(long[] decisionIDs, DecisionReopen[] reopenParams) => throw new NotImplementedException();
+        private static void SetRecipients(Doc decision, long[] recipients, DocRightsEnum right)
+        {
+            if (recipients == null)
+            {
+                return;
+            }
+            long[] removed = Array.FindAll(Principals(decision, right), id => Array.IndexOf(recipients, id) < 0);
+            Docs.RemoveUsers(decision.EntityID, removed, right, false);
+            Docs.AddUsers(decision.EntityID, recipients, right, false);
+        }
 
-        public List<Doc> FreezeDecision(long[] decisionIDs, DecisionFreeze[] freezeParams) => throw new NotImplementedException();
+        private static long[] Principals(Doc decision, params DocRightsEnum[] rights)
+        {
+            List<long> principals = new List<long>();
+            foreach (DocDataSet.ABRightsRow row in decision.Data.ABRights.Select())
+            {
+                if (Array.IndexOf(rights, (DocRightsEnum)row.Right) >= 0)
+                {
+                    principals.Add(row.PrincipalID);
+                }
+            }
+            return principals.ToArray();
+        }
 
-        public List<Doc> UnfreezeDecision(long[] decisionIDs, DecisionReopen[] reopenParams) => throw new NotImplementedException();
+        private static long[] Recipients(Doc decision)
+        {
+            return Principals(decision, DocRightsEnum.Responder, DocRightsEnum.InformationCopy);
+        }
 
-        public CDocDataSet[] DeleteDecisions(long accountID, CDocDataSet[] decisions, DecisionDelete[] deleteParams) => throw new NotImplementedException();
+        /// <summary>
+        /// A new decision of the current account with the decision's details, recipients and custom
+        /// fields, and with its attachments when asked.
+        /// </summary>
+        public Doc DuplicateDecision(long decisionID, bool copyAttachment)
+        {
+            Doc decision = Docs.GetDoc(decisionID);
+            CDocDataSet ds = DataUtil.ConvertToClientDocDataSet(decision);
+            ds.PrimaryDoc.SetReferenceNull();
+            foreach (CDocDataSet.AttachmentsRow row in ds.Attachments.Select())
+            {
+                if (copyAttachment)
+                {
+                    row["BinaryData"] = decision.Data.ABAttachments.FindByAttachID(row.AttachID)["BinaryData"];
+                }
+                else
+                {
+                    row.Delete();
+                }
+            }
+            return Docs.NewDoc(0, ds);
+        }
 
-        public CDocDataSet[] FreezeDecisions(long accountID, CDocDataSet[] decisions, DecisionFreeze[] freezeParams) => throw new NotImplementedException();
+        #region Status: frozen, unfrozen, deleted (Cancelled) and reopened
 
-        public CDocDataSet[] UnfreezeDecisions(long accountID, CDocDataSet[] decisions, DecisionReopen[] reopenParams) => throw new NotImplementedException();
+        public List<Doc> DeleteDecision(long[] decisionIDs, DecisionDelete[] deleteParams)
+        {
+            return Act(decisionIDs, (i, decision) => Delete(decision, Param(deleteParams, i)));
+        }
 
-        public CDocDataSet[] ReopenDecisions(long accountID, CDocDataSet[] decisions, DecisionReopen[] reopenParams) => throw new NotImplementedException();
+        public List<Doc> ReopenDecision(long[] decisionIDs, DecisionReopen[] reopenParams)
+        {
+            return Act(decisionIDs, (i, decision) => Reopen(decision, Param(reopenParams, i)));
+        }
+
+        public List<Doc> FreezeDecision(long[] decisionIDs, DecisionFreeze[] freezeParams)
+        {
+            return Act(decisionIDs, (i, decision) => Freeze(decision, Param(freezeParams, i)));
+        }
+
+        public List<Doc> UnfreezeDecision(long[] decisionIDs, DecisionReopen[] reopenParams)
+        {
+            return Act(decisionIDs, (i, decision) => Unfreeze(decision, Param(reopenParams, i)));
+        }
+
+        public CDocDataSet[] DeleteDecisions(long accountID, CDocDataSet[] decisions, DecisionDelete[] deleteParams)
+        {
+            return Act(decisions, (i, decision) => Delete(decision, Param(deleteParams, i)));
+        }
+
+        public CDocDataSet[] FreezeDecisions(long accountID, CDocDataSet[] decisions, DecisionFreeze[] freezeParams)
+        {
+            return Act(decisions, (i, decision) => Freeze(decision, Param(freezeParams, i)));
+        }
+
+        public CDocDataSet[] UnfreezeDecisions(long accountID, CDocDataSet[] decisions, DecisionReopen[] reopenParams)
+        {
+            return Act(decisions, (i, decision) => Unfreeze(decision, Param(reopenParams, i)));
+        }
+
+        public CDocDataSet[] ReopenDecisions(long accountID, CDocDataSet[] decisions, DecisionReopen[] reopenParams)
+        {
+            return Act(decisions, (i, decision) => Reopen(decision, Param(reopenParams, i)));
+        }
+
+        /// <summary>
+        /// Any decision but a deleted one is deleted.
+        /// </summary>
+        private static Doc Delete(Doc decision, DecisionDelete delete)
+        {
+            return SetStatus(decision, StatusEnum.Cancelled, delete.Comment, delete.RichComment,
+                StatusEnum.Draft, StatusEnum.New, StatusEnum.InProgress, StatusEnum.Frozen);
+        }
+
+        private static Doc Freeze(Doc decision, DecisionFreeze freeze)
+        {
+            return SetStatus(decision, StatusEnum.Frozen, freeze.Comment, freeze.RichComment, StatusEnum.New, StatusEnum.InProgress);
+        }
+
+        private static Doc Unfreeze(Doc decision, DecisionReopen reopen)
+        {
+            return SetStatus(decision, StatusEnum.New, reopen.Comment, reopen.RichComment, StatusEnum.Frozen);
+        }
+
+        /// <summary>
+        /// A deleted or frozen decision is open (New) again.
+        /// </summary>
+        private static Doc Reopen(Doc decision, DecisionReopen reopen)
+        {
+            return SetStatus(decision, StatusEnum.New, reopen.Comment, reopen.RichComment, StatusEnum.Cancelled, StatusEnum.Frozen);
+        }
+
+        /// <summary>
+        /// The decision in one of the statuses from gets the status, and the comment, when there is
+        /// one, as an activity; its recipients get it by mail.
+        /// </summary>
+        private static Doc SetStatus(Doc decision, StatusEnum status, string comment, string richComment, params StatusEnum[] from)
+        {
+            if (Array.IndexOf(from, decision.Status) < 0)
+            {
+                throw new LogicException(string.Format("Decision {0} is {1} and cannot become {2}.", decision.EntityID, decision.Status, status), ServerErrorCodes.GeneralError);
+            }
+            decision.Data.ABDocs[0].Status = (int)status;
+            if (string.IsNullOrEmpty(comment) && string.IsNullOrEmpty(richComment))
+            {
+                Docs.SaveDoc(decision);
+            }
+            else
+            {
+                GlobalSettings.Logic.StandAloneLogic.AddDocActivity(decision.EntityID, ActivityTypeEnum.Response, comment, richComment, status);
+            }
+            DocMail.Send(decision, Recipients(decision), comment);
+            return decision;
+        }
+
+        /// <summary>
+        /// The action on each decision that the current user may view, in one transaction.
+        /// </summary>
+        private static List<Doc> Act(long[] decisionIDs, Func<int, Doc, Doc> action)
+        {
+            List<Doc> done = new List<Doc>();
+            DocLogic.Transaction(() =>
+            {
+                for (int i = 0; i < decisionIDs.Length; i++)
+                {
+                    done.Add(action(i, Docs.GetDoc(decisionIDs[i])));
+                }
+            });
+            return done;
+        }
+
+        /// <summary>
+        /// The action on each decision with the client's changes, in one transaction.
+        /// </summary>
+        private static CDocDataSet[] Act(CDocDataSet[] decisions, Func<int, Doc, Doc> action)
+        {
+            return DocLogic.Each(decisions, ds => action(Array.IndexOf(decisions, ds), Docs.Update(ds.PrimaryDoc.DocID, ds)));
+        }
+
+        /// <summary>
+        /// The parameters of the i-th decision; empty ones when none are given.
+        /// </summary>
+        private static T Param<T>(T[] parameters, int i)
+        {
+            return parameters != null && i < parameters.Length ? parameters[i] : default(T);
+        }
+
+        #endregion
     }
 }

@@ -149,7 +149,7 @@ namespace SelraNia.Server.Logic
         /// <summary>
         /// The document with the client's changes, refused when the client changed an older version.
         /// </summary>
-        private Doc Update(long docID, CDocDataSet ds)
+        internal Doc Update(long docID, CDocDataSet ds)
         {
             Doc doc = GetDoc(docID);
             if (ds != null)
@@ -242,7 +242,7 @@ namespace SelraNia.Server.Logic
             }
         }
 
-        private static CDocDataSet[] Each(CDocDataSet[] docs, Func<CDocDataSet, Doc> action)
+        internal static CDocDataSet[] Each(CDocDataSet[] docs, Func<CDocDataSet, Doc> action)
         {
             List<Doc> done = new List<Doc>();
             Transaction(() => Array.ForEach(docs, ds => done.Add(action(ds))));
