@@ -22,8 +22,7 @@ namespace SelraNia.Server.Logic
         }
 
         /// <summary>
-        /// A new decision of the current account, published (New) unless saved as a draft; its
-        /// recipients get it by mail when it is published.
+        /// A new decision of the current account, published (New) unless saved as a draft.
         /// </summary>
         public Doc CreateDecision(DecisionDetails details, CustomFieldStruct[] customFields)
         {
@@ -35,10 +34,6 @@ namespace SelraNia.Server.Logic
             ds.Docs.AddDocsRow(row);
             Doc decision = null;
             DocLogic.Transaction(() => decision = SetDetails(Docs.NewDoc(0, ds), details, customFields));
-            if (!details.SaveAsDraft)
-            {
-                DocMail.Send(decision, Recipients(decision), null);
-            }
             return decision;
         }
 
@@ -89,22 +84,17 @@ namespace SelraNia.Server.Logic
             Docs.AddUsers(decision.EntityID, recipients, right, false);
         }
 
-        private static long[] Principals(Doc decision, params DocRightsEnum[] rights)
+        private static long[] Principals(Doc decision, DocRightsEnum right)
         {
             List<long> principals = new List<long>();
             foreach (DocDataSet.ABRightsRow row in decision.Data.ABRights.Select())
             {
-                if (Array.IndexOf(rights, (DocRightsEnum)row.Right) >= 0)
+                if (row.Right == (int)right)
                 {
                     principals.Add(row.PrincipalID);
                 }
             }
             return principals.ToArray();
-        }
-
-        private static long[] Recipients(Doc decision)
-        {
-            return Principals(decision, DocRightsEnum.Responder, DocRightsEnum.InformationCopy);
         }
 
         /// <summary>
@@ -201,7 +191,7 @@ namespace SelraNia.Server.Logic
 
         /// <summary>
         /// The decision in one of the statuses from gets the status, and the comment, when there is
-        /// one, as an activity; its recipients get it by mail.
+        /// one, as an activity.
         /// </summary>
         private static Doc SetStatus(Doc decision, StatusEnum status, string comment, string richComment, params StatusEnum[] from)
         {
@@ -218,7 +208,6 @@ namespace SelraNia.Server.Logic
             {
                 GlobalSettings.Logic.StandAloneLogic.AddDocActivity(decision.EntityID, ActivityTypeEnum.Response, comment, richComment, status);
             }
-            DocMail.Send(decision, Recipients(decision), comment);
             return decision;
         }
 
