@@ -1,3 +1,6 @@
+using System;
+using SelraNia.Common.ClientDataSets;
+
 namespace SelraNia.Common.JobScheduler
 {
     /// <summary>
@@ -5,5 +8,20 @@ namespace SelraNia.Common.JobScheduler
     /// </summary>
     public class ScheduledItem
     {
+        /// <summary>
+        /// The job's name: the reference of the item in its data set.
+        /// </summary>
+        public string JobName { get; set; }
+
+        public bool Enabled { get; set; }
+
+        /// <summary>
+        /// When the item is created next; null when the recurrence has ended.
+        /// </summary>
+        public DateTime? NextRun { get; set; }
+
+        public CDocDataSet Data { get; set; }
+
+        public CRecurrence Recurrence { get; set; }
     }
 }
