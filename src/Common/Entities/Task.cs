@@ -1,6 +1,6 @@
 using System;
-using System.Collections.Generic;
 using SelraNia.Common.DataSets;
+using SelraNia.Common.Types;
 using SelraNia.Server.WebApp;
 
 namespace SelraNia.Common.Entities
@@ -12,26 +12,37 @@ namespace SelraNia.Common.Entities
         {
         }
 
-        public string Subject => throw new NotImplementedException();
+        public string Subject => Get<string>("Subject");
 
-        public string DescriptionHtml => throw new NotImplementedException();
+        public string DescriptionHtml => Get<string>("DescriptionHTML");
 
-        public long From => throw new NotImplementedException();
+        /// <summary>
+        /// The task's creator: the principal with the Administrator right; 0 when none has it.
+        /// </summary>
+        public long From
+        {
+            get
+            {
+                long[] creators = WithRight(DocRightsEnum.Administrator);
+                return creators.Length == 0 ? 0 : creators[0];
+            }
+        }
 
-        public ItemStatus Status => throw new NotImplementedException();
+        public new ItemStatus Status => (ItemStatus)base.Status;
 
-        public ItemPriority Priority => throw new NotImplementedException();
+        public ItemPriority Priority => (ItemPriority)Get<int>("Priority");
 
-        public DateTime StartDate => throw new NotImplementedException();
+        public DateTime StartDate => Get<DateTime>("StartDate");
 
-        public DateTime DueDate => throw new NotImplementedException();
+        public DateTime DueDate => Get<DateTime>("DueDate");
 
-        public long[] Recipients => throw new NotImplementedException();
+        public long[] Recipients => WithRight(DocRightsEnum.To);
 
-        public long[] Viewers => throw new NotImplementedException();
+        public long[] Viewers => WithRight(DocRightsEnum.CC);
 
-        public List<Doc> ParentDocs => throw new NotImplementedException();
-
-        public DocCustomFieldCollection DocCustomFields => throw new NotImplementedException();
+        private long[] WithRight(DocRightsEnum right)
+        {
+            return Array.ConvertAll(Data.ABRights.Select("[Right] = " + (int)right), row => ((DocDataSet.ABRightsRow)row).PrincipalID);
+        }
     }
 }

@@ -15,12 +15,13 @@ namespace SelraNia.Common.Types
     }
 
     /// <summary>
-    /// Whether an action on a task sends mail. DoNotSendMail is another name for DontSend.
+    /// Whether an action on a task sends mail (to the users it concerns). DoNotSendMail is another name for DontSend.
     /// </summary>
     public enum SendMailEnum
     {
         DontSend = 1,
-        DoNotSendMail = DontSend
+        DoNotSendMail = DontSend,
+        SendMail = 2
     }
 
     [Flags]
@@ -74,6 +75,10 @@ namespace SelraNia.Common.Types
 
     public struct TaskForward
     {
+        public string Comment;
+        public string RichComment;
+        public long[] NewRecipients;
+        public bool AddCurrentOwnerToCC;
     }
 
     public struct TaskOptionsData
