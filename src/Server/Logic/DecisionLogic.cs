@@ -103,21 +103,7 @@ namespace SelraNia.Server.Logic
         /// </summary>
         public Doc DuplicateDecision(long decisionID, bool copyAttachment)
         {
-            Doc decision = Docs.GetDoc(decisionID);
-            CDocDataSet ds = DataUtil.ConvertToClientDocDataSet(decision);
-            ds.PrimaryDoc.SetReferenceNull();
-            foreach (CDocDataSet.AttachmentsRow row in ds.Attachments.Select())
-            {
-                if (copyAttachment)
-                {
-                    row["BinaryData"] = decision.Data.ABAttachments.FindByAttachID(row.AttachID)["BinaryData"];
-                }
-                else
-                {
-                    row.Delete();
-                }
-            }
-            return Docs.NewDoc(0, ds);
+            return Docs.NewDoc(0, Docs.CopyOf(decisionID, copyAttachment));
         }
 
         #region Status: frozen, unfrozen, deleted (Cancelled) and reopened

@@ -71,6 +71,29 @@ namespace SelraNia.Server.Logic
             return DocCache.GetDoc(row.DocID);
         }
 
+        /// <summary>
+        /// The document as a client data set to create a copy from (NewDoc): no reference, and
+        /// its attachments, with their data, only when asked.
+        /// </summary>
+        public CDocDataSet CopyOf(long docID, bool copyAttachments)
+        {
+            Doc doc = GetDoc(docID);
+            CDocDataSet ds = DataUtil.ConvertToClientDocDataSet(doc);
+            ds.PrimaryDoc.SetReferenceNull();
+            foreach (CDocDataSet.AttachmentsRow row in ds.Attachments.Select())
+            {
+                if (copyAttachments)
+                {
+                    row["BinaryData"] = doc.Data.ABAttachments.FindByAttachID(row.AttachID)["BinaryData"];
+                }
+                else
+                {
+                    row.Delete();
+                }
+            }
+            return ds;
+        }
+
         public CDocDataSet[] UpdateDocs(long accountID, CDocDataSet[] docs)
         {
             return Each(docs, ds =>

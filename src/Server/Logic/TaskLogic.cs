@@ -216,21 +216,8 @@ namespace SelraNia.Server.Logic
 
         public Doc DuplicateTask(long taskID, bool copyAttachment, bool saveAsDraft)
         {
-            Doc task = Docs.GetDoc(taskID);
-            CDocDataSet ds = DataUtil.ConvertToClientDocDataSet(task);
-            ds.PrimaryDoc.SetReferenceNull();
+            CDocDataSet ds = Docs.CopyOf(taskID, copyAttachment);
             ds.PrimaryDoc.Status = (int)(saveAsDraft ? StatusEnum.Draft : StatusEnum.New);
-            foreach (CDocDataSet.AttachmentsRow row in ds.Attachments.Select())
-            {
-                if (copyAttachment)
-                {
-                    row["BinaryData"] = task.Data.ABAttachments.FindByAttachID(row.AttachID)["BinaryData"];
-                }
-                else
-                {
-                    row.Delete();
-                }
-            }
             return Docs.NewDoc(0, ds);
         }
 
