@@ -10,6 +10,9 @@ namespace SelraNia.Common.Entities
         {
         }
 
-        public DateTime DueDate => throw new NotImplementedException();
+        public DateTime DueDate
+        {
+            get { return Get<DateTime>("DueDate"); }
+        }
     }
 }

@@ -20,8 +20,17 @@ namespace SelraNia.Common.Meeting
         public byte[] DocumentFile;
     }
 
+    /// <summary>
+    /// Whether the user may publish a meeting document, and the document when it was published before.
+    /// </summary>
     public class PublushPermissionsReturnData
     {
+        public bool HasPermissions;
+
+        /// <summary>
+        /// The published meeting document of the GUID; 0 when there is none.
+        /// </summary>
+        public long DocID;
     }
 
     /// <summary>

@@ -4,9 +4,13 @@ namespace SelraNia.Common.Types
     {
     }
 
+    /// <summary>
+    /// What publishing a meeting document does: publish it, or only check that the user may.
+    /// </summary>
     public enum DocSendActionEnum
     {
-        Publish = 1
+        Publish = 1,
+        Validate = 2
     }
 
     /// <summary>

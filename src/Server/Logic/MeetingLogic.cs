@@ -1,32 +1,140 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using SelraNia.Common.ClientDataSets;
+using SelraNia.Common.Config;
+using SelraNia.Common.DataSets;
 using SelraNia.Common.Entities;
 using SelraNia.Common.Meeting;
 using SelraNia.Common.Types;
+using SelraNia.Server.Data;
 
 namespace SelraNia.Server.Logic
 {
     public class MeetingLogic : BaseMeetingLogic
     {
+        /// <summary>
+        /// A new meeting of the creator (the session's account when null) with the custom fields' values.
+        /// </summary>
         public Doc CreateMeeting(MeetingDetails details, CustomFieldStruct[] customFields, out HashSet<long> failedUsers,
-            bool sendMail, Principal creator, bool checkRights) => throw new NotImplementedException();
+            bool sendMail, Principal creator, bool checkRights)
+        {
+            failedUsers = new HashSet<long>();
+            CDocDataSet ds = new CDocDataSet();
+            CDocDataSet.DocsRow row = ds.Docs.NewDocsRow();
+            row.DocID = -1;
+            row.DocType = (int)DocTypeEnum.Meeting;
+            ds.Docs.AddDocsRow(row);
+            Doc meeting = GlobalSettings.Logic.DocLogic.NewDoc(creator == null ? 0 : creator.EntityID, ds);
+            return GlobalSettings.Logic.DocLogic.SetCustomFieldValues(meeting.EntityID, customFields ?? new CustomFieldStruct[0], true, checkRights, true, 0);
+        }
 
-        public Doc SetMeetingDetails(long meetingID, MeetingDetails meetingDetails, CustomFieldStruct[] customFields) => throw new NotImplementedException();
-
-        public Doc UpdateUsers(long meetingID, long[] participants, long[] absents, long[] ccRecipients) => throw new NotImplementedException();
-
-        public Doc DuplicateMeeting(long meetingID, bool copyAttachment, bool copyOpenTasks, bool copyDraftTasks, bool copyPublishDecision,
-            bool copyDraftDecision) => throw new NotImplementedException();
-
-        public List<Doc> DeleteMeeting(long[] meetingIDs) => throw new NotImplementedException();
+        public Doc SetMeetingDetails(long meetingID, MeetingDetails meetingDetails, CustomFieldStruct[] customFields)
+        {
+            return GlobalSettings.Logic.DocLogic.SetCustomFieldValues(meetingID, customFields ?? new CustomFieldStruct[0], false, true, true, 0);
+        }
 
         /// <summary>
-        /// Unlinks the items and attachments with the given GUIDs from the meeting document.
+        /// The meeting's participants, absents and CC recipients become those given (a null list stays as it is).
         /// </summary>
-        public void DetachFromDocument(string documentGuid, List<string> guids) => throw new NotImplementedException();
+        public Doc UpdateUsers(long meetingID, long[] participants, long[] absents, long[] ccRecipients)
+        {
+            Doc meeting = null;
+            DocLogic.Transaction(() =>
+            {
+                SetUsers(meetingID, participants, DocRightsEnum.Participant);
+                SetUsers(meetingID, absents, DocRightsEnum.Absent);
+                meeting = SetUsers(meetingID, ccRecipients, DocRightsEnum.CcRecipient);
+            });
+            return meeting;
+        }
 
-        public void AddDocumentAttachment(string documentGuid, string fullFileName, bool isDocumentEmbeddedAttachment, byte[] bytes) => throw new NotImplementedException();
+        private static Doc SetUsers(long meetingID, long[] users, DocRightsEnum role)
+        {
+            DocLogic logic = GlobalSettings.Logic.DocLogic;
+            if (users == null)
+            {
+                return logic.GetDoc(meetingID);
+            }
+            long[] current = logic.GetDoc(meetingID).Data.ABRights.Select("[Right] = " + (int)role).Select(row => (long)row["PrincipalID"]).ToArray();
+            logic.RemoveUsers(meetingID, current.Except(users).ToArray(), role, false);
+            return logic.AddUsers(meetingID, users, role, true);
+        }
 
-        public PublushPermissionsReturnData HasPermissionsToPublish(long accountID, string docGuid, long docTemplate) => throw new NotImplementedException();
+        /// <summary>
+        /// A new meeting with the meeting's details, rights and custom fields, its attachments when asked;
+        /// the items asked for (open or draft tasks, published or draft decisions) linked to it.
+        /// </summary>
+        public Doc DuplicateMeeting(long meetingID, bool copyAttachment, bool copyOpenTasks, bool copyDraftTasks, bool copyPublishDecision,
+            bool copyDraftDecision)
+        {
+            DocLogic logic = GlobalSettings.Logic.DocLogic;
+            Doc meeting = logic.GetDoc(meetingID);
+            CDocDataSet ds = DataUtil.ConvertToClientDocDataSet(meeting);
+            ds.Docs[0].SetReferenceNull();
+            ds.Attachments.Clear();
+            Doc copy = null;
+            DocLogic.Transaction(() =>
+            {
+                copy = logic.NewDoc(0, ds);
+                foreach (Attachment attachment in copyAttachment ? meeting.Attachments : new List<Attachment>())
+                {
+                    logic.AddAttachment(copy.EntityID, attachment.Name, attachment.AttachType, attachment.Notes, logic.GetAttachmentData(attachment.EntityID), null, true, null, 0);
+                }
+                foreach (Doc item in meeting.ChildDocs.FindAll(item => item.CanViewDoc))
+                {
+                    bool draft = item.Status == StatusEnum.Draft;
+                    if (item.DocType == DocTypeEnum.Task ? (draft ? copyDraftTasks : copyOpenTasks && item.Status != StatusEnum.Completed && item.Status != StatusEnum.Cancelled)
+                        : (draft ? copyDraftDecision : copyPublishDecision))
+                    {
+                        logic.AddToParent(copy.EntityID, item.EntityID, true, false);
+                    }
+                }
+            });
+            return DocCache.GetDoc(copy.EntityID);
+        }
+
+        /// <summary>
+        /// The meetings, which their administrator deletes, deleted (hidden) for all their users.
+        /// </summary>
+        public List<Doc> DeleteMeeting(long[] meetingIDs)
+        {
+            DocLogic logic = GlobalSettings.Logic.DocLogic;
+            List<Doc> meetings = new List<Doc>();
+            DocLogic.Transaction(() =>
+            {
+                foreach (long meetingID in meetingIDs)
+                {
+                    Doc meeting = CheckPublisher(logic.GetDoc(meetingID), meetingID);
+                    foreach (DocDataSet.ABRightsRow right in meeting.Data.ABRights.Select())
+                    {
+                        meeting.GetUserRow(right.PrincipalID, true).Deleted = true;
+                    }
+                    logic.SaveDoc(meeting);
+                    meetings.Add(meeting);
+                }
+            });
+            return meetings;
+        }
+
+        /// <summary>
+        /// Unlinks the items with the given GUIDs from the meeting document.
+        /// </summary>
+        public void DetachFromDocument(string documentGuid, List<string> guids)
+        {
+            DocLogic.Transaction(() => Detach(CheckPublisher(FindByReference(documentGuid), documentGuid), item => guids.Contains(item.Data.ABDocs[0].Reference)));
+        }
+
+        public void AddDocumentAttachment(string documentGuid, string fullFileName, bool isDocumentEmbeddedAttachment, byte[] bytes)
+        {
+            Doc meeting = CheckPublisher(FindByReference(documentGuid), documentGuid);
+            StoreFile(meeting, fullFileName, isDocumentEmbeddedAttachment, bytes);
+            GlobalSettings.Logic.DocLogic.SaveDoc(meeting);
+        }
+
+        public PublushPermissionsReturnData HasPermissionsToPublish(long accountID, string docGuid, long docTemplate)
+        {
+            return HasPermissions(accountID, FindByReference(docGuid), docTemplate);
+        }
     }
 }
