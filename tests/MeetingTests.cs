@@ -69,6 +69,7 @@ namespace SelraNia.Server.Tests
             });
             Assert.Equal(id, again.PrimaryDoc.DocID);
             Assert.Equal("Plan 2", again.PrimaryDoc.Subject);
+            Assert.Equal((int)StatusEnum.New, again.PrimaryDoc.Status);
             Assert.Equal("A", Assert.Single(Items(id)).Data.ABDocs[0].Reference);
             Assert.Equal(3, GlobalSettings.Logic.DocLogic.DocIDsByReferences(new[] { "M", "A", "B" }).IDS.Count);
             Assert.Single(again.Attachments);

@@ -309,11 +309,11 @@ namespace SelraNia.Server.Logic
         /// <summary>
         /// Publishes the document, with the client's changes when given.
         /// </summary>
-        /// <remarks>A draft becomes New, and the document dirty for its other users.</remarks>
+        /// <remarks>A draft (or a document the client left without a status) becomes New, and the document dirty for its other users.</remarks>
         public Doc PublishDoc(long docID, CDocDataSet ds)
         {
             Doc doc = Update(docID, ds);
-            if (doc.Status == StatusEnum.Draft)
+            if (doc.Status == StatusEnum.Draft || doc.Data.ABDocs[0].IsStatusNull())
             {
                 doc.Data.ABDocs[0].Status = (int)StatusEnum.New;
             }
