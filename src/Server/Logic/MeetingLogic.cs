@@ -70,17 +70,10 @@ namespace SelraNia.Server.Logic
         {
             DocLogic logic = GlobalSettings.Logic.DocLogic;
             Doc meeting = logic.GetDoc(meetingID);
-            CDocDataSet ds = DataUtil.ConvertToClientDocDataSet(meeting);
-            ds.Docs[0].SetReferenceNull();
-            ds.Attachments.Clear();
             Doc copy = null;
             DocLogic.Transaction(() =>
             {
-                copy = logic.NewDoc(0, ds);
-                foreach (Attachment attachment in copyAttachment ? meeting.Attachments : new List<Attachment>())
-                {
-                    logic.AddAttachment(copy.EntityID, attachment.Name, attachment.AttachType, attachment.Notes, logic.GetAttachmentData(attachment.EntityID), null, true, null, 0);
-                }
+                copy = logic.NewDoc(0, logic.CopyOf(meetingID, copyAttachment));
                 foreach (Doc item in meeting.ChildDocs.FindAll(item => item.CanViewDoc))
                 {
                     bool draft = item.Status == StatusEnum.Draft;
