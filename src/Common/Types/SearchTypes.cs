@@ -5,6 +5,11 @@ namespace SelraNia.Common.Types
     /// </summary>
     public struct SearchDetailsStruct
     {
+        public long SearchID;
+        public string Name;
+        public string Criterias;
+        public bool IsPublic;
+        public bool IncludeSubFolders;
     }
 
     /// <summary>
@@ -15,10 +20,13 @@ namespace SelraNia.Common.Types
     }
 
     /// <summary>
-    /// Names the criterion on a document's deleted state (its type name is the criterion's field).
+    /// Names the criterion on a document's deleted state (its type name is the criterion's field);
+    /// its values are the criterion's: a document the account deleted is hidden.
     /// </summary>
     public enum SearchDeletedDocsStateFieldEnum
     {
+        Hidden = 0,
+        Visible = 1
     }
 
     /// <summary>

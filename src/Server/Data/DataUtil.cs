@@ -113,7 +113,7 @@ namespace SelraNia.Server.Data
         /// <summary>
         /// The server's Timestamp is the client's TStamp where the client has no Timestamp; binary data (attachments') is read apart.
         /// </summary>
-        private static void CopyRows(DataTable source, DataTable target)
+        internal static void CopyRows(DataTable source, DataTable target)
         {
             foreach (DataRow row in source.Rows)
             {

@@ -1,13 +1,27 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Linq;
 using SelraNia.Common.ClientDataSets;
+using SelraNia.Common.Config;
 using SelraNia.Common.DataSets;
+using SelraNia.Common.Entities;
+using SelraNia.Common.Logging;
+using SelraNia.Common.Search;
 using SelraNia.Common.Types;
+using SelraNia.Server.Data.Dashboard;
 
 namespace SelraNia.Server.Data
 {
     /// <summary>
     /// Runs searches and manages the saved ones (GlobalSettings.Logic.SearchLogic).
     /// </summary>
+    /// <remarks>
+    /// A search finds the documents that the account may view, in the folders of its folder filter
+    /// (for the account), that its criteria select. A saved search may be run by its users (a right
+    /// on it, or every user when it is public) and changed by its administrators.
+    /// </remarks>
     public class SearchLogic
     {
         /// <summary>
@@ -18,58 +32,451 @@ namespace SelraNia.Server.Data
             AB = 1
         }
 
-        public EntityIDDataSet PerformSearch(long accountID, CSearchDataSet searchCDS) => throw new NotImplementedException();
+        /// <summary>
+        /// The public search that gives each user's items: those in the user's folders under the root.
+        /// </summary>
+        public const long USER_ITEMS_SEARCH_ID = 1;
 
-        public EntityIDDataSet PerformSearch(long accountID, CSearchDataSet searchCDS, out CDocDataSet docCDS) => throw new NotImplementedException();
+        public EntityIDDataSet PerformSearch(long accountID, CSearchDataSet searchCDS)
+        {
+            return ToIDs(Find(accountID, searchCDS));
+        }
 
-        public EntityIDDataSet PerformSearch(long accountID, long searchID) => throw new NotImplementedException();
+        public EntityIDDataSet PerformSearch(long accountID, CSearchDataSet searchCDS, out CDocDataSet docCDS)
+        {
+            List<Doc> docs = Find(accountID, searchCDS);
+            docCDS = Aggregate(docs);
+            return ToIDs(docs);
+        }
 
-        public EntityIDDataSet PerformSearch(long accountID, long searchID, out CDocDataSet docCDS) => throw new NotImplementedException();
+        public EntityIDDataSet PerformSearch(long accountID, long searchID)
+        {
+            return PerformSearch(accountID, GetSearch(accountID, searchID));
+        }
 
-        public CDocDataSet PerformSearchThick(long accountID, CSearchDataSet searchCDS) => throw new NotImplementedException();
+        public EntityIDDataSet PerformSearch(long accountID, long searchID, out CDocDataSet docCDS)
+        {
+            return PerformSearch(accountID, GetSearch(accountID, searchID), out docCDS);
+        }
 
-        public CDocDataSet PerformSearchThick(long accountID, long searchID) => throw new NotImplementedException();
+        public CDocDataSet PerformSearchThick(long accountID, CSearchDataSet searchCDS)
+        {
+            return Aggregate(Find(accountID, searchCDS));
+        }
 
-        public CDocDataSet[] PerformSearchHeavy(long accountID, CSearchDataSet searchCDS) => throw new NotImplementedException();
+        public CDocDataSet PerformSearchThick(long accountID, long searchID)
+        {
+            return PerformSearchThick(accountID, GetSearch(accountID, searchID));
+        }
 
-        public CDocDataSet[] PerformSearchHeavy(long accountID, long searchID) => throw new NotImplementedException();
+        public CDocDataSet[] PerformSearchHeavy(long accountID, CSearchDataSet searchCDS)
+        {
+            return DataUtil.ConvertToClientDocDataSet(Find(accountID, searchCDS));
+        }
 
-        public EntityIDDataSet PerformSearchHeavyFast(long accountID, CSearchDataSet searchCDS, out CDocDataSet[] docCDS) => throw new NotImplementedException();
+        public CDocDataSet[] PerformSearchHeavy(long accountID, long searchID)
+        {
+            return PerformSearchHeavy(accountID, GetSearch(accountID, searchID));
+        }
 
-        public EntityIDDataSet PerformSearchHeavyFast(long accountID, long searchID, out CDocDataSet[] docCDS) => throw new NotImplementedException();
+        public EntityIDDataSet PerformSearchHeavyFast(long accountID, CSearchDataSet searchCDS, out CDocDataSet[] docCDS)
+        {
+            List<Doc> docs = Find(accountID, searchCDS);
+            docCDS = DataUtil.ConvertToClientDocDataSet(docs);
+            return ToIDs(docs);
+        }
 
-        public CSearchDataSet CreateSearch(long accountID, CSearchDataSet searchCDS, bool addToFavorites) => throw new NotImplementedException();
+        public EntityIDDataSet PerformSearchHeavyFast(long accountID, long searchID, out CDocDataSet[] docCDS)
+        {
+            return PerformSearchHeavyFast(accountID, GetSearch(accountID, searchID), out docCDS);
+        }
 
-        public CSearchDataSet[] UpdateSearches(long accountID, CSearchDataSet[] searchDataSets) => throw new NotImplementedException();
+        public CSearchDataSet CreateSearch(long accountID, CSearchDataSet searchCDS, bool addToFavorites)
+        {
+            long account = Doc.Account(accountID);
+            SearchDataSet data = new SearchDataSet();
+            SearchDataSet.ABSearchesRow row = data.ABSearches.NewABSearchesRow();
+            row.SearchID = EntityStore.NewID(data.ABSearches);
+            data.ABSearches.AddABSearchesRow(row);
+            Apply(searchCDS, data, account);
+            foreach (CSearchDataSet.RightsRow right in searchCDS.Rights)
+            {
+                SetRight(data, right.PrincipalID, (DocRightsEnum)right.Right);
+            }
+            row.OwnerID = row.CreatedBy = account;
+            row.CreatedOn = DateTime.Now;
+            SetRight(data, account, DocRightsEnum.Administrator);
+            if (addToFavorites)
+            {
+                data.ABSearchFavorites.AddABSearchFavoritesRow(account, row);
+            }
+            return Save(data, account);
+        }
 
-        public CSearchDataSet SetSearchDetails(long accountID, SearchDetailsStruct search) => throw new NotImplementedException();
+        /// <remarks>The search row and folder filter of each data set replace the stored ones; SetSearchRights changes the rights.</remarks>
+        public CSearchDataSet[] UpdateSearches(long accountID, CSearchDataSet[] searchDataSets)
+        {
+            long account = Doc.Account(accountID);
+            return Array.ConvertAll(searchDataSets, searchCDS =>
+            {
+                SearchDataSet data = Load(searchCDS.Search[0].SearchID, true);
+                Apply(searchCDS, data, account);
+                return Save(data, account);
+            });
+        }
 
-        public CSearchDataSet SetSearchRights(long accountID, long searchID, long[] regularUsers, long[] adminUsers) => throw new NotImplementedException();
+        public CSearchDataSet SetSearchDetails(long accountID, SearchDetailsStruct search)
+        {
+            SearchDataSet data = Load(search.SearchID, true);
+            SearchDataSet.ABSearchesRow row = data.ABSearches[0];
+            row.Name = search.Name ?? row.Name;
+            row.Criterias = search.Criterias ?? row.Criterias;
+            row.IsPublic = search.IsPublic;
+            row.IncludeSubFolders = search.IncludeSubFolders;
+            row.ModifiedBy = Doc.Account(accountID);
+            return Save(data, row.ModifiedBy);
+        }
 
-        public CSearchDataSet SetUserDirectives(long accountID, long searchID, string userDirectives) => throw new NotImplementedException();
+        /// <summary>
+        /// The regular users may run the search, the administrators change it too; they replace its users.
+        /// </summary>
+        public CSearchDataSet SetSearchRights(long accountID, long searchID, long[] regularUsers, long[] adminUsers)
+        {
+            SearchDataSet data = Load(searchID, true);
+            Array.ForEach(data.ABSearchRights.Select(), right => right.Delete());
+            Array.ForEach(regularUsers ?? new long[0], user => SetRight(data, user, DocRightsEnum.View));
+            Array.ForEach(adminUsers ?? new long[0], user => SetRight(data, user, DocRightsEnum.Administrator));
+            return Save(data, Doc.Account(accountID));
+        }
 
-        public void DeleteSearches(long accountID, long[] searchIDs) => throw new NotImplementedException();
+        public CSearchDataSet SetUserDirectives(long accountID, long searchID, string userDirectives)
+        {
+            SearchDataSet data = Load(searchID, true);
+            data.ABSearches[0].UserDirectives = userDirectives;
+            return Save(data, Doc.Account(accountID));
+        }
 
-        public void AddToFavorites(long accountID, long[] searchIDs) => throw new NotImplementedException();
+        public void DeleteSearches(long accountID, long[] searchIDs)
+        {
+            foreach (long searchID in searchIDs)
+            {
+                SearchDataSet data = Load(searchID, true);
+                data.ABSearches[0].Delete();
+                EntityStore.Save(data);
+            }
+        }
 
-        public void RemoveFromFavorites(long accountID, long[] searchIDs) => throw new NotImplementedException();
+        public void AddToFavorites(long accountID, long[] searchIDs)
+        {
+            SetFavorites(accountID, searchIDs, true);
+        }
 
-        public CSearchDataSet[] GetSearchesByDataSet(long accountID, EntityIDDataSet searches) => throw new NotImplementedException();
+        public void RemoveFromFavorites(long accountID, long[] searchIDs)
+        {
+            SetFavorites(accountID, searchIDs, false);
+        }
 
-        public CSearchDataSet[] GetSearchesByIDs(long accountID, long[] searchIDs) => throw new NotImplementedException();
+        public CSearchDataSet[] GetSearchesByDataSet(long accountID, EntityIDDataSet searches)
+        {
+            return GetSearchesByIDs(accountID, Array.ConvertAll(searches.IDS.Select(), row => (long)row["EntityID"]));
+        }
 
-        public EntityNameDataSet GetFavoriteSearches(long accountID) => throw new NotImplementedException();
+        /// <summary>
+        /// The searches of the IDs that the account may run.
+        /// </summary>
+        public CSearchDataSet[] GetSearchesByIDs(long accountID, long[] searchIDs)
+        {
+            long account = Doc.Account(accountID);
+            return searchIDs.Select(EntityStore.Load<SearchDataSet>).Where(data => data != null && Allowed(data, account, false))
+                .Select(data => ToClient(data, account)).ToArray();
+        }
 
-        public CEntityList GetAllAvailableSearches(long accountID) => throw new NotImplementedException();
+        public EntityNameDataSet GetFavoriteSearches(long accountID)
+        {
+            return Names(accountID, "SearchID IN (SELECT SearchID FROM ABSearchFavorites WHERE PrincipalID = @p0)", Doc.Account(accountID));
+        }
+
+        public CEntityList GetAllAvailableSearches(long accountID)
+        {
+            return new CEntityList { Entities = Names(accountID, "1 = 1") };
+        }
 
         /// <summary>
         /// The found documents aggregated into one (slave) document for the client.
         /// </summary>
-        public CDocDataSet AggregateSearchResults(EntityIDDataSet results) => throw new NotImplementedException();
+        public CDocDataSet AggregateSearchResults(EntityIDDataSet results)
+        {
+            return Aggregate(GlobalSettings.Logic.DocLogic.GetDocs(results));
+        }
 
         /// <summary>
         /// The found documents as client data sets, by the aggregation of the search given.
         /// </summary>
-        public CDocDataSet[] SearchResultsToArray(long accountID, long searchID, EntityIDDataSet results) => throw new NotImplementedException();
+        /// <remarks>The account must be a user of the search.</remarks>
+        public CDocDataSet[] SearchResultsToArray(long accountID, long searchID, EntityIDDataSet results)
+        {
+            Load(searchID, false);
+            return DataUtil.ConvertToClientDocDataSet(GlobalSettings.Logic.DocLogic.GetDocs(results));
+        }
+
+        /// <summary>
+        /// Seeds the search of the users' items when the database lacks it.
+        /// </summary>
+        internal static void AddUserItemsSearch()
+        {
+            if (EntityStore.Load<SearchDataSet>(USER_ITEMS_SEARCH_ID) == null)
+            {
+                SearchDataSet data = new SearchDataSet();
+                long system = ServerSetup.SYSTEM_PRINCIPAL_ID;
+                data.ABSearchFolders.AddABSearchFoldersRow(data.ABSearches.AddABSearchesRow(USER_ITEMS_SEARCH_ID, 0, "User items", new CSearchCriteriasDataSet().GetXml(),
+                    (int)ProductTypeEnum.AB, system, system, DateTime.Now, system, 0, true, true, null), ServerSetup.ROOT_FOLDER_ID);
+                EntityStore.Save(data);
+            }
+        }
+
+        #region Running
+
+        /// <summary>
+        /// The documents that the account may view and the search selects.
+        /// </summary>
+        private static List<Doc> Find(long accountID, CSearchDataSet search)
+        {
+            long account = Doc.Account(accountID);
+            CSearchDataSet.SearchRow row = search.Search[0];
+            HashSet<long> folders = new HashSet<long>();
+            foreach (CSearchDataSet.FolderFilterRow folder in search.FolderFilter)
+            {
+                AddFolder(folders, folder.FolderID, !row.IsIncludeSubFoldersNull() && row.IncludeSubFolders);
+            }
+            CSearchCriteriasDataSet criterias = row.IsCriteriasNull() || row.Criterias.Length == 0 ? new CSearchCriteriasDataSet() : new SearchInformation(search).AdvancedSearchInfo.DataSource;
+            return GlobalSettings.Logic.DocLogic.GetDocs(EntityReader.GetIDs(new DocDataSet().ABDocs, "DocID IN (SELECT DocID FROM ABRights WHERE PrincipalID = @p0)", account))
+                .FindAll(doc => (folders.Count == 0 || folders.Contains(FolderOf(doc, account))) && Matches(doc, criterias, account));
+        }
+
+        private static void AddFolder(HashSet<long> folders, long folderID, bool subFolders)
+        {
+            if (folders.Add(folderID) && subFolders)
+            {
+                GlobalSettings.Logic.FolderLogic.GetSubFolders(folderID).ForEach(folder => AddFolder(folders, folder.EntityID, true));
+            }
+        }
+
+        private static long FolderOf(Doc doc, long account)
+        {
+            DocDataSet.ABDocFoldersRow folder = doc.Data.ABDocFolders.FindByDocIDPrincipalID(doc.EntityID, account);
+            return folder == null ? 0 : folder.FolderID;
+        }
+
+        /// <summary>
+        /// Whether the criteria select the document: each joined to those before it by and (or, IsOr),
+        /// negated by IsNot, and grouped by brackets.
+        /// </summary>
+        private static bool Matches(Doc doc, CSearchCriteriasDataSet criterias, long account)
+        {
+            Stack<Tuple<bool?, bool>> outer = new Stack<Tuple<bool?, bool>>();
+            bool? result = null;
+            foreach (CSearchCriteriasDataSet.CriteriasRow criteria in criterias.Criterias.Select("", "CriteriaID"))
+            {
+                if (Flag(criteria, "OpenBracket"))
+                {
+                    outer.Push(Tuple.Create(result, Flag(criteria, "IsOr")));
+                    result = null;
+                }
+                result = Join(result, Flag(criteria, "IsOr"), Matches(doc, criteria, account) != Flag(criteria, "IsNot"));
+                if (Flag(criteria, "CloseBracket") && outer.Count > 0)
+                {
+                    Tuple<bool?, bool> before = outer.Pop();
+                    result = Join(before.Item1, before.Item2, result.Value);
+                }
+            }
+            return result != false;
+        }
+
+        private static bool Join(bool? left, bool isOr, bool right)
+        {
+            return left == null ? right : isOr ? left.Value || right : left.Value && right;
+        }
+
+        private static bool Flag(DataRow row, string column)
+        {
+            return row[column] as bool? == true;
+        }
+
+        /// <summary>
+        /// Whether the criterion's value (the document's deleted state for the account, or the value
+        /// of its custom field) stands to one of the criterion's values as its operator says.
+        /// </summary>
+        private static bool Matches(Doc doc, CSearchCriteriasDataSet.CriteriasRow criteria, long account)
+        {
+            object value = DBNull.Value;
+            if (!criteria.IsFieldTypeNull() && criteria.FieldType == typeof(SearchDeletedDocsStateFieldEnum).ToString())
+            {
+                DocDataSet.ABDocUsersRow user = doc.GetUserRow(account, false);
+                value = (int)(user != null && Flag(user, "Deleted") ? SearchDeletedDocsStateFieldEnum.Hidden : SearchDeletedDocsStateFieldEnum.Visible);
+            }
+            else if (!criteria.IsFieldIDNull())
+            {
+                DocDataSet.ABCustomFieldsRow field = doc.Data.ABCustomFields.FindByDocIDFieldIDPrincipalID(doc.EntityID, criteria.FieldID, 0);
+                FieldDataTypeEnum type = field == null || field.IsFieldDataTypeNull() ? 0 : (FieldDataTypeEnum)field.FieldDataType;
+                value = field == null ? DBNull.Value : field[type == FieldDataTypeEnum.Date ? "DateValue" : type == FieldDataTypeEnum.Float ? "FloatValue" : type == FieldDataTypeEnum.Text ? "StringValue" : "IntValue"];
+            }
+            return value != DBNull.Value && criteria.GetValuesRows().Any(wanted => Compare(value, wanted.IsValueNull() ? string.Empty : wanted.Value, criteria.IsOperatorNull() ? "=" : criteria.Operator));
+        }
+
+        private static bool Compare(object value, string wanted, string op)
+        {
+            int order = value is string ? StringComparer.CurrentCultureIgnoreCase.Compare(value, wanted)
+                : ((IComparable)value).CompareTo(Convert.ChangeType(wanted, value.GetType(), CultureInfo.InvariantCulture));
+            switch (op)
+            {
+                case "<>":
+                    return order != 0;
+                case "<":
+                    return order < 0;
+                case "<=":
+                    return order <= 0;
+                case ">":
+                    return order > 0;
+                case ">=":
+                    return order >= 0;
+                default:
+                    return order == 0;
+            }
+        }
+
+        private static EntityIDDataSet ToIDs(List<Doc> docs)
+        {
+            EntityIDDataSet ids = new EntityIDDataSet();
+            docs.ForEach(doc => ids.IDS.AddIDSRow(doc.EntityID, doc.Timestamp));
+            return ids;
+        }
+
+        /// <summary>
+        /// The documents' rows in one client data set.
+        /// </summary>
+        private static CDocDataSet Aggregate(List<Doc> docs)
+        {
+            CDocDataSet ds = new CDocDataSet();
+            docs.ForEach(doc => ds.Merge(DataUtil.ConvertToClientDocDataSet(doc)));
+            return ds;
+        }
+
+        #endregion
+
+        #region Saved searches
+
+        /// <summary>
+        /// The saved search, for the account to run.
+        /// </summary>
+        private static CSearchDataSet GetSearch(long accountID, long searchID)
+        {
+            return ToClient(Load(searchID, false), Doc.Account(accountID));
+        }
+
+        /// <summary>
+        /// The stored search, when the session's account may run it (change it, with change).
+        /// </summary>
+        private static SearchDataSet Load(long searchID, bool change)
+        {
+            SearchDataSet data = EntityStore.Load<SearchDataSet>(searchID);
+            if (data == null || !Allowed(data, Doc.Account(0), change))
+            {
+                throw new LogicException(string.Format("Search {0} does not exist or may not be {1}.", searchID, change ? "changed" : "used"), ServerErrorCodes.GeneralError);
+            }
+            return data;
+        }
+
+        private static bool Allowed(SearchDataSet data, long account, bool change)
+        {
+            SearchDataSet.ABSearchRightsRow right = data.ABSearchRights.FindBySearchIDPrincipalID(data.ABSearches[0].SearchID, account);
+            return change ? right != null && right.Right == (int)DocRightsEnum.Administrator : right != null || data.ABSearches[0].IsPublic;
+        }
+
+        private static void SetRight(SearchDataSet data, long principalID, DocRightsEnum right)
+        {
+            SearchDataSet.ABSearchRightsRow row = data.ABSearchRights.FindBySearchIDPrincipalID(data.ABSearches[0].SearchID, principalID)
+                ?? data.ABSearchRights.AddABSearchRightsRow(data.ABSearches[0], principalID, (int)right);
+            row.Right = (int)right;
+        }
+
+        /// <summary>
+        /// The client's search row (but its ID and timestamp) and folder filter into the stored search.
+        /// </summary>
+        private static void Apply(CSearchDataSet client, SearchDataSet data, long account)
+        {
+            SearchDataSet.ABSearchesRow row = data.ABSearches[0];
+            TemplateModal.CopyRow(client.Search[0], row);
+            row.ModifiedBy = account;
+            Array.ForEach(data.ABSearchFolders.Select(), folder => folder.Delete());
+            foreach (CSearchDataSet.FolderFilterRow folder in client.FolderFilter)
+            {
+                data.ABSearchFolders.AddABSearchFoldersRow(row, folder.FolderID);
+            }
+        }
+
+        private static CSearchDataSet Save(SearchDataSet data, long account)
+        {
+            EntityStore.Save(data);
+            return ToClient(data, account);
+        }
+
+        /// <summary>
+        /// The search as the account's client holds it: with its principals, and whether it is one of the account's favourites.
+        /// </summary>
+        private static CSearchDataSet ToClient(SearchDataSet data, long account)
+        {
+            CSearchDataSet ds = new CSearchDataSet { EnforceConstraints = false };
+            SearchDataSet.ABSearchesRow row = data.ABSearches[0];
+            DataUtil.CopyRows(data.ABSearches, ds.Search);
+            DataUtil.CopyRows(data.ABSearchRights, ds.Rights);
+            DataUtil.CopyRows(data.ABSearchFolders, ds.FolderFilter);
+            DataUtil.CopyRows(data.ABSearches, ds.Directives);
+            ds.Search[0].IsFavorite = data.ABSearchFavorites.FindByPrincipalIDSearchID(account, row.SearchID) != null;
+            foreach (long principalID in ds.Rights.Cast<CSearchDataSet.RightsRow>().Select(right => right.PrincipalID).Concat(new[] { row.OwnerID, row.CreatedBy, row.ModifiedBy }))
+            {
+                Principal principal = PrincipalCache.GetPrincipal(principalID);
+                if (principal != null && ds.Principals.FindByPrincipalID(principalID) == null)
+                {
+                    DataUtil.CopyRows(principal.Data.Tables[0], ds.Principals);
+                }
+            }
+            return ds;
+        }
+
+        /// <summary>
+        /// The names of the searches that the condition selects and the account may run.
+        /// </summary>
+        private EntityNameDataSet Names(long accountID, string where, params object[] values)
+        {
+            EntityNameDataSet names = new EntityNameDataSet();
+            EntityIDDataSet ids = EntityReader.GetIDs(new SearchDataSet().ABSearches, where, values);
+            foreach (CSearchDataSet search in GetSearchesByDataSet(accountID, ids))
+            {
+                names.List.AddListRow(search.Search[0].SearchID, search.Search[0].Name, search.Search[0].TStamp);
+            }
+            return names;
+        }
+
+        private static void SetFavorites(long accountID, long[] searchIDs, bool favorite)
+        {
+            long account = Doc.Account(accountID);
+            SearchDataSet favorites = new SearchDataSet { EnforceConstraints = false };
+            foreach (long searchID in searchIDs)
+            {
+                EntityStore.Fill(favorites.ABSearchFavorites, EntityStore.Select(favorites.ABSearchFavorites, "PrincipalID = @p0 AND SearchID = @p1"), account, searchID);
+                if (favorite && favorites.ABSearchFavorites.FindByPrincipalIDSearchID(account, searchID) == null)
+                {
+                    Load(searchID, false);
+                    favorites.ABSearchFavorites.Rows.Add(account, searchID);
+                }
+            }
+            if (!favorite)
+            {
+                Array.ForEach(favorites.ABSearchFavorites.Select(), row => row.Delete());
+            }
+            EntityStore.Save(favorites);
+        }
+
+        #endregion
     }
 }

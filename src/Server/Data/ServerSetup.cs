@@ -68,6 +68,7 @@ namespace SelraNia.Server.Data
                 AddPrincipal(GeneralLogic.DEFAULT_ACCOUNT_ID, "Default account", PrincipalTypeEnum.User, null, false);
                 AddFolder(ROOT_FOLDER_ID, "Root");
                 AddFolder(RECYCLE_FOLDER_ID, "Recycle");
+                SearchLogic.AddUserItemsSearch();
 
                 string login = ConfigReader.GetValue("AdminLoginName", "admin");
                 try

@@ -176,7 +176,7 @@ namespace SelraNia.Server.Data.Dashboard
         /// The values that the client row gives, column by column by name, but for the target's
         /// first column (its ID or its parent's) and the timestamp, which stay the server's.
         /// </summary>
-        private static void CopyRow(DataRow source, DataRow target)
+        internal static void CopyRow(DataRow source, DataRow target)
         {
             foreach (DataColumn column in source.Table.Columns)
             {
