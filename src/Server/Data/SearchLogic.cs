@@ -268,33 +268,18 @@ namespace SelraNia.Server.Data
         }
 
         /// <summary>
-        /// Whether the criteria select the document: each joined to those before it by and (or, IsOr),
-        /// negated by IsNot, and grouped by brackets.
+        /// Whether the criteria select the document: each, negated by IsNot, joined to those before it
+        /// by and (or, with IsOr).
         /// </summary>
         private static bool Matches(Doc doc, CSearchCriteriasDataSet criterias, long account)
         {
-            Stack<Tuple<bool?, bool>> outer = new Stack<Tuple<bool?, bool>>();
             bool? result = null;
             foreach (CSearchCriteriasDataSet.CriteriasRow criteria in criterias.Criterias.Select("", "CriteriaID"))
             {
-                if (Flag(criteria, "OpenBracket"))
-                {
-                    outer.Push(Tuple.Create(result, Flag(criteria, "IsOr")));
-                    result = null;
-                }
-                result = Join(result, Flag(criteria, "IsOr"), Matches(doc, criteria, account) != Flag(criteria, "IsNot"));
-                if (Flag(criteria, "CloseBracket") && outer.Count > 0)
-                {
-                    Tuple<bool?, bool> before = outer.Pop();
-                    result = Join(before.Item1, before.Item2, result.Value);
-                }
+                bool matches = Matches(doc, criteria, account) != Flag(criteria, "IsNot");
+                result = result == null ? matches : Flag(criteria, "IsOr") ? result.Value || matches : result.Value && matches;
             }
             return result != false;
-        }
-
-        private static bool Join(bool? left, bool isOr, bool right)
-        {
-            return left == null ? right : isOr ? left.Value || right : left.Value && right;
         }
 
         private static bool Flag(DataRow row, string column)
