@@ -72,7 +72,7 @@ namespace SelraNia.Server.Tests
         {
             PrincipalDataSet ds = new PrincipalDataSet();
             long id = EntityStore.NewID(ds.ABPrincipals);
-            ds.ABPrincipals.AddABPrincipalsRow(id, 0, login, 1, null, login, null, false, null, null);
+            ds.ABPrincipals.AddABPrincipalsRow(id, 0, login, 1, null, login, null, false, null, null, null);
             EntityStore.Save(ds);
             if (delegatedAccountID != 0)
             {

@@ -108,7 +108,7 @@ namespace SelraNia.Server.Data
             if (EntityStore.Load<PrincipalDataSet>(id) == null)
             {
                 PrincipalDataSet ds = new PrincipalDataSet();
-                ds.ABPrincipals.AddABPrincipalsRow(id, 0, name, (int)type, null, loginName, null, isAdministrator, null, null);
+                ds.ABPrincipals.AddABPrincipalsRow(id, 0, name, (int)type, null, loginName, null, isAdministrator, null, null, null);
                 EntityStore.Save(ds);
             }
         }

@@ -83,13 +83,32 @@ namespace SelraNia.Server.Logic
             });
         }
 
-        public Principal SetProperty(long principalID, string section, string key, string value) => throw new NotImplementedException();
+        public Principal SetProperty(long principalID, string section, string key, string value)
+        {
+            Properties properties = GetProperties(principalID);
+            properties.Set(section, key, value);
+            return SetProperties(principalID, properties.ToXml());
+        }
 
-        public string GetProperty(long principalID, string section, string key, string defaultValue) => throw new NotImplementedException();
+        public string GetProperty(long principalID, string section, string key, string defaultValue)
+        {
+            return GetProperties(principalID).Get(section, key, defaultValue);
+        }
 
-        public Properties GetProperties(long principalID) => throw new NotImplementedException();
+        public Properties GetProperties(long principalID)
+        {
+            PrincipalDataSet.ABPrincipalsRow row = GetPrincipal(principalID).PrincipalRow;
+            return new Properties(row.IsPropertiesNull() ? null : row.Properties);
+        }
 
-        public Principal SetProperties(long principalID, string properties) => throw new NotImplementedException();
+        public Principal SetProperties(long principalID, string properties)
+        {
+            PrincipalDataSet ds = EntityStore.Load<PrincipalDataSet>(principalID);
+            ds.ABPrincipals[0].Properties = new Properties(properties).ToXml();
+            EntityStore.Save(ds);
+            PrincipalCache.Cache.Remove(principalID);
+            return GetPrincipal(principalID);
+        }
 
         /// <summary>
         /// The IDs and timestamps of the principal's folders and of those shared by all.

@@ -76,7 +76,7 @@ namespace SelraNia.Server.AdminConsole.AdminModal
             {
                 PrincipalDataSet ds = new PrincipalDataSet();
                 long id = EntityStore.NewID(ds.ABPrincipals);
-                ds.ABPrincipals.AddABPrincipalsRow(id, 0, name, (int)type, email, loginName, string.IsNullOrEmpty(password) ? null : HashPassword(password), false, null, title);
+                ds.ABPrincipals.AddABPrincipalsRow(id, 0, name, (int)type, email, loginName, string.IsNullOrEmpty(password) ? null : HashPassword(password), false, null, title, null);
                 EntityStore.Save(ds);
                 return id;
             }
