@@ -153,7 +153,7 @@ namespace SelraNia.Common.Entities
             DocDataSet.ABDocUsersRow row = Data.ABDocUsers.FindByDocIDPrincipalID(EntityID, principalID);
             if (row == null && create)
             {
-                row = Data.ABDocUsers.AddABDocUsersRow(Data.ABDocs[0], principalID, false, false, null);
+                row = Data.ABDocUsers.AddABDocUsersRow(Data.ABDocs[0], principalID, false, false, null, null);
             }
             return row;
         }

@@ -117,20 +117,47 @@ namespace SelraNia.Common.Types
         public string RichDescription;
     }
 
+    /// <summary>
+    /// A document scheduled in a user's calendar: the calendar's reference of it, and its dates.
+    /// </summary>
     public class CalendarReferenceItem
     {
+        public long DocID;
+        public long UserID;
+        public string CalendarReference;
+        public DateTime StartDate;
+        public DateTime DueDate;
     }
 
+    /// <summary>
+    /// A document found by its key field, and how similar its value is (a percentage).
+    /// </summary>
     public class LimitedDoc
     {
+        public long DocID;
+        public string Reference;
+        public string Subject;
+        public int Similarity;
     }
 
+    /// <summary>
+    /// An item of a process: the tree of linked items; ParentID is 0 for the top.
+    /// </summary>
     public class ProcessItem
     {
+        public long ItemID;
+        public long ParentID;
+        public string Subject;
+        public StatusEnum Status;
     }
 
+    /// <summary>
+    /// The user's reminder of a document; a null date (DateTime.MinValue) clears it.
+    /// </summary>
     public class UserReminderDetails
     {
+        public long DocID;
+        public DateTime ReminderDate;
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.Config;
 using SelraNia.Common.DataSets;
@@ -62,6 +63,7 @@ namespace SelraNia.Server.Logic
             {
                 row.Status = (int)StatusEnum.New;
             }
+            row.CreatedOn = DateTime.Now;
             long creator = Doc.Account(accountID);
             if (data.ABRights.FindByDocIDPrincipalIDRight(row.DocID, creator, (int)DocRightsEnum.Administrator) == null)
             {
@@ -631,31 +633,257 @@ namespace SelraNia.Server.Logic
             return DataUtil.ConvertToClientDocDataSet(DocCache.GetDocs(DocumentsSendReceive(userID, existing)));
         }
 
-        public EntityIDDataSet GetDocsInFolder(long accountID, long folderID, bool showModifyOnly, RoleFlags role, StatusEnum status) => throw new NotImplementedException();
+        #region Folder paths, calendar, similar items, e-mail, start, reminders and processes
 
-        public EntityIDDataSet GetDocsInFolder(long accountID, long folderID, bool showModifyOnly, RoleFlags role, StatusEnum[] statuses) => throw new NotImplementedException();
+        /// <summary>
+        /// The folder that the path names from the root folder down for the current account, its
+        /// folder names apart by \ or /; with create the missing folders are made the account's,
+        /// else 0 when one is missing.
+        /// </summary>
+        private static long FolderByPath(string path, bool create)
+        {
+            long folderID = ServerSetup.ROOT_FOLDER_ID;
+            foreach (string name in (path ?? string.Empty).Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                Folder folder = GlobalSettings.Logic.FolderLogic.GetSubFolders(folderID).Find(f => string.Equals(f.FolderRow.Name, name, StringComparison.OrdinalIgnoreCase));
+                if (folder == null && !create)
+                {
+                    return 0;
+                }
+                folderID = folder != null ? folder.EntityID : GlobalSettings.Logic.FolderLogic.CreateFolder(0, 0, folderID, name);
+            }
+            return folderID;
+        }
 
-        public void UpdateItemsFolder(long[] itemIDs, string[] fullPaths, UpdateFolderOptions options) => throw new NotImplementedException();
+        private static EntityIDDataSet InFolder(long accountID, long folderID)
+        {
+            return EntityReader.GetIDs(new DocDataSet().ABDocs, "DocID IN (SELECT DocID FROM ABDocFolders WHERE PrincipalID = @p0 AND FolderID = @p1)", Doc.Account(accountID), folderID);
+        }
+
+        public EntityIDDataSet GetDocsInFolder(long accountID, long folderID, bool showModifyOnly, RoleFlags role, StatusEnum status)
+        {
+            return GetDocsInFolder(accountID, folderID, showModifyOnly, role, new[] { status });
+        }
+
+        /// <summary>
+        /// The account's documents in its folder that are in one of the statuses and where it has one
+        /// of the roles (From: administrator, To: recipient, CC: viewer); with showModifyOnly only
+        /// those changed for it (dirty).
+        /// </summary>
+        public EntityIDDataSet GetDocsInFolder(long accountID, long folderID, bool showModifyOnly, RoleFlags role, StatusEnum[] statuses)
+        {
+            long account = Doc.Account(accountID);
+            EntityIDDataSet ids = InFolder(account, folderID);
+            foreach (EntityIDDataSet.IDSRow row in ids.IDS.Select())
+            {
+                Doc doc = DocCache.GetDoc(row.EntityID);
+                DocDataSet.ABDocUsersRow user = doc.GetUserRow(account, false);
+                bool hasRole = ((role & RoleFlags.From) != 0 && doc.HasRight(account, DocRightsEnum.Administrator))
+                    || ((role & RoleFlags.To) != 0 && doc.HasRight(account, DocRightsEnum.To)) || ((role & RoleFlags.CC) != 0 && doc.HasRight(account, DocRightsEnum.CC));
+                if (!doc.CanViewDoc || !hasRole || Array.IndexOf(statuses, doc.Status) < 0 || (showModifyOnly && (user == null || user.IsDirtyNull() || !user.Dirty)))
+                {
+                    row.Delete();
+                }
+            }
+            ids.AcceptChanges();
+            return ids;
+        }
+
+        /// <summary>
+        /// Puts each item in the current account's folder of the full path at the same index; the
+        /// missing folders of a path are created.
+        /// </summary>
+        public void UpdateItemsFolder(long[] itemIDs, string[] fullPaths, UpdateFolderOptions options)
+        {
+            Transaction(() =>
+            {
+                for (int i = 0; i < itemIDs.Length; i++)
+                {
+                    long folderID = FolderByPath(fullPaths[i], true);
+                    Change(itemIDs[i], doc => SetUserFolder(doc, folderID));
+                }
+            });
+        }
 
         /// <summary>
         /// Moves the items of the source folder path to the target path; the IDs of the items moved.
         /// </summary>
-        public long[] MoveFolderItems(string sourcePath, string targetPath, UpdateFolderOptions options) => throw new NotImplementedException();
+        public long[] MoveFolderItems(string sourcePath, string targetPath, UpdateFolderOptions options)
+        {
+            long sourceID = FolderByPath(sourcePath, false);
+            if (sourceID == 0)
+            {
+                throw new LogicException(string.Format("Folder {0} does not exist.", sourcePath), ServerErrorCodes.GeneralError);
+            }
+            List<long> docIDs = InFolder(0, sourceID).IDS.Cast<EntityIDDataSet.IDSRow>().Select(row => row.EntityID).ToList();
+            Transaction(() => GlobalSettings.Logic.FolderLogic.MoveToFolder(0, docIDs, FolderByPath(targetPath, true), sourceID));
+            return docIDs.ToArray();
+        }
 
-        public List<CalendarReferenceItem> GetDocsByCalendarReference(long accountID, string calendarReference) => throw new NotImplementedException();
+        /// <summary>
+        /// The users' calendar references of the documents, where one is the given.
+        /// </summary>
+        public List<CalendarReferenceItem> GetDocsByCalendarReference(long accountID, string calendarReference)
+        {
+            return CalendarItems("CalendarReference = @p0", calendarReference);
+        }
 
-        public List<CalendarReferenceItem> GetDocsCalendarReferenceByUserID(long accountID) => throw new NotImplementedException();
+        /// <summary>
+        /// The account's calendar references of the documents it scheduled.
+        /// </summary>
+        public List<CalendarReferenceItem> GetDocsCalendarReferenceByUserID(long accountID)
+        {
+            return CalendarItems("PrincipalID = @p0 AND CalendarReference IS NOT NULL", Doc.Account(accountID));
+        }
 
-        public CDocDataSet[] UpdateDocsScheduling(long accountID, CalendarReferenceItem[] data) => throw new NotImplementedException();
+        /// <summary>
+        /// The calendar references that the condition on the users' rows selects, of the documents
+        /// that the current user may view, with the documents' dates.
+        /// </summary>
+        private List<CalendarReferenceItem> CalendarItems(string where, object value)
+        {
+            DocDataSet users = new DocDataSet { EnforceConstraints = false };
+            EntityStore.Fill(users.ABDocUsers, EntityStore.Select(users.ABDocUsers, where), value);
+            List<CalendarReferenceItem> items = new List<CalendarReferenceItem>();
+            foreach (DocDataSet.ABDocUsersRow user in users.ABDocUsers)
+            {
+                Doc doc = DocCache.GetDoc(user.DocID);
+                if (doc != null && doc.CanViewDoc)
+                {
+                    DocDataSet.ABDocsRow row = doc.Data.ABDocs[0];
+                    items.Add(new CalendarReferenceItem
+                    {
+                        DocID = user.DocID,
+                        UserID = user.PrincipalID,
+                        CalendarReference = user.CalendarReference,
+                        StartDate = row.IsStartDateNull() ? Entity.NULL_DATE : row.StartDate,
+                        DueDate = row.IsDueDateNull() ? Entity.NULL_DATE : row.DueDate
+                    });
+                }
+            }
+            return items;
+        }
 
-        public List<LimitedDoc> GetDocsByKeyField(long accountID, long docID, long typeID, long fieldID, string value, long lastXDays) => throw new NotImplementedException();
+        /// <summary>
+        /// Gives the documents the items' dates (those not null) and the account's calendar reference.
+        /// </summary>
+        public CDocDataSet[] UpdateDocsScheduling(long accountID, CalendarReferenceItem[] data)
+        {
+            List<Doc> docs = new List<Doc>();
+            Transaction(() => Array.ForEach(data, item => docs.Add(Change(item.DocID, doc =>
+            {
+                DocDataSet.ABDocsRow row = doc.Data.ABDocs[0];
+                if (!Entity.IsNullDate(item.StartDate))
+                {
+                    row.StartDate = item.StartDate;
+                }
+                if (!Entity.IsNullDate(item.DueDate))
+                {
+                    row.DueDate = item.DueDate;
+                }
+                doc.GetUserRow(Doc.Account(accountID), true)["CalendarReference"] = (object)item.CalendarReference ?? DBNull.Value;
+            }))));
+            return DataUtil.ConvertToClientDocDataSet(docs);
+        }
 
-        public void SendItemByEmail(CDocDataSet item, SendEmailOptions options) => throw new NotImplementedException();
+        private static string Subject(Doc doc)
+        {
+            return doc.Data.ABDocs[0].IsSubjectNull() ? null : doc.Data.ABDocs[0].Subject;
+        }
 
-        public Doc StartItem(long accountID, CDocDataSet ds) => throw new NotImplementedException();
+        /// <summary>
+        /// The other documents of the template created in the last days whose value of the (key)
+        /// field holds the value, the most similar first: the similarity is the share of the
+        /// value in the document's.
+        /// </summary>
+        public List<LimitedDoc> GetDocsByKeyField(long accountID, long docID, long typeID, long fieldID, string value, long lastXDays)
+        {
+            EntityIDDataSet ids = EntityReader.GetIDs(new DocDataSet().ABDocs, "CustomTemplateID = @p0 AND DocID <> @p1 AND CreatedOn >= @p2" +
+                " AND DocID IN (SELECT DocID FROM ABCustomFields WHERE FieldID = @p3 AND PrincipalID = 0 AND StringValue LIKE @p4)",
+                typeID, docID, DateTime.Now.AddDays(-lastXDays), fieldID, "%" + value + "%");
+            return GetDocs(ids).ConvertAll(doc => new LimitedDoc
+            {
+                DocID = doc.EntityID,
+                Reference = doc.Data.ABDocs[0].IsReferenceNull() ? null : doc.Data.ABDocs[0].Reference,
+                Subject = Subject(doc),
+                Similarity = 100 * value.Length / Math.Max(1, doc.Data.ABCustomFields.FindByDocIDFieldIDPrincipalID(doc.EntityID, fieldID, 0).StringValue.Length)
+            }).OrderByDescending(doc => doc.Similarity).ToList();
+        }
 
-        public void UpdateUserReminders(long accountID, UserReminderDetails[] reminders) => throw new NotImplementedException();
+        /// <summary>
+        /// The folder path of the items that the current account sent by e-mail.
+        /// </summary>
+        public const string SENT_FOLDER_PATH = "Sent";
 
-        public ProcessItem[] GetProcessItems(long itemID, string source) => throw new NotImplementedException();
+        /// <summary>
+        /// Mails the item to the principals of its rights but the current account; with SetFolder
+        /// the item goes into the account's folder of SENT_FOLDER_PATH.
+        /// </summary>
+        public void SendItemByEmail(CDocDataSet item, SendEmailOptions options)
+        {
+            Doc doc = GetDoc(item.PrimaryDoc.DocID);
+            long[] principalIDs = item.Rights.Cast<CDocDataSet.RightsRow>().Select(right => right.PrincipalID).Where(id => id != Doc.Account(0)).Distinct().ToArray();
+            if (!DocMail.Send(doc, principalIDs, null))
+            {
+                throw new LogicException(string.Format("No recipient of item {0} has an e-mail address.", doc.EntityID), ServerErrorCodes.GeneralError);
+            }
+            if ((options & SendEmailOptions.SetFolder) != 0)
+            {
+                Transaction(() => Change(doc.EntityID, changed => SetUserFolder(changed, FolderByPath(SENT_FOLDER_PATH, true))));
+            }
+        }
+
+        /// <summary>
+        /// Starts the item with the client's changes: it is in progress, and changed for its other users.
+        /// </summary>
+        public Doc StartItem(long accountID, CDocDataSet ds)
+        {
+            Doc doc = Update(ds.PrimaryDoc.DocID, ds);
+            doc.Data.ABDocs[0].Status = (int)StatusEnum.InProgress;
+            MarkDirty(doc);
+            SaveDoc(doc);
+            return doc;
+        }
+
+        /// <summary>
+        /// Keeps each reminder in the account's properties of the document, where a task's reminder
+        /// is kept (section Task, key Reminder, round-trip form); a null date leaves it empty.
+        /// </summary>
+        public void UpdateUserReminders(long accountID, UserReminderDetails[] reminders)
+        {
+            Transaction(() => Array.ForEach(reminders, reminder => SetUserProperty(reminder.DocID, accountID, "Task", "Reminder",
+                Entity.IsNullDate(reminder.ReminderDate) ? string.Empty : reminder.ReminderDate.ToString("o"))));
+        }
+
+        /// <summary>
+        /// The items of the item's process, the tree of linked items it stands in, from its top down,
+        /// as far as the current user may view them; without an ID the item is the one whose
+        /// reference is the source.
+        /// </summary>
+        public ProcessItem[] GetProcessItems(long itemID, string source)
+        {
+            EntityIDDataSet byReference = itemID > 0 ? null : DocIDsByReferences(new[] { source });
+            Doc top = GetDoc(byReference == null ? itemID : byReference.IDS.Count == 0 ? 0 : byReference.IDS[0].EntityID);
+            HashSet<long> seen = new HashSet<long>();
+            for (Doc parent = top; parent != null && seen.Add(parent.EntityID); parent = parent.ParentDocs.Find(doc => doc.CanViewDoc))
+            {
+                top = parent;
+            }
+            List<ProcessItem> items = new List<ProcessItem>();
+            seen.Clear();
+            AddProcessItems(items, seen, top, 0);
+            return items.ToArray();
+        }
+
+        private static void AddProcessItems(List<ProcessItem> items, HashSet<long> seen, Doc doc, long parentID)
+        {
+            if (seen.Add(doc.EntityID))
+            {
+                items.Add(new ProcessItem { ItemID = doc.EntityID, ParentID = parentID, Subject = Subject(doc), Status = doc.Status });
+                doc.ChildDocs.FindAll(child => child.CanViewDoc).ForEach(child => AddProcessItems(items, seen, child, doc.EntityID));
+            }
+        }
+
+        #endregion
     }
 }

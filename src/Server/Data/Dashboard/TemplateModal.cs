@@ -93,7 +93,23 @@ namespace SelraNia.Server.Data.Dashboard
             return EntityStore.Load<TemplateDataSet>(templateID);
         }
 
-        public TemplatesFields GetTemplates(long accountID, bool forEdit, bool onlyFavorites) => throw new NotImplementedException();
+        /// <summary>
+        /// The templates that the account may view (edit, forEdit), only its favourites when asked,
+        /// with their fields' relations and defaults.
+        /// </summary>
+        public TemplatesFields GetTemplates(long accountID, bool forEdit, bool onlyFavorites)
+        {
+            List<long> favorites = TemplateIDs(Favorites(accountID).ABTemplateFavorites);
+            TemplatesFields templates = new TemplatesFields();
+            foreach (Template template in TemplatesWithRights(accountID, (int)(forEdit ? TemplateAccessRightsEnum.Edit : TemplateAccessRightsEnum.View)))
+            {
+                if (!onlyFavorites || favorites.Contains(template.EntityID))
+                {
+                    templates.Templates.Add(GetTemplate(accountID, template.EntityID, forEdit));
+                }
+            }
+            return templates;
+        }
 
         /// <summary>
         /// Saves the template and its fields; returns them as saved.
@@ -221,6 +237,15 @@ namespace SelraNia.Server.Data.Dashboard
     /// </summary>
     public class TemplatesFields
     {
-        public FieldsRelation GetFieldsRelation(long templateID, long fieldID) => throw new NotImplementedException();
+        public List<FullTemplate> Templates = new List<FullTemplate>();
+
+        /// <summary>
+        /// The template's relation of the field to another, an influencing one first; null when there is none.
+        /// </summary>
+        public FieldsRelation GetFieldsRelation(long templateID, long fieldID)
+        {
+            FullTemplate template = Templates.Find(t => t.TemplateID == templateID);
+            return template == null ? null : template.FieldRelations.Where(relation => relation.FieldID == fieldID).OrderByDescending(relation => relation.IsInfluencing).FirstOrDefault();
+        }
     }
 }
