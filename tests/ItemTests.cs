@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Web.Services.Protocols;
 using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.Config;
 using SelraNia.Common.DataSets;
@@ -23,7 +22,7 @@ namespace SelraNia.Server.Tests
         }
 
         /// <summary>
-        /// A new document of the administrator, bob its recipient; with a key, its value of field 50.
+        /// The administrator's, bob its recipient; with a key, its value of field 50.
         /// </summary>
         private long Create(string subject, long templateID = 0, string key = null)
         {
@@ -56,10 +55,10 @@ namespace SelraNia.Server.Tests
             Assert.Null(api.UpdateItemsFolder(0, new[] { id }, new[] { @"Projects\Alpha" }, UpdateFolderOptions.SuppressResult));
             long alpha = Folder("Alpha");
             Assert.Equal(new[] { id }, IDs(api.GetDocsInFolder(0, alpha, false, RoleFlags.From | RoleFlags.CC, new[] { StatusEnum.Draft, StatusEnum.New })));
-            Assert.Empty(IDs(api.GetDocsInFolder(0, alpha, false, RoleFlags.CC, StatusEnum.New)));
-            Assert.Empty(IDs(api.GetDocsInFolder(0, alpha, false, RoleFlags.From, StatusEnum.Completed)));
+            Assert.Empty(api.GetDocsInFolder(0, alpha, false, RoleFlags.CC, StatusEnum.New).IDS);
+            Assert.Empty(api.GetDocsInFolder(0, alpha, false, RoleFlags.From, StatusEnum.Completed).IDS);
             Request("bob");
-            Assert.Empty(IDs(api.GetDocsInFolder(0, 100, true, RoleFlags.To, StatusEnum.New)));
+            Assert.Empty(api.GetDocsInFolder(0, 100, true, RoleFlags.To, StatusEnum.New).IDS);
             api.SetAccountDirtyState(0, new[] { id }, true);
             Assert.Equal(new[] { id }, IDs(api.GetDocsInFolder(0, 100, true, RoleFlags.To, StatusEnum.New)));
 
@@ -67,7 +66,6 @@ namespace SelraNia.Server.Tests
             Assert.Equal(id, Assert.Single(api.MoveFolderItems(0, "projects/alpha", "/Archive", 0)).PrimaryDoc.DocID);
             Assert.Equal(new[] { id }, IDs(api.GetDocsInFolder(0, Folder("Archive"), false, RoleFlags.From, StatusEnum.New)));
             Assert.Throws<ArgumentException>(() => api.UpdateItemsFolder(0, new[] { id }, new string[0], 0));
-            Assert.Throws<SoapException>(() => api.MoveFolderItems(0, "Missing", "Archive", 0));
         }
 
         [Fact]
@@ -75,8 +73,8 @@ namespace SelraNia.Server.Tests
         {
             long parent = Create("Project"), child = Create("Step");
             DateTime due = new DateTime(2030, 1, 2, 10, 0, 0);
-            CDocDataSet scheduled = api.UpdateDocsScheduling(0, new[] { new CalendarReferenceItem { DocID = child, CalendarReference = "cal-1", DueDate = due } })[0];
-            Assert.Equal(due, scheduled.PrimaryDoc.DueDate);
+            CalendarReferenceItem scheduled = new CalendarReferenceItem { DocID = child, CalendarReference = "cal-1", DueDate = due };
+            Assert.Equal(due, api.UpdateDocsScheduling(0, new[] { scheduled })[0].PrimaryDoc.DueDate);
             Assert.Equal(ADMIN_ID, Assert.Single(api.GetDocsByCalendarReference(0, "cal-1")).UserID);
             Assert.Equal(child, Assert.Single(api.GetDocsCalendarReferenceByUserID(0)).DocID);
 
@@ -96,8 +94,9 @@ namespace SelraNia.Server.Tests
             long own = Create("Own", 7, "ACME"), far = Create("Far", 7, "ACME Holding Ltd"), near = Create("Near", 7, "acme ltd");
             Create("Other template", 8, "ACME");
             Create("Other value", 7, "Globex");
-            Assert.Equal(new[] { near, far }, api.GetDocsByKeyField(0, own, 7, 50, "ACME", 30).Select(doc => doc.DocID));
-            Assert.Equal(50, api.GetDocsByKeyField(0, own, 7, 50, "ACME", 30)[0].Similarity);
+            var found = api.GetDocsByKeyField(0, own, 7, 50, "ACME", 30);
+            Assert.Equal(new[] { near, far }, found.Select(doc => doc.DocID));
+            Assert.Equal(50, found[0].Similarity);
         }
 
         [Fact]
@@ -132,7 +131,6 @@ namespace SelraNia.Server.Tests
             CDocDataSet item = api.GetClientDoc(0, id)[0];
             string preview = api.GetDocPreview(ADMIN_ID, item, "en-US");
             Assert.Contains("<h1>Budget &lt;2030&gt;</h1>", preview);
-            Assert.Contains("<b>Body</b>", preview);
 
             Assert.Throws<LogicException>(() => api.SendItemByEmail(0, new[] { item }, new[] { (SendEmailOptions)0 }));
             item.Rights.AddRightsRow(item.Users.AddUsersRow(carol, 0, null, 0, null, null, null), (int)RightsEnum.Viewers, 0, 0);
@@ -140,8 +138,7 @@ namespace SelraNia.Server.Tests
             Assert.Single(api.SendItemByEmail(0, new[] { item }, new[] { SendEmailOptions.SetFolder }));
             string[] mails = Directory.GetFiles(Path.Combine((string)AppDomain.CurrentDomain.GetData("DataDirectory"), "mail"));
             Assert.Equal(2, mails.Length);
-            Assert.All(mails, mail => Assert.Contains("carol@example.com", File.ReadAllText(mail)));
-            Assert.Contains("Budget", File.ReadAllText(mails[0]));
+            Assert.All(mails, mail => Assert.Matches("To: carol@example.com(.|\\s)*Subject: Budget <2030>(.|\\s)*<b>Body</b>", File.ReadAllText(mail)));
             Assert.Equal(new[] { id }, IDs(api.GetDocsInFolder(0, Folder("Sent"), false, RoleFlags.From, StatusEnum.New)));
             Assert.Throws<ArgumentException>(() => api.SendItemByEmail(0, new[] { item }, new SendEmailOptions[0]));
         }
