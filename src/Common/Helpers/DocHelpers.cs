@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using SelraNia.Common.Entities;
+using SelraNia.Common.Types;
 
 namespace SelraNia.Common.Helpers
 {
@@ -17,7 +18,10 @@ namespace SelraNia.Common.Helpers
         /// <summary>
         /// The display text of a lookup or bool field's value.
         /// </summary>
-        public static string TranslateLookupValue(Field field, long value) => throw new NotImplementedException();
+        public static string TranslateLookupValue(Field field, long value)
+        {
+            return field.DataType == FieldDataTypeEnum.Bool ? (value != 0).ToString() : LookupValueCache.GetLookupValue(value)?.Value;
+        }
     }
 
     public static class GuidHelper

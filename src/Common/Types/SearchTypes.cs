@@ -17,6 +17,19 @@ namespace SelraNia.Common.Types
     /// </summary>
     public struct ReportDetailsStruct
     {
+        public long ReportID;
+        public string Name;
+
+        /// <summary>
+        /// The saved search the report runs over; 0 keeps it.
+        /// </summary>
+        public long SearchID;
+        public bool IsPublic;
+
+        /// <summary>
+        /// The report's fields in their order; null keeps them.
+        /// </summary>
+        public long[] FieldIDs;
     }
 
     /// <summary>
@@ -34,6 +47,18 @@ namespace SelraNia.Common.Types
     /// </summary>
     public struct GaugeDetails
     {
+        public int GaugeID;
+        public string Name;
+
+        /// <summary>
+        /// The figure: how many of the user's items the gauge counts.
+        /// </summary>
+        public int Value;
+
+        /// <summary>
+        /// How many items the user has.
+        /// </summary>
+        public int Total;
     }
 
     /// <summary>

@@ -37,6 +37,8 @@ namespace SelraNia.Server.Data
         /// </summary>
         public const long USER_ITEMS_SEARCH_ID = 1;
 
+        private static readonly SavedEntities<SearchDataSet> Saved = new SavedEntities<SearchDataSet>("Search", "ABSearchRights", "ABSearchFavorites");
+
         public EntityIDDataSet PerformSearch(long accountID, CSearchDataSet searchCDS)
         {
             return ToIDs(Find(accountID, searchCDS));
@@ -94,22 +96,11 @@ namespace SelraNia.Server.Data
         public CSearchDataSet CreateSearch(long accountID, CSearchDataSet searchCDS, bool addToFavorites)
         {
             long account = Doc.Account(accountID);
-            SearchDataSet data = new SearchDataSet();
-            SearchDataSet.ABSearchesRow row = data.ABSearches.NewABSearchesRow();
-            row.SearchID = EntityStore.NewID(data.ABSearches);
-            data.ABSearches.AddABSearchesRow(row);
+            SearchDataSet data = Saved.New();
             Apply(searchCDS, data, account);
-            foreach (CSearchDataSet.RightsRow right in searchCDS.Rights)
-            {
-                SetRight(data, right.PrincipalID, (DocRightsEnum)right.Right);
-            }
-            row.OwnerID = row.CreatedBy = account;
-            row.CreatedOn = DateTime.Now;
-            SetRight(data, account, DocRightsEnum.Administrator);
-            if (addToFavorites)
-            {
-                data.ABSearchFavorites.AddABSearchFavoritesRow(account, row);
-            }
+            data.ABSearches[0].CreatedBy = account;
+            data.ABSearches[0].CreatedOn = DateTime.Now;
+            Saved.Own(data, searchCDS.Rights, account, addToFavorites);
             return Save(data, account);
         }
 
@@ -143,9 +134,7 @@ namespace SelraNia.Server.Data
         public CSearchDataSet SetSearchRights(long accountID, long searchID, long[] regularUsers, long[] adminUsers)
         {
             SearchDataSet data = Load(searchID, true);
-            Array.ForEach(data.ABSearchRights.Select(), right => right.Delete());
-            Array.ForEach(regularUsers ?? new long[0], user => SetRight(data, user, DocRightsEnum.View));
-            Array.ForEach(adminUsers ?? new long[0], user => SetRight(data, user, DocRightsEnum.Administrator));
+            Saved.SetRights(data, regularUsers, adminUsers);
             return Save(data, Doc.Account(accountID));
         }
 
@@ -158,22 +147,17 @@ namespace SelraNia.Server.Data
 
         public void DeleteSearches(long accountID, long[] searchIDs)
         {
-            foreach (long searchID in searchIDs)
-            {
-                SearchDataSet data = Load(searchID, true);
-                data.ABSearches[0].Delete();
-                EntityStore.Save(data);
-            }
+            Saved.Delete(searchIDs);
         }
 
         public void AddToFavorites(long accountID, long[] searchIDs)
         {
-            SetFavorites(accountID, searchIDs, true);
+            Saved.SetFavorites(accountID, searchIDs, true);
         }
 
         public void RemoveFromFavorites(long accountID, long[] searchIDs)
         {
-            SetFavorites(accountID, searchIDs, false);
+            Saved.SetFavorites(accountID, searchIDs, false);
         }
 
         public CSearchDataSet[] GetSearchesByDataSet(long accountID, EntityIDDataSet searches)
@@ -187,18 +171,17 @@ namespace SelraNia.Server.Data
         public CSearchDataSet[] GetSearchesByIDs(long accountID, long[] searchIDs)
         {
             long account = Doc.Account(accountID);
-            return searchIDs.Select(EntityStore.Load<SearchDataSet>).Where(data => data != null && Allowed(data, account, false))
-                .Select(data => ToClient(data, account)).ToArray();
+            return Saved.Usable(account, searchIDs).Select(data => ToClient(data, account)).ToArray();
         }
 
         public EntityNameDataSet GetFavoriteSearches(long accountID)
         {
-            return Names(accountID, "SearchID IN (SELECT SearchID FROM ABSearchFavorites WHERE PrincipalID = @p0)", Doc.Account(accountID));
+            return Saved.Names(accountID, true);
         }
 
         public CEntityList GetAllAvailableSearches(long accountID)
         {
-            return new CEntityList { Entities = Names(accountID, "1 = 1") };
+            return new CEntityList { Entities = Saved.Names(accountID, false) };
         }
 
         /// <summary>
@@ -363,25 +346,7 @@ namespace SelraNia.Server.Data
         /// </summary>
         private static SearchDataSet Load(long searchID, bool change)
         {
-            SearchDataSet data = EntityStore.Load<SearchDataSet>(searchID);
-            if (data == null || !Allowed(data, Doc.Account(0), change))
-            {
-                throw new LogicException(string.Format("Search {0} does not exist or may not be {1}.", searchID, change ? "changed" : "used"), ServerErrorCodes.GeneralError);
-            }
-            return data;
-        }
-
-        private static bool Allowed(SearchDataSet data, long account, bool change)
-        {
-            SearchDataSet.ABSearchRightsRow right = data.ABSearchRights.FindBySearchIDPrincipalID(data.ABSearches[0].SearchID, account);
-            return change ? right != null && right.Right == (int)DocRightsEnum.Administrator : right != null || data.ABSearches[0].IsPublic;
-        }
-
-        private static void SetRight(SearchDataSet data, long principalID, DocRightsEnum right)
-        {
-            SearchDataSet.ABSearchRightsRow row = data.ABSearchRights.FindBySearchIDPrincipalID(data.ABSearches[0].SearchID, principalID)
-                ?? data.ABSearchRights.AddABSearchRightsRow(data.ABSearches[0], principalID, (int)right);
-            row.Right = (int)right;
+            return Saved.Load(searchID, change);
         }
 
         /// <summary>
@@ -426,40 +391,6 @@ namespace SelraNia.Server.Data
                 }
             }
             return ds;
-        }
-
-        /// <summary>
-        /// The names of the searches that the condition selects and the account may run.
-        /// </summary>
-        private EntityNameDataSet Names(long accountID, string where, params object[] values)
-        {
-            EntityNameDataSet names = new EntityNameDataSet();
-            EntityIDDataSet ids = EntityReader.GetIDs(new SearchDataSet().ABSearches, where, values);
-            foreach (CSearchDataSet search in GetSearchesByDataSet(accountID, ids))
-            {
-                names.List.AddListRow(search.Search[0].SearchID, search.Search[0].Name, search.Search[0].TStamp);
-            }
-            return names;
-        }
-
-        private static void SetFavorites(long accountID, long[] searchIDs, bool favorite)
-        {
-            long account = Doc.Account(accountID);
-            SearchDataSet favorites = new SearchDataSet { EnforceConstraints = false };
-            foreach (long searchID in searchIDs)
-            {
-                EntityStore.Fill(favorites.ABSearchFavorites, EntityStore.Select(favorites.ABSearchFavorites, "PrincipalID = @p0 AND SearchID = @p1"), account, searchID);
-                if (favorite && favorites.ABSearchFavorites.FindByPrincipalIDSearchID(account, searchID) == null)
-                {
-                    Load(searchID, false);
-                    favorites.ABSearchFavorites.Rows.Add(account, searchID);
-                }
-            }
-            if (!favorite)
-            {
-                Array.ForEach(favorites.ABSearchFavorites.Select(), row => row.Delete());
-            }
-            EntityStore.Save(favorites);
         }
 
         #endregion
