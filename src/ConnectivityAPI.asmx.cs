@@ -67,7 +67,7 @@ namespace SelraNia.Server.WebApp
         {
             DocDataSet doc = taskAPI.CreateTask(accountID, details);
 
-            return IsNullOrEmpty(doc);
+            return !IsNullOrEmpty(doc);
         }
 
         [WebMethod(EnableSession = true)]
@@ -75,7 +75,7 @@ namespace SelraNia.Server.WebApp
         {
             DocDataSet doc = taskAPI.RejectTask(accountID, taskID, comment, richComment, SendMailEnum.DoNotSendMail);
 
-            return IsNullOrEmpty(doc);
+            return !IsNullOrEmpty(doc);
         }
 
         [WebMethod(EnableSession = true)]
@@ -83,7 +83,7 @@ namespace SelraNia.Server.WebApp
         {
             DocDataSet doc = taskAPI.ForwardTask(accountID, taskID, comment, richComment, recipients, SendMailEnum.DoNotSendMail, addOwnerToCC);
 
-            return IsNullOrEmpty(doc);
+            return !IsNullOrEmpty(doc);
         }
 
         [WebMethod(EnableSession = true)]
@@ -91,7 +91,7 @@ namespace SelraNia.Server.WebApp
         {
             DocDataSet doc = taskAPI.CompleteTask(accountID, taskIDs, details);
 
-            return IsNullOrEmpty(doc);
+            return !IsNullOrEmpty(doc);
         }
 
         [WebMethod(EnableSession = true)]
@@ -99,7 +99,7 @@ namespace SelraNia.Server.WebApp
         {
             DocDataSet doc = taskAPI.ReopenTask(accountID, taskID, comment, richComment, SendMailEnum.DoNotSendMail, userIDs);
 
-            return IsNullOrEmpty(doc);
+            return !IsNullOrEmpty(doc);
         }
 
         #endregion Task related methods
@@ -111,7 +111,7 @@ namespace SelraNia.Server.WebApp
         {
             DocDataSet doc = decisionAPI.CreateDecision(accountID, details);
 
-            return IsNullOrEmpty(doc);
+            return !IsNullOrEmpty(doc);
         }
 
         [WebMethod(EnableSession = true)]
@@ -119,7 +119,7 @@ namespace SelraNia.Server.WebApp
         {
             DocDataSet doc = decisionAPI.FreezeDecisions(accountID, new long[] { decisionID }, new DecisionFreeze[] { details });
 
-            return IsNullOrEmpty(doc);
+            return !IsNullOrEmpty(doc);
         }
 
         [WebMethod(EnableSession = true)]
@@ -127,7 +127,7 @@ namespace SelraNia.Server.WebApp
         {
             DocDataSet doc = decisionAPI.UnfreezeDecisions(accountID, new long[] { decisionID }, new DecisionReopen[] { details });
 
-            return IsNullOrEmpty(doc);
+            return !IsNullOrEmpty(doc);
         }
 
         [WebMethod(EnableSession = true)]
@@ -135,7 +135,7 @@ namespace SelraNia.Server.WebApp
         {
             DocDataSet doc = decisionAPI.DeleteDecision(accountID, new long[] { decisionID }, new DecisionDelete[] { details });
 
-            return IsNullOrEmpty(doc);
+            return !IsNullOrEmpty(doc);
         }
 
         #endregion Decision related methods

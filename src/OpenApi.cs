@@ -72,6 +72,7 @@ namespace SelraNia.Server.WebApp
 		public long[] ResolveUserIDs( string[] emails )
 		{
 			var IDs = new List<long>( emails.Length );
+			CommonSessionInfo session = CommonSessionInfo.GetThreadSession(); // given back once resolved
 			for (int i = 0; i < emails.Length; i++)
 			{
 				try
@@ -95,6 +96,7 @@ namespace SelraNia.Server.WebApp
 				}
 			}
 
+			CommonSessionInfo.SetThreadSession( session );
 			return IDs.ToArray();
 		}
 
@@ -325,10 +327,23 @@ namespace SelraNia.Server.WebApp
 		/// <summary>
 		/// Publishes the document at the path for the user, or only validates it.
 		/// </summary>
+		/// <remarks>The meeting document is the one of this path (its reference); its file is stored embedded.</remarks>
 		[WebMethod( EnableSession = true )]
 		public void PublishDocument( string userName, string path, byte[] document, bool onlyValidate )
 		{
-			throw new NotImplementedException();
+			long accountID = PrincipalLogic.GetAccountIDByName( userName );
+			openApiValidateSession( accountID );
+
+			CDocDataSet ds = new CDocDataSet();
+			CDocDataSet.DocsRow row = ds.Docs.NewDocsRow();
+			row.DocID = -1;
+			row.DocType = DocType.atiMeeting;
+			row.Subject = System.IO.Path.GetFileNameWithoutExtension( path );
+			row.Reference = path;
+			ds.Docs.AddDocsRow( row );
+
+			GlobalSettings.Logic.GetMeetingLogic( DocSubTypeEnum.Meeting ).PublishDocument( accountID, ds, null, path, true, document,
+				onlyValidate ? DocSendActionEnum.Validate : DocSendActionEnum.Publish );
 		}
 
 		/// <summary>
@@ -571,7 +586,7 @@ namespace SelraNia.Server.WebApp
 			{
 				GlobalSettings.Logic.DocLogic.AddAttachment( itemID, attachments[i].Name, (AttachmentTypeEnum)attachments[i].Type,
 													attachments[i].Comments, attachments[i].Data,
-													attachments[i].DisplayText, false, "", 0 );
+													attachments[i].DisplayText, true, "", 0 );
 			}
 		}
 		#endregion
@@ -898,7 +913,7 @@ namespace SelraNia.Server.WebApp
 						CDocDataSet.RightsRow right = ds.Rights.FindByPrincipalIDRight( recipient, (int)RightsEnum.Recipients );
 						if ( right != null && right.RowState != DataRowState.Deleted )
 						{
-							ds.Rights.RemoveRightsRow( right );
+							right.Delete();
 						}
 					}
 				}
@@ -966,7 +981,7 @@ namespace SelraNia.Server.WebApp
 						CDocDataSet.RightsRow right = ds.Rights.FindByPrincipalIDRight( viewer, (int)RightsEnum.Viewers );
 						if ( right.RowState != DataRowState.Deleted )
 						{
-							ds.Rights.RemoveRightsRow( right );
+							right.Delete();
 						}
 					}
 				}
@@ -1079,7 +1094,6 @@ namespace SelraNia.Server.WebApp
 							{
 								row.DocID = ds.Docs[0].DocID;
 								row.FieldID = field.FieldID;
-								row.PrincipalID = accountId;
 								row.FieldDataType = (int)field.DataType;
 								switch ( field.DataType )
 								{

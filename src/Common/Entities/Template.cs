@@ -54,9 +54,10 @@ namespace SelraNia.Common.Entities
         }
 
         /// <summary>
-        /// The attachments that a new item of this template starts with.
+        /// The attachments that a new item of this template starts with: none, since the template's
+        /// tables hold no attachments and no job gives a template any.
         /// </summary>
-        public List<Attachment> Attachments => throw new NotImplementedException();
+        public List<Attachment> Attachments => new List<Attachment>();
     }
 
     public class TemplateField

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using SelraNia.Common.Entities;
+using SelraNia.Common.Types;
 
 namespace SelraNia.Common.Helpers
 {
@@ -15,9 +16,18 @@ namespace SelraNia.Common.Helpers
     public static class DocHelper
     {
         /// <summary>
-        /// The display text of a lookup or bool field's value.
+        /// The display text of a lookup or bool field's value: True or False, or the lookup value's
+        /// text (empty when there is none).
         /// </summary>
-        public static string TranslateLookupValue(Field field, long value) => throw new NotImplementedException();
+        public static string TranslateLookupValue(Field field, long value)
+        {
+            if (field.DataType == FieldDataTypeEnum.Bool)
+            {
+                return (value != 0).ToString();
+            }
+            LookupValue lookup = LookupValueCache.GetLookupValue(value);
+            return lookup == null ? string.Empty : lookup.Value;
+        }
     }
 
     public static class GuidHelper

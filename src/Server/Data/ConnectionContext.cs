@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Data;
 using Mono.Data.Sqlite;
+using SelraNia.Server.Common.StaticFields;
 
 namespace SelraNia.Server.Data
 {
@@ -71,10 +72,14 @@ namespace SelraNia.Server.Data
             }
         }
 
+        /// <summary>
+        /// The caches may hold what was undone: they are emptied.
+        /// </summary>
         public void Rollback()
         {
             if (transaction != null)
             {
+                StaticFields.Reset();
                 transaction.Rollback();
                 transaction = null;
                 transactionCount = 0;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using SelraNia.Common.Config;
@@ -10,6 +11,7 @@ using SelraNia.Common.Types;
 using SelraNia.Server.Data;
 using SelraNia.Server.Logic;
 using SelraNia.Shared.Web.Common.Entities.Admin;
+using SelraNia.Stubs;
 
 namespace SelraNia.Server.AdminConsole.AdminModal
 {
@@ -60,7 +62,39 @@ namespace SelraNia.Server.AdminConsole.AdminModal
             GlobalSettings.Logic.GroupLogic.AddMembers(group.PrincipalID, memberIDs.ToArray());
         }
 
-        public static void SyncAllUsersAndGroupsWithActiveDirectory(bool force) => throw new NotImplementedException();
+        /// <summary>
+        /// Creates the directory's users and groups that are missing (with no password) and updates the
+        /// names and e-mail addresses of the others; a group's members become those of the directory.
+        /// The users come first, so that the members are found by their e-mail addresses.
+        /// </summary>
+        /// <param name="force">Each synchronisation reads the whole directory (the stand-in in stubs/).</param>
+        public static void SyncAllUsersAndGroupsWithActiveDirectory(bool force)
+        {
+            List<User> principals = ActiveDirectory.ReadAll();
+            DocLogic.Transaction(() =>
+            {
+                foreach (User principal in principals.OrderBy(p => p.IsGroup))
+                {
+                    if (principal.IsGroup)
+                    {
+                        CreateGroup(principal, new List<KeyValue>(), true, principal.LoginName);
+                        List<string> emails = principal.Members.ConvertAll(member => member.Emails[0].Address.ToLowerInvariant());
+                        long[] members = Array.ConvertAll(GlobalSettings.Logic.GroupLogic.GetMembers(principal.PrincipalID).IDS.Select(), row => (long)row["EntityID"]);
+                        GlobalSettings.Logic.GroupLogic.RemoveMembers(principal.PrincipalID,
+                            Array.FindAll(members, id => !emails.Contains(PrincipalCache.GetPrincipal(id).EmailPrimary.ToLowerInvariant())));
+                    }
+                    else
+                    {
+                        principal.PrincipalID = CreateUser(principal.LoginName, null, principal.DisplayName, null, -1).PrincipalID;
+                    }
+                    PrincipalDataSet ds = EntityStore.Load<PrincipalDataSet>(principal.PrincipalID);
+                    ds.ABPrincipals[0].PrincipalName = principal.DisplayName;
+                    ds.ABPrincipals[0]["Email"] = principal.Emails.Count > 0 ? principal.Emails[0].Address : (object)DBNull.Value;
+                    EntityStore.Save(ds);
+                    PrincipalCache.Cache.Remove(principal.PrincipalID);
+                }
+            });
+        }
 
         /// <summary>
         /// The principal with this login name; a new one when there is none (with no password, or an
