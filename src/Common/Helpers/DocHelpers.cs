@@ -16,11 +16,17 @@ namespace SelraNia.Common.Helpers
     public static class DocHelper
     {
         /// <summary>
-        /// The display text of a lookup or bool field's value.
+        /// The display text of a lookup or bool field's value: True or False, or the lookup value's
+        /// text (empty when there is none).
         /// </summary>
         public static string TranslateLookupValue(Field field, long value)
         {
-            return field.DataType == FieldDataTypeEnum.Bool ? (value != 0).ToString() : LookupValueCache.GetLookupValue(value)?.Value;
+            if (field.DataType == FieldDataTypeEnum.Bool)
+            {
+                return (value != 0).ToString();
+            }
+            LookupValue lookup = LookupValueCache.GetLookupValue(value);
+            return lookup == null ? string.Empty : lookup.Value;
         }
     }
 
