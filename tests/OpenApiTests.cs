@@ -183,6 +183,14 @@ namespace SelraNia.Server.Tests
             Assert.Equal(new[] { "Order", "Order", "User items" }, new[] { hub.GetTemplate(0, template).Templates[0].Name,
                 hub.GetAllAvailableTemplates(0, new[] { TemplateAccessRightsEnum.View }).Entities.List[0].Name, hub.GetAllAvailableSearches(0).Entities.List[0].Name });
             Assert.True(hub.GetFavoriteTemplates(0).List.Count + hub.GetFavoriteSearches(0).List.Count == 0 && hub.GetSearch(0) == null);
+
+            ReportDataSet report = new ReportDataSet();
+            report.Report.AddReportRow(-1, "Subjects", 1, 0, 0, false, false);
+            ReportAPI reports = new ReportAPI();
+            long reportID = reports.CreateReport(0, report, true).Report[0].ReportID;
+            Assert.Equal(new[] { "Subjects", "Subjects" }, new[] { hub.GetAllAvailableReports(0).Entities.List[0].Name, hub.GetFavoriteReports(0).List[0].Name });
+            Assert.Equal(reports.PerformExistingReport(0, reportID), hub.PerformExistingReport(0, reportID));
+            Assert.Null(hub.GetReport(0));
         }
     }
 }
