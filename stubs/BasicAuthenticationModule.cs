@@ -42,7 +42,7 @@ namespace SelraNia.Stubs
             }
             context.Response.StatusCode = 401;
             context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"SelraNia\"");
-            context.ApplicationInstance.CompleteRequest();
+            context.ApplicationInstance?.CompleteRequest();
         }
     }
 }

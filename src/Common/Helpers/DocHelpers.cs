@@ -1,5 +1,8 @@
 using System;
 using System.Data;
+using System.IO;
+using System.Xml;
+using System.Xml.Serialization;
 using SelraNia.Common.Entities;
 
 namespace SelraNia.Common.Helpers
@@ -7,9 +10,18 @@ namespace SelraNia.Common.Helpers
     public static class DataSetHelper
     {
         /// <summary>
-        /// Reads the XML of a data set, its extended properties included.
+        /// Reads the XML of a data set, its extended properties included: the data set's own
+        /// serialized form, the schema (which carries the extended properties) and the diffgram
+        /// (which keeps each row's state).
         /// </summary>
-        public static void ReadXmlWithExtendedProperties(DataSet ds, string xml) => throw new NotImplementedException();
+        public static void ReadXmlWithExtendedProperties(DataSet ds, string xml)
+        {
+            using (XmlReader reader = XmlReader.Create(new StringReader(xml)))
+            {
+                reader.MoveToContent();
+                ((IXmlSerializable)ds).ReadXml(reader);
+            }
+        }
     }
 
     public static class DocHelper
