@@ -47,7 +47,7 @@ namespace SelraNia.Server.WebApp
                 return DocResult.Empty;
             }
             CDocDataSet ds = StreamTools.ReadClientData(task);
-            TaskComplete details = CreateDetails(task.Comment, task.RichComment, task.DateComplete, task.MoveToRecycle, CompleteActionEnum.CompletionComplete);
+            TaskComplete details = CreateDetails(task.Comment, task.RichComment, task.DateComplete, task.MoveToRecycle, CompleteActionEnum.Freeze);
             return StreamTools.CreateResult(CompleteTasks(task.AccoutID, new CDocDataSet[] { ds }, new TaskComplete[] { details }));
         }
 
@@ -58,7 +58,7 @@ namespace SelraNia.Server.WebApp
                 return DocResult.Empty;
             }
             CDocDataSet ds = StreamTools.ReadClientData(task);
-            TaskComplete details = CreateDetails(task.Comment, task.RichComment, task.DateComplete, task.MoveToRecycle, CompleteActionEnum.CompletionComplete);
+            TaskComplete details = CreateDetails(task.Comment, task.RichComment, task.DateComplete, task.MoveToRecycle, CompleteActionEnum.Cancel);
             return StreamTools.CreateResult(CompleteTasks(task.AccoutID, new CDocDataSet[] { ds }, new TaskComplete[] { details }));
         }
 
