@@ -595,7 +595,7 @@ namespace SelraNia.Server.WebApp
 				}
 				else
 				{
-					sortedMap.Add(proxyId--, docs.Find(x => x.EntityID == id));
+					sortedMap.Add(proxyId++, docs.Find(x => x.EntityID == id));
 
 				}
 			}

@@ -1,3 +1,5 @@
+using System;
+
 namespace SelraNia.Common.Types
 {
     /// <summary>
@@ -66,6 +68,28 @@ namespace SelraNia.Common.Types
     /// </summary>
     public class GridItemDetails
     {
+        public long ItemID { get; set; }
+
+        public string Subject { get; set; }
+
+        /// <summary>
+        /// The document's type (a DocTypeEnum; 0 for a plain document).
+        /// </summary>
+        public int DocType { get; set; }
+
+        public StatusEnum Status { get; set; }
+
+        /// <summary>
+        /// The account's right on the item.
+        /// </summary>
+        public DocRightsEnum AccessRight { get; set; }
+
+        /// <summary>
+        /// Entity.NULL_DATE when the item has none.
+        /// </summary>
+        public DateTime DueDate { get; set; }
+
+        public int Timestamp { get; set; }
     }
 
     /// <summary>
@@ -73,6 +97,15 @@ namespace SelraNia.Common.Types
     /// </summary>
     public class SelectedField
     {
+        /// <summary>
+        /// The column's name: with no FieldID, the name of a document column (Subject, Status, DueDate, ...).
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// The custom field that the column shows; 0 for a document column.
+        /// </summary>
+        public long FieldID { get; set; }
     }
 
     /// <summary>
