@@ -38,8 +38,7 @@ namespace SelraNia.Server.Tests
         private long Create(string subject, StatusEnum status = StatusEnum.New)
         {
             Request("admin");
-            CDocDataSet ds = new CDocDataSet();
-            ds.Docs.AddDocsRow(-1, 0, subject, null, DateTime.Now, DateTime.Now, 0, 0, null, 0, (int)status, false, false);
+            CDocDataSet ds = NewDoc(subject, status, 0);
             ds.Rights.AddRightsRow(ds.Users.AddUsersRow(bob, 0, null, 0, null, null, null), (int)RightsEnum.Viewers, 0, 0);
             return api.CreateDoc(0, ds)[0].PrimaryDoc.DocID;
         }

@@ -27,8 +27,9 @@ namespace SelraNia.Server.Tests
         private long Create(string subject, long templateID = 0, string key = null)
         {
             Request("admin");
-            CDocDataSet ds = new CDocDataSet();
-            ds.Docs.AddDocsRow(-1, 0, subject, "<b>Body</b>", DateTime.Now, DateTime.Now, 0, 0, null, templateID, (int)StatusEnum.New, false, false);
+            CDocDataSet ds = NewDoc(subject, StatusEnum.New, 0);
+            ds.PrimaryDoc.DescriptionHTML = "<b>Body</b>";
+            ds.PrimaryDoc.CustomTemplateID = templateID;
             ds.Rights.AddRightsRow(ds.Users.AddUsersRow(bob, 0, null, 0, null, null, null), (int)RightsEnum.Recipients, 0, 0);
             long id = api.CreateDoc(0, ds)[0].PrimaryDoc.DocID;
             if (key != null)

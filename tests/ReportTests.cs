@@ -21,13 +21,6 @@ namespace SelraNia.Server.Tests
             Request("admin");
         }
 
-        private long Create(string subject, StatusEnum status = StatusEnum.New, int dueInDays = 1)
-        {
-            CDocDataSet ds = new CDocDataSet();
-            ds.Docs.AddDocsRow(-1, 0, subject, null, DateTime.Now, DateTime.Now.AddDays(dueInDays), 0, 0, null, 0, (int)status, false, false);
-            return docs.CreateDoc(0, ds)[0].PrimaryDoc.DocID;
-        }
-
         private static long Field(string name, FieldDataTypeEnum type)
         {
             return new FieldAPI().CreateField(0, new CreateFieldStruct { Name = name, DataType = type }).ABFields[0].FieldID;
@@ -52,7 +45,7 @@ namespace SelraNia.Server.Tests
             long[] fields = Enumerable.Range(1, 7).Select(type => Field(((FieldDataTypeEnum)type).ToString(), (FieldDataTypeEnum)type)).ToArray();
             LookupValueAPI lookups = new LookupValueAPI();
             long high = lookups.AddLookupValue(0, fields[4], 0, "High").ABLookupValues[0].LookupID, low = lookups.AddLookupValue(0, fields[5], 0, "Low").ABLookupValues[0].LookupID;
-            long plan = Create("Plan"), memo = Create("Memo");
+            long plan = CreateDoc("Plan"), memo = CreateDoc("Memo");
             DateTime day = new DateTime(2020, 1, 2);
             CustomFieldStruct[] values = { new CustomFieldStruct { IntValue = 1 }, new CustomFieldStruct { DateValue = day }, new CustomFieldStruct { FloatValue = 2.5 },
                 new CustomFieldStruct { StringValue = "Budget" }, new CustomFieldStruct { IntValue = high }, new CustomFieldStruct { StringValue = high + "," + low }, new CustomFieldStruct { StringValue = "3" } };
@@ -91,7 +84,7 @@ namespace SelraNia.Server.Tests
         [Fact]
         public void ManageSavedReportsTheirRightsAndFavorites()
         {
-            long bob = AddUser("bob"), plan = Create("Plan"), text = Field("Text", FieldDataTypeEnum.Text), number = Field("Number", FieldDataTypeEnum.Float);
+            long bob = AddUser("bob"), plan = CreateDoc("Plan"), text = Field("Text", FieldDataTypeEnum.Text), number = Field("Number", FieldDataTypeEnum.Float);
             ReportDataSet created = api.CreateReport(0, Report(text, number), true);
             long id = created.Report[0].ReportID;
             Assert.Equal("Mine", api.GetFavoriteReports(0).List[0].Name);
@@ -129,9 +122,9 @@ namespace SelraNia.Server.Tests
         {
             GaugeAPI gauges = new GaugeAPI();
             Assert.Equal(new[] { "Open items", "Overdue items", "Completed items" }, gauges.GetAvailableGauges(0).Select(gauge => gauge.Name));
-            Create("Late", StatusEnum.New, -1);
-            Create("Soon", StatusEnum.InProgress);
-            Create("Done", StatusEnum.Completed, -1);
+            CreateDoc("Late", StatusEnum.New, -1);
+            CreateDoc("Soon", StatusEnum.InProgress);
+            CreateDoc("Done", StatusEnum.Completed, -1);
             Assert.Equal(new[] { 2, 1, 1 }, new[] { 1, 2, 3 }.Select(gauge => gauges.GetGaugeData(gauge, 0).Value));
             Assert.Equal(3, gauges.GetGaugeData(1, 0).Total);
             Assert.Throws<SoapException>(() => gauges.GetGaugeData(4, 0));

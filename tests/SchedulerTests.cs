@@ -18,8 +18,8 @@ namespace SelraNia.Server.Tests
 
         private static CDocDataSet Item(string jobName, string subject)
         {
-            CDocDataSet ds = new CDocDataSet();
-            ds.Docs.AddDocsRow(-1, 0, subject, null, DateTime.Now, DateTime.Now, 0, 0, jobName, 0, (int)StatusEnum.New, false, false);
+            CDocDataSet ds = NewDoc(subject, StatusEnum.New, 0);
+            ds.PrimaryDoc.Reference = jobName;
             return ds;
         }
 

@@ -21,13 +21,6 @@ namespace SelraNia.Server.Tests
             Request("admin");
         }
 
-        private long Create(string subject)
-        {
-            CDocDataSet ds = new CDocDataSet();
-            ds.Docs.AddDocsRow(-1, 0, subject, null, DateTime.Now, DateTime.Now, 0, 0, null, 0, (int)StatusEnum.New, false, false);
-            return docs.CreateDoc(0, ds)[0].PrimaryDoc.DocID;
-        }
-
         private static CSearchDataSet Search(long folderID, bool subFolders, string fieldType = null, long fieldID = 0, string op = null, string value = null)
         {
             CSearchCriteriasDataSet criterias = new CSearchCriteriasDataSet();
@@ -51,7 +44,7 @@ namespace SelraNia.Server.Tests
         [Fact]
         public void RunSearchesOverViewableDocuments()
         {
-            long plan = Create("Plan"), memo = Create("Memo");
+            long plan = CreateDoc("Plan"), memo = CreateDoc("Memo");
             CSearchDataSet root = Search(100, true);
             Assert.Equal(new List<long> { plan, memo }, IDs(api.PerformSearch(0, root)));
             api.PerformSearch(0, root, out CDocDataSet aggregated);
@@ -80,7 +73,7 @@ namespace SelraNia.Server.Tests
         [Fact]
         public void CriteriaSelectByDeletedStateFieldValueAndFolder()
         {
-            long plan = Create("Plan"), memo = Create("Memo"), note = Create("Note");
+            long plan = CreateDoc("Plan"), memo = CreateDoc("Memo"), note = CreateDoc("Note");
             docs.SetDocDeletedState(0, new[] { memo }, true);
             docs.SetCustomFieldValues(0, plan, new[] { new CustomFieldStruct { FieldID = 7, IntValue = 5 } });
             long sub = new FolderAPI().CreateFolder(0, 0, 100, "Sub");

@@ -5,6 +5,7 @@ using System.Security.Principal;
 using System.Web;
 using System.Web.SessionState;
 using System.Xml.Serialization;
+using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Entities;
 using SelraNia.Common.Logging;
@@ -12,6 +13,7 @@ using SelraNia.Common.Types;
 using SelraNia.Server.Data;
 using SelraNia.Server.Logic;
 using SelraNia.Server.Utilities;
+using SelraNia.Server.WebApp;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -57,6 +59,24 @@ namespace SelraNia.Server.Tests
             }
             HttpContext.Current = context;
             return context;
+        }
+
+        /// <summary>
+        /// A new document (ID -1) as a client sends it, due in the days given.
+        /// </summary>
+        public static CDocDataSet NewDoc(string subject, StatusEnum status = StatusEnum.New, int dueInDays = 1)
+        {
+            CDocDataSet ds = new CDocDataSet();
+            ds.Docs.AddDocsRow(-1, 0, subject, null, DateTime.Now, DateTime.Now.AddDays(dueInDays), 0, 0, null, 0, (int)status, false, false);
+            return ds;
+        }
+
+        /// <summary>
+        /// The ID of a new document of the current user, created through DocAPI.
+        /// </summary>
+        public static long CreateDoc(string subject, StatusEnum status = StatusEnum.New, int dueInDays = 1)
+        {
+            return new DocAPI().CreateDoc(0, NewDoc(subject, status, dueInDays))[0].PrimaryDoc.DocID;
         }
 
         public static IHttpSessionState NewSession()

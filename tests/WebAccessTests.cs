@@ -22,17 +22,10 @@ namespace SelraNia.Server.Tests
             Request("admin");
         }
 
-        private long Create(string subject)
-        {
-            CDocDataSet ds = new CDocDataSet();
-            ds.Docs.AddDocsRow(-1, 0, subject, null, DateTime.Now, DateTime.Now, 0, 0, null, 0, (int)StatusEnum.New, false, false);
-            return docs.CreateDoc(0, ds)[0].PrimaryDoc.DocID;
-        }
-
         [Fact]
         public void UserItemsByDeletedStateAndSearch()
         {
-            long plan = Create("Plan"), memo = Create("Memo");
+            long plan = CreateDoc("Plan"), memo = CreateDoc("Memo");
             docs.SetDocDeletedState(0, new[] { memo }, true);
             Assert.Equal(new[] { "Plan", "Memo" }, api.GetUserItems(0).Select(found => found.Subject));
             Assert.Equal(new[] { memo }, api.GetUserItems(0, true).Select(found => found.ItemID));
@@ -51,7 +44,7 @@ namespace SelraNia.Server.Tests
         public void GridCellsSortedByIDOrInLoadOrder()
         {
             long field = new FieldAPI().CreateField(0, new CreateFieldStruct { Name = "Code", DataType = FieldDataTypeEnum.Text }).ABFields[0].FieldID;
-            long plan = Create("Plan"), memo = Create("Memo");
+            long plan = CreateDoc("Plan"), memo = CreateDoc("Memo");
             docs.SetCustomFieldValues(0, memo, new[] { new CustomFieldStruct { FieldID = field, StringValue = "M1" } });
             ReportDataSet fields = new ReportDataSet();
             fields.ReportFields.AddReportFieldsRow(field);
@@ -67,7 +60,7 @@ namespace SelraNia.Server.Tests
         [Fact]
         public void SubItemsFlatAndAsTreeWithAttachmentsAndPreviews()
         {
-            long folder = Create("Folder"), plan = Create("Plan"), step = Create("Step");
+            long folder = CreateDoc("Folder"), plan = CreateDoc("Plan"), step = CreateDoc("Step");
             docs.AddToParent(0, folder, plan, false);
             docs.AddToParent(0, plan, step, false);
             docs.SetUserProperty(0, folder, "ColumnWidths", "Subject", "120");
