@@ -81,10 +81,7 @@ namespace SelraNia.Server.Data
         /// </summary>
         public static CSettingsDataSet GetSettingsDataSet(long accountID)
         {
-            if (accountID == 0)
-            {
-                accountID = CommonSessionInfo.GetThreadSession().AccountID;
-            }
+            accountID = Doc.Account(accountID);
             CSettingsDataSet ds = new CSettingsDataSet();
             CopyToClient(PrincipalCache.GetPrincipal(GeneralLogic.DEFAULT_ACCOUNT_ID).Data, ds);
             CSettingsDataSet own = new CSettingsDataSet();

@@ -10,14 +10,6 @@ namespace SelraNia.Server.Logic
 {
     public class FolderLogic
     {
-        /// <summary>
-        /// The user of the folders: the session's account when 0 is given, as ValidateSession reads it.
-        /// </summary>
-        private static long User(long userID)
-        {
-            return userID == 0 ? CommonSessionInfo.GetThreadSession().AccountID : userID;
-        }
-
         public Folder CreateFolder(long parentFolderID, string name)
         {
             return FolderCache.Cache.GetEntity(CreateFolder(0, 0, parentFolderID, name));
@@ -29,7 +21,7 @@ namespace SelraNia.Server.Logic
         public long CreateFolder(long folderID, long userID, long parentFolderID, string folderName)
         {
             FolderDataSet ds = new FolderDataSet();
-            ds.ABFolders.AddABFoldersRow(folderID > 0 ? folderID : EntityStore.NewID(ds.ABFolders), 0, folderName, parentFolderID, User(userID));
+            ds.ABFolders.AddABFoldersRow(folderID > 0 ? folderID : EntityStore.NewID(ds.ABFolders), 0, folderName, parentFolderID, Doc.Account(userID));
             EntityStore.Save(ds);
             return ds.ABFolders[0].FolderID;
         }
@@ -45,7 +37,7 @@ namespace SelraNia.Server.Logic
         /// </summary>
         public bool DeleteFolder(long userID, long folderID)
         {
-            userID = User(userID);
+            userID = Doc.Account(userID);
             Folder folder = FolderCache.Cache.GetEntity(folderID);
             if (folder == null || folder.FolderRow.PrincipalID != userID)
             {
@@ -95,7 +87,7 @@ namespace SelraNia.Server.Logic
         /// </summary>
         public List<Folder> GetSubFolders(long folderID)
         {
-            return SubFolders(folderID, User(0));
+            return SubFolders(folderID, Doc.Account(0));
         }
 
         private List<Folder> SubFolders(long folderID, long userID)
@@ -113,7 +105,7 @@ namespace SelraNia.Server.Logic
         /// </summary>
         public List<FolderItem> GetUserFolders(long userID, bool filterEmpty)
         {
-            userID = User(userID);
+            userID = Doc.Account(userID);
             DataTable counts = new DataTable();
             EntityStore.Fill(counts, "SELECT FolderID, COUNT(*) FROM ABDocFolders WHERE PrincipalID = @p0 GROUP BY FolderID", userID);
             List<FolderItem> tree = new List<FolderItem>();
@@ -156,7 +148,7 @@ namespace SelraNia.Server.Logic
         /// </summary>
         public bool MoveToFolder(long userID, List<long> docIDs, long folderID, long oldFolderID)
         {
-            userID = User(userID);
+            userID = Doc.Account(userID);
             bool moved = true;
             foreach (long docID in docIDs)
             {

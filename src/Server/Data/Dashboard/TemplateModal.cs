@@ -17,27 +17,19 @@ namespace SelraNia.Server.Data.Dashboard
         public static readonly TemplateModal Modal = new TemplateModal();
 
         /// <summary>
-        /// The account asked for: 0 is the session's own.
-        /// </summary>
-        internal static long AccountOf(long accountID)
-        {
-            return accountID == 0 ? CommonSessionInfo.GetThreadSession().AccountID : accountID;
-        }
-
-        /// <summary>
         /// The templates on which the account has all the rights of the mask.
         /// </summary>
         internal static List<Template> TemplatesWithRights(long accountID, int rights)
         {
             TemplateDataSet ds = new TemplateDataSet { EnforceConstraints = false };
-            EntityStore.Fill(ds.ABTemplateRights, EntityStore.Select(ds.ABTemplateRights, "PrincipalID = @p0 AND (Rights & @p1) = @p1"), AccountOf(accountID), rights);
+            EntityStore.Fill(ds.ABTemplateRights, EntityStore.Select(ds.ABTemplateRights, "PrincipalID = @p0 AND (Rights & @p1) = @p1"), Doc.Account(accountID), rights);
             return TemplateCache.Cache.GetEntities(TemplateIDs(ds.ABTemplateRights));
         }
 
         internal static TemplateDataSet Favorites(long accountID)
         {
             TemplateDataSet ds = new TemplateDataSet();
-            EntityStore.Fill(ds.ABTemplateFavorites, EntityStore.Select(ds.ABTemplateFavorites, "PrincipalID = @p0"), AccountOf(accountID));
+            EntityStore.Fill(ds.ABTemplateFavorites, EntityStore.Select(ds.ABTemplateFavorites, "PrincipalID = @p0"), Doc.Account(accountID));
             return ds;
         }
 
@@ -49,10 +41,10 @@ namespace SelraNia.Server.Data.Dashboard
         public void SetIsFavorite(long accountID, long templateID, bool isFavorite)
         {
             TemplateDataSet ds = Favorites(accountID);
-            TemplateDataSet.ABTemplateFavoritesRow row = ds.ABTemplateFavorites.FindByPrincipalIDTemplateID(AccountOf(accountID), templateID);
+            TemplateDataSet.ABTemplateFavoritesRow row = ds.ABTemplateFavorites.FindByPrincipalIDTemplateID(Doc.Account(accountID), templateID);
             if (row == null && isFavorite)
             {
-                ds.ABTemplateFavorites.AddABTemplateFavoritesRow(AccountOf(accountID), templateID);
+                ds.ABTemplateFavorites.AddABTemplateFavoritesRow(Doc.Account(accountID), templateID);
             }
             else if (row != null && !isFavorite)
             {
@@ -67,7 +59,7 @@ namespace SelraNia.Server.Data.Dashboard
         public FullTemplate GetTemplate(long accountID, long templateID, bool forEdit)
         {
             Template template = TemplateCache.GetTemplate(templateID);
-            if (template == null || !template.HasRights(AccountOf(accountID), (int)(forEdit ? TemplateAccessRightsEnum.Edit : TemplateAccessRightsEnum.View)))
+            if (template == null || !template.HasRights(Doc.Account(accountID), (int)(forEdit ? TemplateAccessRightsEnum.Edit : TemplateAccessRightsEnum.View)))
             {
                 return null;
             }
@@ -116,7 +108,7 @@ namespace SelraNia.Server.Data.Dashboard
         /// </summary>
         public CTemplateDataset SaveTemplate(long accountID, CTemplateDataset ds)
         {
-            long account = AccountOf(accountID);
+            long account = Doc.Account(accountID);
             ConnectionContext conn = ConnectionContext.Current;
             conn.Open();
             try
