@@ -244,7 +244,8 @@ namespace SelraNia.Server.Logic
         }
 
         /// <summary>
-        /// Runs the action in one transaction; the cached documents are dropped when it fails.
+        /// Runs the action in one transaction (the caller's when there is one); a failure rolls it back,
+        /// which empties the caches (ConnectionContext.Rollback).
         /// </summary>
         internal static void Transaction(Action action)
         {
@@ -255,11 +256,6 @@ namespace SelraNia.Server.Logic
                 conn.BeginTransaction();
                 action();
                 conn.Commit();
-            }
-            catch
-            {
-                DocCache.Cache.Clear();
-                throw;
             }
             finally
             {
