@@ -118,6 +118,14 @@ namespace SelraNia.Common.Entities
             }
         }
 
+        /// <summary>
+        /// The principals that hold the right on the document.
+        /// </summary>
+        public long[] PrincipalsWith(DocRightsEnum right)
+        {
+            return Array.ConvertAll(Data.ABRights.Select("[Right] = " + (int)right), row => ((DocDataSet.ABRightsRow)row).PrincipalID);
+        }
+
         public bool HasRight(long principalID, DocRightsEnum right)
         {
             return Data.ABRights.FindByDocIDPrincipalIDRight(EntityID, Account(principalID), (int)right) != null;

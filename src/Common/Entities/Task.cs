@@ -23,7 +23,7 @@ namespace SelraNia.Common.Entities
         {
             get
             {
-                long[] creators = WithRight(DocRightsEnum.Administrator);
+                long[] creators = PrincipalsWith(DocRightsEnum.Administrator);
                 return creators.Length == 0 ? 0 : creators[0];
             }
         }
@@ -36,13 +36,8 @@ namespace SelraNia.Common.Entities
 
         public DateTime DueDate => Get<DateTime>("DueDate");
 
-        public long[] Recipients => WithRight(DocRightsEnum.To);
+        public long[] Recipients => PrincipalsWith(DocRightsEnum.To);
 
-        public long[] Viewers => WithRight(DocRightsEnum.CC);
-
-        private long[] WithRight(DocRightsEnum right)
-        {
-            return Array.ConvertAll(Data.ABRights.Select("[Right] = " + (int)right), row => ((DocDataSet.ABRightsRow)row).PrincipalID);
-        }
+        public long[] Viewers => PrincipalsWith(DocRightsEnum.CC);
     }
 }

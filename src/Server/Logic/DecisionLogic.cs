@@ -63,38 +63,14 @@ namespace SelraNia.Server.Logic
             {
                 row.DescriptionHTML = details.DescriptionHtml;
             }
-            SetRecipients(decision, details.ToRecipients, DocRightsEnum.Responder);
-            SetRecipients(decision, details.CcRecipients, DocRightsEnum.InformationCopy);
+            Docs.SetUsers(decision.EntityID, details.ToRecipients, DocRightsEnum.Responder, false);
+            Docs.SetUsers(decision.EntityID, details.CcRecipients, DocRightsEnum.InformationCopy, false);
             if (customFields != null || details.TemplateID != 0)
             {
                 Docs.SetCustomFieldValues(decision.EntityID, customFields ?? new CustomFieldStruct[0], false, true, false, details.TemplateID);
             }
             Docs.SaveDoc(decision);
             return decision;
-        }
-
-        private static void SetRecipients(Doc decision, long[] recipients, DocRightsEnum right)
-        {
-            if (recipients == null)
-            {
-                return;
-            }
-            long[] removed = Array.FindAll(Principals(decision, right), id => Array.IndexOf(recipients, id) < 0);
-            Docs.RemoveUsers(decision.EntityID, removed, right, false);
-            Docs.AddUsers(decision.EntityID, recipients, right, false);
-        }
-
-        private static long[] Principals(Doc decision, DocRightsEnum right)
-        {
-            List<long> principals = new List<long>();
-            foreach (DocDataSet.ABRightsRow row in decision.Data.ABRights.Select())
-            {
-                if (row.Right == (int)right)
-                {
-                    principals.Add(row.PrincipalID);
-                }
-            }
-            return principals.ToArray();
         }
 
         /// <summary>

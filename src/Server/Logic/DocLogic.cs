@@ -402,6 +402,19 @@ namespace SelraNia.Server.Logic
             return Saved(doc, save);
         }
 
+        /// <summary>
+        /// The holders of the role become the users given; null leaves them as they are.
+        /// </summary>
+        public Doc SetUsers(long docID, long[] users, DocRightsEnum role, bool save)
+        {
+            if (users == null)
+            {
+                return GetDoc(docID);
+            }
+            RemoveUsers(docID, Array.FindAll(GetDoc(docID).PrincipalsWith(role), user => Array.IndexOf(users, user) < 0), role, false);
+            return AddUsers(docID, users, role, save);
+        }
+
         public void SetDocDirty(long docID)
         {
             Change(docID, MarkDirty);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.Config;
 using SelraNia.Common.DataSets;
@@ -39,26 +38,15 @@ namespace SelraNia.Server.Logic
         /// </summary>
         public Doc UpdateUsers(long meetingID, long[] participants, long[] absents, long[] ccRecipients)
         {
+            DocLogic logic = GlobalSettings.Logic.DocLogic;
             Doc meeting = null;
             DocLogic.Transaction(() =>
             {
-                SetUsers(meetingID, participants, DocRightsEnum.Participant);
-                SetUsers(meetingID, absents, DocRightsEnum.Absent);
-                meeting = SetUsers(meetingID, ccRecipients, DocRightsEnum.CcRecipient);
+                logic.SetUsers(meetingID, participants, DocRightsEnum.Participant, true);
+                logic.SetUsers(meetingID, absents, DocRightsEnum.Absent, true);
+                meeting = logic.SetUsers(meetingID, ccRecipients, DocRightsEnum.CcRecipient, true);
             });
             return meeting;
-        }
-
-        private static Doc SetUsers(long meetingID, long[] users, DocRightsEnum role)
-        {
-            DocLogic logic = GlobalSettings.Logic.DocLogic;
-            if (users == null)
-            {
-                return logic.GetDoc(meetingID);
-            }
-            long[] current = logic.GetDoc(meetingID).Data.ABRights.Select("[Right] = " + (int)role).Select(row => (long)row["PrincipalID"]).ToArray();
-            logic.RemoveUsers(meetingID, current.Except(users).ToArray(), role, false);
-            return logic.AddUsers(meetingID, users, role, true);
         }
 
         /// <summary>
