@@ -300,14 +300,7 @@ namespace SelraNia.Server.Logic
             {
                 Docs.AddToParent(parentID, taskID, false, false);
             }
-            Doc task = Docs.GetDoc(taskID);
-            foreach (DocDataSet.ABRightsRow right in task.Data.ABRights.Select("[Right] = " + (int)DocRightsEnum.Administrator))
-            {
-                right.Delete();
-            }
-            Grant(task, from, DocRightsEnum.Administrator);
-            Docs.SaveDoc(task);
-            return task;
+            return Docs.SetUsers(taskID, new[] { from }, DocRightsEnum.Administrator, true);
         }
 
         /// <summary>
