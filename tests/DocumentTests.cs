@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
+using System.Transactions;
 using System.Web;
 using System.Web.Hosting;
 using System.Web.Services.Protocols;
@@ -9,6 +10,7 @@ using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Logging;
 using SelraNia.Common.Types;
+using SelraNia.Server.Data;
 using SelraNia.Server.WebApp;
 using Xunit;
 
@@ -79,6 +81,23 @@ namespace SelraNia.Server.Tests
             Assert.Single(api.GetClientDocs(0, new[] { id, 99 }));
             Assert.Equal(new[] { id }, api.DocIDsByReferences(new[] { doc.PrimaryDoc.Reference }));
             Assert.Equal(2, api.GetClientDocsEx(0, new[] { doc.PrimaryDoc.Reference }, new[] { id }).Length);
+        }
+
+        /// <summary>
+        /// A .svc call may leave an ambient transaction on a worker thread: a save answered as done
+        /// must not be held in it.
+        /// </summary>
+        [Fact]
+        public void CreatedUnderAnAmbientTransactionIsStoredWhenItIsDropped()
+        {
+            long id;
+            using (CommittableTransaction ambient = new CommittableTransaction())
+            {
+                Transaction.Current = ambient;
+                id = Create("Ambient");
+                Transaction.Current = null;
+            }
+            Assert.Equal("Ambient", EntityStore.Load<DocDataSet>(id).ABDocs[0].Subject);
         }
 
         [Fact]
