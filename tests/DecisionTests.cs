@@ -50,6 +50,7 @@ namespace SelraNia.Server.Tests
             Request("bob");
             Assert.Throws<LogicException>(() => api.GetDoc(0, draft));
             Assert.Equal("Budget", api.GetDoc(0, created.ABDocs[0].DocID).ABDocs[0].Subject);
+            Assert.Single(new DocAPI().GetDocsInFolder(0, 100, false, RoleFlags.To, new[] { StatusEnum.Draft, StatusEnum.New, StatusEnum.InProgress }).IDS);
         }
 
         [Fact]

@@ -60,7 +60,7 @@ namespace SelraNia.Server.Tests
         [Fact]
         public void UsersResolvedByEmailAndName()
         {
-            Assert.Equal(bob, Assert.Single(api.ResolveUserIDs(new[] { null, "bob@example.com" })));
+            Assert.Equal(bob, Assert.Single(api.ResolveUserIDs(new[] { null, "", "bad address", "bob@example.com" })));
             Assert.Equal("bob@example.com", Assert.Single(api.ResolveUserEmails(new[] { bob, 99 })).Address);
             Request("bob@example.com");
             Assert.Equal(new[] { bob, bob, carol }, new[] { api.GetCurrentUserID(), api.GetAccountID("BOB@example.com") }.Concat(api.ResolveUserIDsByName("bob@example.com", new[] { "carol@example.com" })));
@@ -156,6 +156,7 @@ namespace SelraNia.Server.Tests
             long jdoe = PrincipalLogic.GetAccountIDByName("jdoe"), sales = PrincipalLogic.GetAccountIDByName("sales");
             Assert.Equal("jdoe@example.com", PrincipalCache.GetPrincipal(jdoe).EmailPrimary);
             Assert.Equal(2, GlobalSettings.Logic.GroupLogic.GetMemberCount(sales));
+            Assert.Equal(jdoe, new UserAPI().UsersByEmail(0, "jdoe@example.com").ABPrincipals[0].PrincipalID);
             File.WriteAllLines(file, new[] { "user;jdoe;Jane Doe;jane@example.com", "group;sales;Sales;;bob@example.com" });
             api.SynchronizeOrganizationalStructure();
             Assert.Equal("Jane Doe", PrincipalCache.GetPrincipal(jdoe).PrincipalName);

@@ -89,6 +89,20 @@ namespace SelraNia.Server.Tests
         }
 
         [Fact]
+        public void UserAndMultiLookupCriteriaMatchAnIDOfTheirList()
+        {
+            long user = new FieldAPI().CreateField(0, new CreateFieldStruct { Name = "Owner", DataType = FieldDataTypeEnum.User }).ABFields[0].FieldID;
+            long multi = new FieldAPI().CreateField(0, new CreateFieldStruct { Name = "Tags", DataType = FieldDataTypeEnum.MultiLookup }).ABFields[0].FieldID;
+            long plan = CreateDoc("Plan");
+            CreateDoc("Memo");
+            docs.SetCustomFieldValues(0, plan, new[] { new CustomFieldStruct { FieldID = user, StringValue = "3" }, new CustomFieldStruct { FieldID = multi, StringValue = "17,18" } });
+            Assert.Equal(new List<long> { plan }, IDs(api.PerformSearch(0, Search(100, true, null, user, "=", "3"))));
+            Assert.Empty(api.PerformSearch(0, Search(100, true, null, user, "=", "0")).IDS);
+            Assert.Equal(new List<long> { plan }, IDs(api.PerformSearch(0, Search(100, true, null, multi, "=", "17"))));
+            Assert.Equal(new List<long> { plan }, IDs(api.PerformSearch(0, Search(100, true, null, multi, "=", "17,18"))));
+        }
+
+        [Fact]
         public void ManageSavedSearchesAndFavorites()
         {
             CSearchDataSet created = api.CreateSearch(0, Search(100, true), true);

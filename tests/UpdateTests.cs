@@ -61,6 +61,9 @@ namespace SelraNia.Server.Tests
         {
             // SelfUpdate: 0 for the first, 2 for the second, 0 for the third.
             api.AddUpdates(Updates("old", "1.0.0.0", "self", "1.5.0.0", "new", "2.0.0.0"));
+            UpdatesDataSet disabled = Updates("off", "3.0");
+            disabled.ABUpdates[0].IsEnabled = false;
+            api.AddUpdates(disabled);
             Assert.Equal("new", Assert.Single(api.GetPending(1, 0, 0, 0, true).ABUpdates.Select())["CodeName"]);
             Assert.Equal("self", Assert.Single(api.GetPending2(1, 0, 0, 0, true, true).ABUpdates.Select())["CodeName"]);
             Assert.Empty(api.GetPending(2, 0, 0, 0, false).ABUpdates.Select());

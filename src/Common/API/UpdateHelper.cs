@@ -67,10 +67,13 @@ namespace SelraNia.Common.API
                 }
                 UpdatesDataSet.ABUpdatesRow target = Import(changes, Find("CodeName = @p0 AND Version = @p1", false, row.CodeName, Normalize(version)))
                     ?? changes.ABUpdates.AddABUpdatesRow(nextID++, 0, null, null, false, 0, null, null, null);
-                // Every column but UpdateID and Timestamp.
-                for (int i = 2; i < row.Table.Columns.Count; i++)
+                // Every column but UpdateID and Timestamp, by name.
+                foreach (DataColumn column in row.Table.Columns)
                 {
-                    target[i] = row[i];
+                    if (column.ColumnName != "UpdateID" && column.ColumnName != "Timestamp" && target.Table.Columns.Contains(column.ColumnName))
+                    {
+                        target[column.ColumnName] = row[column];
+                    }
                 }
                 target.Version = Normalize(version);
             }
@@ -84,12 +87,12 @@ namespace SelraNia.Common.API
         public UpdatesDataSet GetUpdates(string codeName, bool enabledOnly) => Find("CodeName = @p0", enabledOnly, codeName);
 
         /// <summary>
-        /// The updates newer than the version, filtered by their self-update bits: those with bits
-        /// set when selfUpdate is true, the others when it is false.
+        /// The enabled updates newer than the version, filtered by their self-update bits: those with
+        /// bits set when selfUpdate is true, the others when it is false.
         /// </summary>
         public UpdatesDataSet GetPending(Version version, bool selfUpdate)
         {
-            UpdatesDataSet pending = Find(ALL, false);
+            UpdatesDataSet pending = Find(ALL, true);
             foreach (UpdatesDataSet.ABUpdatesRow row in pending.ABUpdates.Select())
             {
                 if (new Version(row.Version) <= version || (!row.IsSelfUpdateNull() && row.SelfUpdate != 0) != selfUpdate)

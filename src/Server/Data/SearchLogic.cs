@@ -286,9 +286,21 @@ namespace SelraNia.Server.Data
             {
                 DocDataSet.ABCustomFieldsRow field = doc.Data.ABCustomFields.FindByDocIDFieldIDPrincipalID(doc.EntityID, criteria.FieldID, 0);
                 FieldDataTypeEnum type = field == null || field.IsFieldDataTypeNull() ? 0 : (FieldDataTypeEnum)field.FieldDataType;
-                value = field == null ? DBNull.Value : field[type == FieldDataTypeEnum.Date ? "DateValue" : type == FieldDataTypeEnum.Float ? "FloatValue" : type == FieldDataTypeEnum.Text ? "StringValue" : "IntValue"];
+                bool list = type == FieldDataTypeEnum.User || type == FieldDataTypeEnum.MultiLookup;
+                value = field == null ? DBNull.Value : field[type == FieldDataTypeEnum.Date ? "DateValue" : type == FieldDataTypeEnum.Float ? "FloatValue" : type == FieldDataTypeEnum.Text || list ? "StringValue" : "IntValue"];
+                if (list && value != DBNull.Value)
+                {
+                    // User and MultiLookup values are comma lists of IDs: one of them stands to one of the wanted IDs as the operator says.
+                    return criteria.GetValuesRows().Any(wanted => IDs(wanted.IsValueNull() ? string.Empty : wanted.Value)
+                        .Any(id => IDs((string)value).Any(own => Compare(long.Parse(own), id, criteria.IsOperatorNull() ? "=" : criteria.Operator))));
+                }
             }
             return value != DBNull.Value && criteria.GetValuesRows().Any(wanted => Compare(value, wanted.IsValueNull() ? string.Empty : wanted.Value, criteria.IsOperatorNull() ? "=" : criteria.Operator));
+        }
+
+        private static string[] IDs(string list)
+        {
+            return list.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         private static bool Compare(object value, string wanted, string op)

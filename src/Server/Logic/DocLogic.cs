@@ -699,7 +699,8 @@ namespace SelraNia.Server.Logic
 
         /// <summary>
         /// The account's documents in its folder that are in one of the statuses and where it has one
-        /// of the roles (From: administrator, To: recipient, CC: viewer); with showModifyOnly only
+        /// of the roles (From: administrator; To: recipient, a decision's responder or a meeting's
+        /// participant; CC: viewer or a decision's or meeting's CC recipient); with showModifyOnly only
         /// those changed for it (dirty).
         /// </summary>
         public EntityIDDataSet GetDocsInFolder(long accountID, long folderID, bool showModifyOnly, RoleFlags role, StatusEnum[] statuses)
@@ -711,7 +712,8 @@ namespace SelraNia.Server.Logic
                 Doc doc = DocCache.GetDoc(row.EntityID);
                 DocDataSet.ABDocUsersRow user = doc.GetUserRow(account, false);
                 bool hasRole = ((role & RoleFlags.From) != 0 && doc.HasRight(account, DocRightsEnum.Administrator))
-                    || ((role & RoleFlags.To) != 0 && doc.HasRight(account, DocRightsEnum.To)) || ((role & RoleFlags.CC) != 0 && doc.HasRight(account, DocRightsEnum.CC));
+                    || ((role & RoleFlags.To) != 0 && (doc.HasRight(account, DocRightsEnum.To) || doc.HasRight(account, DocRightsEnum.Responder) || doc.HasRight(account, DocRightsEnum.Participant)))
+                    || ((role & RoleFlags.CC) != 0 && (doc.HasRight(account, DocRightsEnum.CC) || doc.HasRight(account, DocRightsEnum.InformationCopy) || doc.HasRight(account, DocRightsEnum.CcRecipient)));
                 if (!doc.CanViewDoc || !hasRole || Array.IndexOf(statuses, doc.Status) < 0 || (showModifyOnly && (user == null || user.IsDirtyNull() || !user.Dirty)))
                 {
                     row.Delete();

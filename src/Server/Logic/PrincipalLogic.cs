@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Entities;
@@ -37,13 +38,14 @@ namespace SelraNia.Server.Logic
         }
 
         /// <summary>
-        /// The principal with the e-mail address; with create, a new user when there is none.
+        /// The principal with the e-mail address; with create, a new user when there is none and the
+        /// string is an e-mail address.
         /// </summary>
         public Principal PrincipalByEmail(string email, bool create)
         {
             PrincipalDataSet ds = new PrincipalDataSet();
             EntityStore.Fill(ds.ABPrincipals, EntityStore.Select(ds.ABPrincipals, "Email = @p0 COLLATE NOCASE"), email);
-            if (ds.ABPrincipals.Count == 0 && create)
+            if (ds.ABPrincipals.Count == 0 && create && Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+$"))
             {
                 return GetPrincipal(UsersLogic.CreateUser(email, string.Empty, email, string.Empty, -1).PrincipalID);
             }

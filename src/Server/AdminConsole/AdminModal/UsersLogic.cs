@@ -36,11 +36,13 @@ namespace SelraNia.Server.AdminConsole.AdminModal
         }
 
         /// <summary>
-        /// Creates the user (or finds the one with this login name); sortIndex -1 puts it last.
+        /// Creates the user (or finds the one with this e-mail address or login name); sortIndex -1 puts it last.
         /// </summary>
         public static User CreateUser(string loginName, string password, string name, string title, int sortIndex)
         {
-            long id = AddPrincipal(loginName, name, PrincipalTypeEnum.User, loginName.Contains("@") ? loginName : null, password, title);
+            string email = loginName.Contains("@") ? loginName : null;
+            Principal known = email == null ? null : GlobalSettings.Logic.PrincipalLogic.PrincipalByEmail(email, false);
+            long id = known != null ? known.PrincipalID : AddPrincipal(loginName, name, PrincipalTypeEnum.User, email, password, title);
             return new User { PrincipalID = id, DisplayName = name, LoginName = loginName, UserName = loginName };
         }
 
