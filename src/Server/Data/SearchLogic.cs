@@ -277,6 +277,7 @@ namespace SelraNia.Server.Data
         private static bool Matches(Doc doc, CSearchCriteriasDataSet.CriteriasRow criteria, long account)
         {
             object value = DBNull.Value;
+            string op = criteria.IsOperatorNull() ? "=" : criteria.Operator;
             if (!criteria.IsFieldTypeNull() && criteria.FieldType == typeof(SearchDeletedDocsStateFieldEnum).ToString())
             {
                 DocDataSet.ABDocUsersRow user = doc.GetUserRow(account, false);
@@ -291,11 +292,11 @@ namespace SelraNia.Server.Data
                 if (list && value != DBNull.Value)
                 {
                     // User and MultiLookup values are comma lists of IDs: one of them stands to one of the wanted IDs as the operator says.
-                    return criteria.GetValuesRows().Any(wanted => IDs(wanted.IsValueNull() ? string.Empty : wanted.Value)
-                        .Any(id => IDs((string)value).Any(own => Compare(long.Parse(own), id, criteria.IsOperatorNull() ? "=" : criteria.Operator))));
+                    long[] own = Array.ConvertAll(IDs((string)value), long.Parse);
+                    return criteria.GetValuesRows().Any(wanted => IDs(wanted.IsValueNull() ? string.Empty : wanted.Value).Any(id => own.Any(ownID => Compare(ownID, id, op))));
                 }
             }
-            return value != DBNull.Value && criteria.GetValuesRows().Any(wanted => Compare(value, wanted.IsValueNull() ? string.Empty : wanted.Value, criteria.IsOperatorNull() ? "=" : criteria.Operator));
+            return value != DBNull.Value && criteria.GetValuesRows().Any(wanted => Compare(value, wanted.IsValueNull() ? string.Empty : wanted.Value, op));
         }
 
         private static string[] IDs(string list)
