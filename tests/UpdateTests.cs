@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Xml.Serialization;
 using SelraNia.Common.API;
 using SelraNia.Common.DataSets;
 using SelraNia.Server.WebApp;
@@ -67,6 +68,17 @@ namespace SelraNia.Server.Tests
             Assert.Equal("new", Assert.Single(api.GetPending(1, 0, 0, 0, true).ABUpdates.Select())["CodeName"]);
             Assert.Equal("self", Assert.Single(api.GetPending2(1, 0, 0, 0, true, true).ABUpdates.Select())["CodeName"]);
             Assert.Empty(api.GetPending(2, 0, 0, 0, false).ABUpdates.Select());
+        }
+
+        [Fact]
+        public void AddFromPlainXmlStoresEachValueInItsColumn()
+        {
+            // As SOAP hands it on: a DataSet sent without its schema has only the columns given, in their order.
+            UpdatesDataSet plain = (UpdatesDataSet)new XmlSerializer(typeof(UpdatesDataSet)).Deserialize(new StringReader(
+                "<UpdatesDataSet><ABUpdates><CodeName>dsC</CodeName><Version>6.2</Version><IsEnabled>true</IsEnabled><FilePath>/srv/c.zip</FilePath></ABUpdates></UpdatesDataSet>"));
+            api.AddUpdates(plain);
+            UpdatesDataSet.ABUpdatesRow stored = api.GetUpdates("dsC", true).ABUpdates[0];
+            Assert.Equal(new object[] { "6.2.0.0", "/srv/c.zip" }, new object[] { stored.Version, stored.FilePath });
         }
 
         [Fact]
