@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Web.UI;
 
 namespace SelraNia.Server.WebApp
@@ -14,7 +15,7 @@ namespace SelraNia.Server.WebApp
             Response.Status = "301 Moved Permanently";
             // Only the path is replaced. The host and the query string in the request URL stay as
             // they are.
-            Response.AddHeader("Location", Request.Url.ToString().Replace("/WebPages/AttachmentsView.aspx", "/Views/AttachmentView.aspx"));
+            Response.AddHeader("Location", Regex.Replace(Request.Url.ToString(), "/WebPages/AttachmentsView\\.aspx", "/Views/AttachmentView.aspx", RegexOptions.IgnoreCase));
         }
     }
 }

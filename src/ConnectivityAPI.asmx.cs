@@ -177,14 +177,14 @@ namespace SelraNia.Server.WebApp
         }
 
         [WebMethod(EnableSession = true)]
-        public CSearchDataSet GetSearch(long accountID)
+        public CSearchDataSet GetSearch(long accountID, long searchID)
         {
-            var searches = searchAPI.GetSearchesByIDs(accountID, new long[] { accountID });
+            var searches = searchAPI.GetSearchesByIDs(accountID, new long[] { searchID });
             return (searches == null || searches.Length == 0) ? null : searches[0];
         }
 
         [WebMethod(EnableSession = true)]
-        public EntityIDDataSet PerformExistingSearch(long accountID, long searchID, CDocDataSet results)
+        public EntityIDDataSet PerformExistingSearch(long accountID, long searchID, out CDocDataSet results)
         {
             return searchAPI.PerformExistingSearch(accountID, searchID, out results);
         }
@@ -204,9 +204,9 @@ namespace SelraNia.Server.WebApp
         }
 
         [WebMethod(EnableSession = true)]
-        public ReportDataSet GetReport(long accountID)
+        public ReportDataSet GetReport(long accountID, long reportID)
         {
-            var reports = reportAPI.GetReportsByIDs(accountID, new long[] { accountID });
+            var reports = reportAPI.GetReportsByIDs(accountID, new long[] { reportID });
             return (reports == null || reports.Length == 0) ? null : reports[0];
         }
 

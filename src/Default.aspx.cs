@@ -250,6 +250,7 @@ namespace SelraNia.Server.WebApp
         private System.Xml.XmlDocument configuration;
         private bool isDirty;
         private static DownloadHelper instance;
+        private static readonly object instanceLock = new object();
         private object syncRoot = new object();
 
         #endregion Fields
@@ -289,9 +290,12 @@ namespace SelraNia.Server.WebApp
             [System.Diagnostics.DebuggerNonUserCode]
             get
             {
-                if (instance == null)
+                lock (instanceLock)
                 {
-                    instance = new DownloadHelper();
+                    if (instance == null)
+                    {
+                        instance = new DownloadHelper();
+                    }
                 }
 
                 return instance;
@@ -441,7 +445,10 @@ namespace SelraNia.Server.WebApp
         /// <returns></returns>
         private System.Xml.XmlNode GetXmlNode(string xPath)
         {
-            return Configuration.SelectSingleNode(xPath);
+            lock (syncRoot)
+            {
+                return Configuration.SelectSingleNode(xPath);
+            }
         }
 
         /// <summary>
@@ -660,7 +667,11 @@ namespace SelraNia.Server.WebApp
                 if (fs == null) return null;
 
                 data = new byte[fs.Length];
-                fs.Read(data, 0, data.Length);
+                int read = 0, count;
+                while (read < data.Length && (count = fs.Read(data, read, data.Length - read)) > 0)
+                {
+                    read += count;
+                }
                 fs.Close();
             }
 

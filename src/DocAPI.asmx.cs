@@ -637,7 +637,7 @@ namespace SelraNia.Server.WebApp
         {
             this.ValidateSession(accountID, true);
             String uiCulture = PrincipalCache.GetPrincipal(accountID).Interface;
-            if (!uiCulture.Equals(cultureInfo.Substring(0, uiCulture.Length)))
+            if (!cultureInfo.StartsWith(uiCulture, StringComparison.Ordinal))
             {
                 Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(cultureInfo);
             }

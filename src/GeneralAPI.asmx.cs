@@ -58,6 +58,7 @@ namespace SelraNia.Server.WebApp
         [System.Web.Services.WebMethod(EnableSession = true)]
         public ClientSettingsDetails GetClientSettings(long accountID, string settingsHash)
         {
+            ValidateSession(accountID);
             return ClientSettingsMonitor.Instance.GetSettings(settingsHash);
         }
 

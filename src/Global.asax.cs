@@ -11,7 +11,7 @@ namespace SelraNia.Server.WebApp
     {
         private System.ComponentModel.IContainer components;
 
-        private readonly ServerPluginLoader _pluginLoader = new ServerPluginLoader();
+        private static readonly ServerPluginLoader _pluginLoader = new ServerPluginLoader();
 
         public Global()
         {
@@ -55,7 +55,6 @@ namespace SelraNia.Server.WebApp
 
         protected void Application_EndRequest(object sender, EventArgs e)
         {
-            _pluginLoader.UnloadPlugins();
         }
 
         protected void Application_AuthenticateRequest(object sender, EventArgs e)
@@ -75,6 +74,7 @@ namespace SelraNia.Server.WebApp
 
         protected void Application_End(object sender, EventArgs e)
         {
+            _pluginLoader.UnloadPlugins();
             Log.GetLog().Info("Application end.");
         }
 

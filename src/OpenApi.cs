@@ -73,6 +73,7 @@ namespace SelraNia.Server.WebApp
 		{
 			var IDs = new List<long>( emails.Length );
 			CommonSessionInfo session = CommonSessionInfo.GetThreadSession(); // given back once resolved
+			openApiValidateSession( 0 );
 			for (int i = 0; i < emails.Length; i++)
 			{
 				try
@@ -106,6 +107,7 @@ namespace SelraNia.Server.WebApp
 		[WebMethod( EnableSession = true )]
 		public EmailDetails[] ResolveUserEmails( long[] ids )
 		{
+			openApiValidateSession( 0 );
 			var details = new List<EmailDetails>( ids.Length );
 
 			// Prepare a list that holds all user IDs that should be resolved
@@ -1049,7 +1051,8 @@ namespace SelraNia.Server.WebApp
 							//Update
 							FieldDetails field = GetFieldDetails( newFieldId, details.Fields );
 
-							CDocDataSet.CustomFieldsRow row = ds.CustomFields.FindByDocIDFieldIDPrincipalID( ds.Docs[0].DocID, oldFieldId, 0 );
+							CDocDataSet.CustomFieldsRow row = ds.CustomFields.FindByDocIDFieldIDPrincipalID( ds.Docs[0].DocID, oldFieldId, 0 )
+								?? ds.CustomFields.FindByDocIDFieldIDPrincipalID( ds.Docs[0].DocID, oldFieldId, AccountId );
 							switch ( (FieldType)row.FieldDataType )
 							{
 								case FieldType.Bool:
@@ -1111,22 +1114,22 @@ namespace SelraNia.Server.WebApp
 										break;
 									case FieldType.MultiLookup:
 										StringBuilder builder = new StringBuilder();
-										for ( int i = 0; i < field.LookupValues.Length - 1; i++ )
+										for ( int i = 0; i < field.LookupValues.Length; i++ )
 										{
-											if ( i != ( field.UserValues.Length - 1 ) )
+											if ( i != ( field.LookupValues.Length - 1 ) )
 											{
 												builder.Append( field.LookupValues[i].FieldID + "," );
 											}
 											else
 											{
-												builder.Append( field.UserValues[i] );
+												builder.Append( field.LookupValues[i].FieldID );
 											}
 										}
 										row.StringValue = builder.ToString();
 										break;
 									case FieldType.User:
 										builder = new StringBuilder();
-										for ( int i = 0; i < field.UserValues.Length - 1; i++ )
+										for ( int i = 0; i < field.UserValues.Length; i++ )
 										{
 											if ( i != ( field.UserValues.Length - 1 ) )
 											{

@@ -197,7 +197,7 @@ namespace SelraNia.Server.WebApp
 		{
 			try
 			{
-				return Helper.GetPending(new Version(major, minor, build, revision), selfUpdate);
+				return Helper.GetPending(new Version(major, minor, build, revision), selfUpdate, enabledOnly);
 			}
 			catch (UpdateDataException dataEx)
 			{

@@ -214,9 +214,10 @@ namespace SelraNia.Server.WebApp
 				//Success
 				Result = true;
 			}
-			catch (System.Exception)
+			catch (System.Exception ex)
 			{
 				//Failure
+				Log.GetLog().Error("Failed to create the group " + groupName + ".", ex);
 				Result = false;
 			}
 

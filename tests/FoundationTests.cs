@@ -93,6 +93,7 @@ namespace SelraNia.Server.Tests
 
             AddUser("user");
             Request("user");
+            Assert.Throws<SoapException>(() => api.GetClientSettings(ADMIN_ID, null));
             Assert.Throws<InvalidSessionException>(() => api.WriteSystemSettings(new[] { new SystemSettingsKey { Key = "Theme", Value = "Dark" } }));
         }
 

@@ -4,8 +4,10 @@ using System.Linq;
 using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.Config;
 using SelraNia.Common.DataSets;
+using SelraNia.Common.Entities;
 using SelraNia.Common.Logging;
 using SelraNia.Common.Types;
+using SelraNia.Server.Data;
 using SelraNia.Server.WebApp;
 using Xunit;
 
@@ -130,7 +132,11 @@ namespace SelraNia.Server.Tests
             long carol = GlobalSettings.Logic.PrincipalLogic.PrincipalByEmail("carol@example.com", true).PrincipalID;
             long id = Create("Budget <2030>");
             CDocDataSet item = api.GetClientDoc(0, id)[0];
-            string preview = api.GetDocPreview(ADMIN_ID, item, "en-US");
+            PrincipalDataSet admin = EntityStore.Load<PrincipalDataSet>(ADMIN_ID);
+            admin.ABPrincipals[0].Interface = "en-US";
+            EntityStore.Save(admin);
+            PrincipalCache.Cache.Remove(ADMIN_ID);
+            string preview = api.GetDocPreview(ADMIN_ID, item, "en");
             Assert.Contains("<h1>Budget &lt;2030&gt;</h1>", preview);
 
             Assert.Throws<LogicException>(() => api.SendItemByEmail(0, new[] { item }, new[] { (SendEmailOptions)0 }));

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Web;
+using System.Web.Services.Protocols;
 using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.Config;
 using SelraNia.Common.Entities;
@@ -65,6 +67,9 @@ namespace SelraNia.Server.Tests
             Request("bob@example.com");
             Assert.Equal(new[] { bob, bob, carol }, new[] { api.GetCurrentUserID(), api.GetAccountID("BOB@example.com") }.Concat(api.ResolveUserIDsByName("bob@example.com", new[] { "carol@example.com" })));
             Assert.Equal(bob, ((Task)DocCache.GetDoc(api.CreateItemByName("bob@example.com", Details(new[] { carol })))).From);
+            HttpContext.Current.User = null;
+            Assert.Throws<SoapException>(() => api.ResolveUserIDs(new[] { "bob@example.com" }));
+            Assert.Throws<SoapException>(() => api.ResolveUserEmails(new[] { bob }));
         }
 
         [Fact]
@@ -101,6 +106,29 @@ namespace SelraNia.Server.Tests
             ex.Attachments = Embedded(5);
             api.UpdateItemEx(ADMIN_ID, id, ex);
             Assert.Equal("5.txt", Item(id).DetailsEx.Attachments.Single().Name);
+        }
+
+        [Fact]
+        public void UpdateItemExWritesWholeListsAndTheAccountsOwnValue()
+        {
+            CTemplateDataset template = Template(FieldDataTypeEnum.Float, FieldDataTypeEnum.MultiLookup, FieldDataTypeEnum.User);
+            long[] f = Array.ConvertAll(template.Fields.Select("", "DataType"), row => (long)row["FieldID"]);
+            long[] lookups = GlobalSettings.Logic.LookupValueLogic.AddLookupValueMulti(f[1], 0, new[] { "Red", "Green" }).ConvertAll(l => l.EntityID).ToArray();
+            ItemDetailsEx ex = new ItemDetailsEx { Details = Details(new[] { bob }), TypeID = template.Templates[0].TemplateID, Fields = new[] {
+                new FieldDetails { FieldID = f[1], DataType = FieldType.MultiLookup, TextValue = lookups[0].ToString() },
+                new FieldDetails { FieldID = f[2], DataType = FieldType.User, UserValues = new[] { "carol@example.com" } } } };
+            long id = api.CreateItemEx(0, ex);
+            DocAPI docs = new DocAPI();
+            CDocDataSet client = docs.GetClientDoc(0, id)[0];
+            client.CustomFields.Rows.Add(id, f[0], ADMIN_ID, (int)FieldDataTypeEnum.Float, null, null, 1.5);
+            docs.UpdateDocs(0, new[] { client });
+            ex.Fields = new[] { new FieldDetails { FieldID = f[0], DataType = FieldType.Float, FloatValue = 2.5 },
+                new FieldDetails { FieldID = f[1], DataType = FieldType.MultiLookup, LookupValues = Array.ConvertAll(lookups, l => new FieldDetails { FieldID = l }) },
+                new FieldDetails { FieldID = f[2], DataType = FieldType.User, UserValues = new[] { bob.ToString(), carol.ToString() } } };
+            api.UpdateItemEx(ADMIN_ID, id, ex);
+            FieldDetails[] got = Item(id).DetailsEx.Fields;
+            Assert.Equal(new[] { "Red", "Green", "Bob", "Carol" }, got[0].LookupValues.Select(l => l.TextValue).Concat(got[1].UserValues));
+            Assert.Equal(2.5, docs.GetClientDoc(0, id)[0].CustomFields.FindByDocIDFieldIDPrincipalID(id, f[0], ADMIN_ID).FloatValue);
         }
 
         [Fact]
@@ -171,7 +199,8 @@ namespace SelraNia.Server.Tests
             ConnectivityAPI hub = new ConnectivityAPI();
             Assert.Equal("Bob", hub.GetUser(0, bob).ABPrincipals[0].PrincipalName);
             Assert.True(hub.CreateTask(0, new TaskDetails { Subject = "Via", ToRecipients = new[] { bob } }));
-            long id = hub.PerformExistingSearch(0, 1, null).IDS[0].EntityID, decision = id + 1;
+            long id = hub.PerformExistingSearch(0, 1, out CDocDataSet found).IDS[0].EntityID, decision = id + 1;
+            Assert.Equal("Via", found.PrimaryDoc.Subject);
             Assert.True(hub.MoveToRecycle(0, new[] { id }) && hub.RestoreFromRecycle(0, new[] { id }));
             Request("bob@example.com");
             Assert.True(hub.RejectTask(0, id, "no", null) && hub.ForwardTask(0, id, "yours", null, new[] { carol }, false));
@@ -183,7 +212,7 @@ namespace SelraNia.Server.Tests
             long template = Template().Templates[0].TemplateID;
             Assert.Equal(new[] { "Order", "Order", "User items" }, new[] { hub.GetTemplate(0, template).Templates[0].Name,
                 hub.GetAllAvailableTemplates(0, new[] { TemplateAccessRightsEnum.View }).Entities.List[0].Name, hub.GetAllAvailableSearches(0).Entities.List[0].Name });
-            Assert.True(hub.GetFavoriteTemplates(0).List.Count + hub.GetFavoriteSearches(0).List.Count == 0 && hub.GetSearch(0) == null);
+            Assert.True(hub.GetFavoriteTemplates(0).List.Count + hub.GetFavoriteSearches(0).List.Count == 0 && hub.GetSearch(0, 1).Search[0].Name == "User items");
 
             ReportDataSet report = new ReportDataSet();
             report.Report.AddReportRow(-1, "Subjects", 1, 0, 0, false, false);
@@ -191,7 +220,7 @@ namespace SelraNia.Server.Tests
             long reportID = reports.CreateReport(0, report, true).Report[0].ReportID;
             Assert.Equal(new[] { "Subjects", "Subjects" }, new[] { hub.GetAllAvailableReports(0).Entities.List[0].Name, hub.GetFavoriteReports(0).List[0].Name });
             Assert.Equal(reports.PerformExistingReport(0, reportID), hub.PerformExistingReport(0, reportID));
-            Assert.Null(hub.GetReport(0));
+            Assert.Equal("Subjects", hub.GetReport(0, reportID).Report[0].Name);
         }
     }
 }

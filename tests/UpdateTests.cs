@@ -67,7 +67,7 @@ namespace SelraNia.Server.Tests
             api.AddUpdates(disabled);
             Assert.Equal("new", Assert.Single(api.GetPending(1, 0, 0, 0, true).ABUpdates.Select())["CodeName"]);
             Assert.Equal("self", Assert.Single(api.GetPending2(1, 0, 0, 0, true, true).ABUpdates.Select())["CodeName"]);
-            Assert.Empty(api.GetPending(2, 0, 0, 0, false).ABUpdates.Select());
+            Assert.Equal("off", Assert.Single(api.GetPending(2, 0, 0, 0, false).ABUpdates.Select())["CodeName"]);
         }
 
         [Fact]

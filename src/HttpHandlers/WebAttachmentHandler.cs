@@ -9,7 +9,7 @@ namespace SelraNia.Server.WebApp.HttpHandlers {
             long documentID, attachmentID;
             string attachmentName = null;
             byte[] attachmentData = null;
-            if (Int64.TryParse(context.Request["documentID"], out documentID) && Int64.TryParse(context.Request["attachmentID"], out attachmentID)) {
+            if (Int64.TryParse(context.Request["documentID"], out documentID) && Int64.TryParse(context.Request["attachmentID"], out attachmentID) && context.Request["attachmentName"] != null) {
                 attachmentName = context.Request["attachmentName"].ToString();
                 attachmentData = GetAttachmentData(accountID, attachmentID);
                 if (ABCompressor.Instance.IsCompressed(attachmentData))

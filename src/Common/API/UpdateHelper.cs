@@ -87,12 +87,12 @@ namespace SelraNia.Common.API
         public UpdatesDataSet GetUpdates(string codeName, bool enabledOnly) => Find("CodeName = @p0", enabledOnly, codeName);
 
         /// <summary>
-        /// The enabled updates newer than the version, filtered by their self-update bits: those with
-        /// bits set when selfUpdate is true, the others when it is false.
+        /// The updates newer than the version (enabled only when asked), filtered by their self-update
+        /// bits: those with bits set when selfUpdate is true, the others when it is false.
         /// </summary>
-        public UpdatesDataSet GetPending(Version version, bool selfUpdate)
+        public UpdatesDataSet GetPending(Version version, bool selfUpdate, bool enabledOnly)
         {
-            UpdatesDataSet pending = Find(ALL, true);
+            UpdatesDataSet pending = Find(ALL, enabledOnly);
             foreach (UpdatesDataSet.ABUpdatesRow row in pending.ABUpdates.Select())
             {
                 if (new Version(row.Version) <= version || (!row.IsSelfUpdateNull() && row.SelfUpdate != 0) != selfUpdate)
