@@ -1514,6 +1514,7 @@ namespace SelraNia.Server.WebApp
 		[WebMethod( EnableSession = true )]
 		public long GetAccountID( string userName )
 		{
+			openApiValidateSession( 0 );
 			return PrincipalLogic.GetAccountIDByName( userName );
 		}
 

@@ -70,6 +70,7 @@ namespace SelraNia.Server.Tests
             HttpContext.Current.User = null;
             Assert.Throws<SoapException>(() => api.ResolveUserIDs(new[] { "bob@example.com" }));
             Assert.Throws<SoapException>(() => api.ResolveUserEmails(new[] { bob }));
+            Assert.Throws<SoapException>(() => api.GetAccountID("bob@example.com"));
         }
 
         [Fact]
