@@ -557,7 +557,12 @@ namespace SelraNia.Server.WebApp
 						field.IntValue = details.Fields[i].IntValue;
 						break;
 					case FieldType.User:
-						long userID = ResolveUserIDs( details.Fields[i].UserValues )[0];
+						long[] userIDs = ResolveUserIDs( details.Fields[i].UserValues );
+						if ( userIDs.Length == 0 )
+						{
+							break; // none resolved: the field stays empty
+						}
+						long userID = userIDs[0];
 						string principalName = PrincipalCache.GetPrincipal( userID ).PrincipalName;
 						field.StringValue = userID.ToString();
 						field.DisplayStringValue = principalName;
@@ -1461,6 +1466,11 @@ namespace SelraNia.Server.WebApp
 				details.Details.CC = new long[0];
 			}
 
+			if ( details.Details.To == null )
+			{
+				details.Details.To = new long[0];
+			}
+
 			if ( details.Fields == null )
 			{
 				details.Fields = new FieldDetails[0];
@@ -1482,6 +1492,11 @@ namespace SelraNia.Server.WebApp
 			if ( details.CC == null )
 			{
 				details.CC = new long[0];
+			}
+
+			if ( details.To == null )
+			{
+				details.To = new long[0];
 			}
 		}
 

@@ -123,7 +123,11 @@ namespace SelraNia.Server.WebApp
 		{
 			ValidateSession(accountID);
 
-			var user = UsersLogic.CreateUser(email, string.Empty, email, string.Empty, -1);
+			var user = GlobalSettings.Logic.PrincipalLogic.PrincipalByEmail(email, false);
+			if (user == null)
+			{
+				return new PrincipalDataSet();
+			}
 			var tmp = new FullPrincipal { PrincipalID = user.PrincipalID};
 
 			return Shared.Web.Common.Converters.FullPrincipalToUser.Convert(tmp).Data as PrincipalDataSet;

@@ -54,6 +54,7 @@ namespace SelraNia.Server.Tests
             UserAPI api = new UserAPI();
             long carol = api.CreateUser(0, "carol@example.com");
             Assert.Equal(carol, api.UsersByEmail(0, "CAROL@example.com").ABPrincipals[0].PrincipalID);
+            Assert.Empty(api.UsersByEmail(0, "nobody@example.com").ABPrincipals);
             Assert.False(UsersLogic.IsOldPasswordOk(carol, ""));
             Assert.Equal(new long[] { ADMIN_ID, carol }, Column(api.GetUsers(0, new[] { ADMIN_ID, carol, 99 }).ABPrincipals, "PrincipalID"));
 
