@@ -1461,15 +1461,7 @@ namespace SelraNia.Server.WebApp
 
 		private void HandleNullDetailsProperties( ref ItemDetailsEx details )
 		{
-			if ( details.Details.CC == null )
-			{
-				details.Details.CC = new long[0];
-			}
-
-			if ( details.Details.To == null )
-			{
-				details.Details.To = new long[0];
-			}
+			HandleNullDetailsProperties( ref details.Details );
 
 			if ( details.Fields == null )
 			{
