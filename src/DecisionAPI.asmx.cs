@@ -34,7 +34,7 @@ namespace SelraNia.Server.WebApp
             // The session is checked before any logic runs, so a rejected caller never reaches the
             // decision logic.
             ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DecisionLogic.CreateDecision(details, customFields).Data;
+            return GlobalSettings.Logic.DecisionLogic.CreateDecision(details, customFields).Data;
         }
 
         [WebMethod(EnableSession=true,MessageName="SetDecisionDetails_NoCustomFieldValues")]
@@ -51,14 +51,14 @@ namespace SelraNia.Server.WebApp
             ValidateSession(accountID);
             // Both recipient lists are passed together, so main and copy recipients are updated in
             // one logic call.
-            return (DocDataSet)GlobalSettings.Logic.DecisionLogic.UpdateUsers(decisionID, toRecipients, ccRecipients).Data;
+            return GlobalSettings.Logic.DecisionLogic.UpdateUsers(decisionID, toRecipients, ccRecipients).Data;
         }
 
         [WebMethod(EnableSession=true,MessageName="SetDecisionDetails_WithCustomFieldValues")]
         public DocDataSet SetDecisionDetails(long accountID, long decisionID, DecisionDetails decisionDetails, CustomFieldStruct[] customFields)
         {
             ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DecisionLogic.SetDecisionDetails(decisionID, decisionDetails, customFields).Data;
+            return GlobalSettings.Logic.DecisionLogic.SetDecisionDetails(decisionID, decisionDetails, customFields).Data;
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace SelraNia.Server.WebApp
         public DocDataSet DuplicateDecision(long accountID, long decisionID, bool copyAttachment)
         {
             ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DecisionLogic.DuplicateDecision(decisionID, copyAttachment).Data;
+            return GlobalSettings.Logic.DecisionLogic.DuplicateDecision(decisionID, copyAttachment).Data;
         }
 
         [WebMethod]
@@ -177,10 +177,7 @@ namespace SelraNia.Server.WebApp
             ValidateSession(accountID);
             try
             {
-                // The offline-copy operations are reached only through the concrete
-                // Server.Logic.DecisionLogic type. If the configured logic is another type, the
-                // cast throws inside the try and is handled by HandleAPIException.
-                return ((Server.Logic.DecisionLogic)GlobalSettings.Logic.DecisionLogic).DeleteDecisions(accountID, decisions, deleteParams);
+                return GlobalSettings.Logic.DecisionLogic.DeleteDecisions(accountID, decisions, deleteParams);
             }
             catch(System.Exception ex)
             {
@@ -203,7 +200,7 @@ namespace SelraNia.Server.WebApp
             ValidateSession(accountID);
             try
             {
-                return ((Server.Logic.DecisionLogic)GlobalSettings.Logic.DecisionLogic).FreezeDecisions(accountID, decisions, freezeParams);
+                return GlobalSettings.Logic.DecisionLogic.FreezeDecisions(accountID, decisions, freezeParams);
             }
             catch(System.Exception ex)
             {
@@ -226,7 +223,7 @@ namespace SelraNia.Server.WebApp
             {
                 // The accountID is passed on as well as validated, because the offline variants
                 // take it as an argument.
-                return ((Server.Logic.DecisionLogic)GlobalSettings.Logic.DecisionLogic).UnfreezeDecisions(accountID, decisions, reopenParams);
+                return GlobalSettings.Logic.DecisionLogic.UnfreezeDecisions(accountID, decisions, reopenParams);
             }
             catch(System.Exception ex)
             {
@@ -249,7 +246,7 @@ namespace SelraNia.Server.WebApp
             {
                 // The result is one CDocDataSet per decision passed in, with no merge step, unlike
                 // the id-based methods that return a single DocDataSet.
-                return ((Server.Logic.DecisionLogic)GlobalSettings.Logic.DecisionLogic).ReopenDecisions(accountID, decisions, reopenParams);
+                return GlobalSettings.Logic.DecisionLogic.ReopenDecisions(accountID, decisions, reopenParams);
             }
             catch(System.Exception ex)
             {

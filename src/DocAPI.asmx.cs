@@ -35,14 +35,14 @@ namespace SelraNia.Server.WebApp
         public DocDataSet GetDocs(Int64 accountID, EntityIDDataSet ds)
         {
             this.ValidateSession(accountID);
-            return (DocDataSet)Entity.MergeList<DocDataSet, Doc>(GlobalSettings.Logic.DocLogic.GetDocs(ds));
+            return Entity.MergeList<DocDataSet, Doc>(GlobalSettings.Logic.DocLogic.GetDocs(ds));
         }
 
         [WebMethod(EnableSession = true)]
         public DocDataSet GetDoc(Int64 accountID, Int64 docID)
         {
             this.ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DocLogic.GetDoc(docID).Data;
+            return GlobalSettings.Logic.DocLogic.GetDoc(docID).Data;
         }
 
         [Obsolete("Deprecated method.", true)]
@@ -69,21 +69,21 @@ namespace SelraNia.Server.WebApp
         public DocDataSet SetCustomFieldValues(Int64 accountID, Int64 docID, CustomFieldStruct[] customFields)
         {
             this.ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DocLogic.SetCustomFieldValues(docID, customFields, false, true, true, 0L).Data;
+            return GlobalSettings.Logic.DocLogic.SetCustomFieldValues(docID, customFields, false, true, true, 0L).Data;
         }
 
         [WebMethod(EnableSession = true)]
         protected DocDataSet AddUsers(Int64 accountID, Int64 docID, Int64[] users, DocRightsEnum role)
         {
             ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DocLogic.AddUsers(docID, users, role, true).Data;
+            return GlobalSettings.Logic.DocLogic.AddUsers(docID, users, role, true).Data;
         }
 
         [WebMethod(EnableSession = true)]
         protected DocDataSet RemoveUsers(Int64 accountID, Int64 docID, Int64[] users, DocRightsEnum role)
         {
             ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DocLogic.RemoveUsers(docID, users, role, true).Data;
+            return GlobalSettings.Logic.DocLogic.RemoveUsers(docID, users, role, true).Data;
         }
 
         #region ConfigUtil Methods
@@ -92,21 +92,21 @@ namespace SelraNia.Server.WebApp
         public DocDataSet AddToParent(Int64 accountID, Int64 parentID, Int64 childID, bool copyFromParent)
         {
             this.ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DocLogic.AddToParent(parentID, childID, false, copyFromParent).Data;
+            return GlobalSettings.Logic.DocLogic.AddToParent(parentID, childID, false, copyFromParent).Data;
         }
 
         [WebMethod(EnableSession = true)]
         public DocDataSet RemoveFromParent(Int64 accountID, Int64 parentID, Int64 childID)
         {
             this.ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DocLogic.RemoveFromParent(parentID, childID).Data;
+            return GlobalSettings.Logic.DocLogic.RemoveFromParent(parentID, childID).Data;
         }
 
         [WebMethod(EnableSession = true)]
         public DocDataSet ChangeParent(Int64 accountID, Int64 oldParentID, Int64 newParentID, Int64 childID)
         {
             this.ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DocLogic.ChangeParent(oldParentID, newParentID, childID).Data;
+            return GlobalSettings.Logic.DocLogic.ChangeParent(oldParentID, newParentID, childID).Data;
         }
 
         [WebMethod(EnableSession = true)]
@@ -149,13 +149,13 @@ namespace SelraNia.Server.WebApp
         public EntityIDDataSet GetSubDocs(Int64 accountID, Int64 docID)
         {
             this.ValidateSession(accountID);
-            return (EntityIDDataSet)GlobalSettings.Logic.DocLogic.GetSubDocs(docID);
+            return GlobalSettings.Logic.DocLogic.GetSubDocs(docID);
         }
 
         public EntityIDDataSet GetParentDocs(Int64 accountID, Int64 docID)
         {
             this.ValidateSession(accountID);
-            return (EntityIDDataSet)GlobalSettings.Logic.DocLogic.GetParentDocs(docID);
+            return GlobalSettings.Logic.DocLogic.GetParentDocs(docID);
         }
 
         [WebMethod(EnableSession = true)]
@@ -169,7 +169,7 @@ namespace SelraNia.Server.WebApp
         public DocDataSet SetDocProperty(Int64 accountID, Int64 docID, String propertiesSection, String propertiesKey, String propertiesValue)
         {
             ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DocLogic.SetDocProperty(docID, propertiesSection, propertiesKey, propertiesValue).Data;
+            return GlobalSettings.Logic.DocLogic.SetDocProperty(docID, propertiesSection, propertiesKey, propertiesValue).Data;
         }
 
         [WebMethod(EnableSession = true)]
@@ -190,7 +190,7 @@ namespace SelraNia.Server.WebApp
         public DocDataSet SetDocProperties(Int64 accountID, Int64 docID, String properties)
         {
             ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DocLogic.SetDocProperties(docID, properties).Data;
+            return GlobalSettings.Logic.DocLogic.SetDocProperties(docID, properties).Data;
         }
 
         [WebMethod(EnableSession = true)]
@@ -211,26 +211,26 @@ namespace SelraNia.Server.WebApp
         public DocDataSet SetUserProperties(Int64 accountID, Int64 docID, String properties)
         {
             this.ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DocLogic.SetUserProperties(docID, accountID, properties).Data;
+            return GlobalSettings.Logic.DocLogic.SetUserProperties(docID, accountID, properties).Data;
         }
 
         [WebMethod(EnableSession = true)]
         public DocDataSet SetUserProperty(Int64 accountID, Int64 docID, String propertiesSection, String propertiesKey, String propertiesValue)
         {
             this.ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DocLogic.SetUserProperty(docID, accountID, propertiesSection, propertiesKey, propertiesValue).Data;
+            return GlobalSettings.Logic.DocLogic.SetUserProperty(docID, accountID, propertiesSection, propertiesKey, propertiesValue).Data;
         }
 
         [WebMethod(EnableSession = true)]
         public DocDataSet PublishDoc(Int64 accountID, Int64 docID)
         {
             ValidateSession(accountID);
-            return (DocDataSet)GlobalSettings.Logic.DocLogic.PublishDoc(docID, null).Data;
+            return GlobalSettings.Logic.DocLogic.PublishDoc(docID, null).Data;
         }
 
         #endregion
 
-        private SelraNia.Server.Logic.DocLogic ServerLogic { [DebuggerNonUserCode()]get { return GlobalSettings.Logic.DocLogic as SelraNia.Server.Logic.DocLogic; } }
+        private SelraNia.Server.Logic.DocLogic ServerLogic { [DebuggerNonUserCode()]get { return GlobalSettings.Logic.DocLogic; } }
         #region server supporting methods
 
         [WebMethod(EnableSession = true)]

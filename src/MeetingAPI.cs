@@ -32,7 +32,7 @@ namespace SelraNia.Server.WebApp
 		{
 			ValidateSession(accountID);
 			HashSet<long> failures;
-			return (DocDataSet) GlobalSettings.Logic.MeetingLogic.CreateMeeting(details, customFields, out failures, true, null, true).Data;
+			return GlobalSettings.Logic.MeetingLogic.CreateMeeting(details, customFields, out failures, true, null, true).Data;
 		}
 
 		// SetMeetingDetails(details) - replaced with SetMeetingDetails(CustomFields)
@@ -45,7 +45,7 @@ namespace SelraNia.Server.WebApp
 		public DocDataSet SetMeetingDetails(long accountID, long meetingID, MeetingDetails meetingDetails, CustomFieldStruct[] customFields)
 		{
 			ValidateSession(accountID);
-			return (DocDataSet) GlobalSettings.Logic.MeetingLogic.SetMeetingDetails(meetingID, meetingDetails, customFields).Data;
+			return GlobalSettings.Logic.MeetingLogic.SetMeetingDetails(meetingID, meetingDetails, customFields).Data;
 		}
 
 		// UpdateUsers(participants, absents, ccRecipients) 
@@ -53,7 +53,7 @@ namespace SelraNia.Server.WebApp
 		public DocDataSet UpdateUsers(long accountID, long meetingID, long[] participants, long[] absents, long[] ccRecipients)
 		{
 			ValidateSession(accountID);
-			return (DocDataSet) GlobalSettings.Logic.MeetingLogic.UpdateUsers(meetingID, participants, absents, ccRecipients).Data;
+			return GlobalSettings.Logic.MeetingLogic.UpdateUsers(meetingID, participants, absents, ccRecipients).Data;
 		}
 
 		// DuplicateMeeting(copyOptions) 
@@ -61,7 +61,7 @@ namespace SelraNia.Server.WebApp
 		public DocDataSet DuplicateMeeting(long accountID, long meetingID, bool copyAttachment, bool copyOpenTasks, bool copyDraftTasks, bool copyPublishDecision, bool copyDraftDecision)
 		{
 			ValidateSession(accountID);
-			return (DocDataSet) GlobalSettings.Logic.MeetingLogic.DuplicateMeeting(meetingID, copyAttachment, copyOpenTasks, copyDraftTasks, copyPublishDecision, copyDraftDecision).Data;
+			return GlobalSettings.Logic.MeetingLogic.DuplicateMeeting(meetingID, copyAttachment, copyOpenTasks, copyDraftTasks, copyPublishDecision, copyDraftDecision).Data;
 		}
 
 		[WebMethod(EnableSession = true)]

@@ -287,7 +287,7 @@ namespace SelraNia.Server.WebApp
 
 			MergeItemDetails( ref ds, doc, details );
 
-			( (DocLogic)GlobalSettings.Logic.DocLogic ).UpdateDocs( accountID, new CDocDataSet[] { ds } );
+			GlobalSettings.Logic.DocLogic.UpdateDocs( accountID, new CDocDataSet[] { ds } );
 		}
 
 		[WebMethod( EnableSession = true )]
@@ -298,7 +298,7 @@ namespace SelraNia.Server.WebApp
 			// set default values if not set
 			HandleNullDetailsProperties( ref details );
 
-			DocLogic docLogic = (DocLogic)GlobalSettings.Logic.DocLogic;
+			DocLogic docLogic = GlobalSettings.Logic.DocLogic;
 			Doc doc = DocCache.GetDoc( itemID );
 			CDocDataSet ds = DataUtil.ConvertToClientDocDataSet( doc );
 			CDocDataSet[] headers = new CDocDataSet[] { ds };
@@ -319,7 +319,7 @@ namespace SelraNia.Server.WebApp
 				UpdateParentsIds( itemID, details.ParentIDs, docLogic );
 
 				headers[0] = DataUtil.ConvertToClientDocDataSet( DocCache.GetDoc( itemID ) );
-				(headers[0].Attachments as DataTable).Clear();
+				headers[0].Attachments.Clear();
 				headers[0].AcceptChanges();
 
 				docLogic.UpdateDocs( accountID, headers );
@@ -665,7 +665,7 @@ namespace SelraNia.Server.WebApp
 			if (template == null)
 				return null;
 
-			DocDataSet ds = (DocDataSet)doc.Data;
+			DocDataSet ds = doc.Data;
 
 
 			foreach (TemplateField tField in template.Fields)
@@ -1157,7 +1157,7 @@ namespace SelraNia.Server.WebApp
 
 		private void MergeAttachmentDetails( ref CDocDataSet cDocds, Doc itemDoc, ItemDetailsEx details, long accountId )
 		{
-			DocLogic docLogic = (DocLogic)GlobalSettings.Logic.DocLogic;
+			DocLogic docLogic = GlobalSettings.Logic.DocLogic;
 			long[] attachmentsIds = new long[cDocds.Attachments.Rows.Count];
 
 			//retrive attachments in DocDataset and get there IDs, In order to know if there has been a change in lentgh
@@ -1408,7 +1408,7 @@ namespace SelraNia.Server.WebApp
 
 			foreach ( long parentId in parentIds )
 			{
-				ds = (DocDataSet)docLogic.AddToParent( parentId, childId, false, false ).Data;
+				ds = docLogic.AddToParent( parentId, childId, false, false ).Data;
 			}
 
 			return ds;

@@ -561,10 +561,7 @@ namespace SelraNia.Server.WebApp
 
             try
             {
-                // AggregateSearchResults is called on the concrete SearchLogic type. If
-                // GlobalSettings.Logic.SearchLogic holds another type, the cast throws
-                // InvalidCastException, and the catch hands that to HandleAPIException.
-                return ((SearchLogic)GlobalSettings.Logic.SearchLogic).AggregateSearchResults(results);
+                return GlobalSettings.Logic.SearchLogic.AggregateSearchResults(results);
             }
             catch (Exception ex)
             {
@@ -587,9 +584,8 @@ namespace SelraNia.Server.WebApp
 
             try
             {
-                // Same cast to SearchLogic as in AggregateSearchResults. Here searchID selects the
-                // definition applied to the given results.
-                return ((SearchLogic)GlobalSettings.Logic.SearchLogic).SearchResultsToArray(accountID, searchID, results);
+                // Here searchID selects the definition applied to the given results.
+                return GlobalSettings.Logic.SearchLogic.SearchResultsToArray(accountID, searchID, results);
             }
             catch (Exception ex)
             {

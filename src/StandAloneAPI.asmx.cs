@@ -42,9 +42,8 @@ namespace SelraNia.Server.WebApp
 
             var activity = GlobalSettings.Logic.StandAloneLogic.AddDocActivity(entityID, activityType, description, richDescription, parameters);
 
-            // Throws InvalidCastException if the activity is not an Entity or its Data is not an
-            // ActivityDataSet.
-            return (ActivityDataSet)((Entity)activity).Data;
+            // Throws InvalidCastException if the activity's Data is not an ActivityDataSet.
+            return (ActivityDataSet)activity.Data;
         }
 
         /// <summary>
@@ -64,7 +63,7 @@ namespace SelraNia.Server.WebApp
         {
             ValidateSession(accountID);
 
-            return (ActivityDataSet)((Entity)GlobalSettings.Logic.StandAloneLogic.GetActivity(activityID)).Data;
+            return (ActivityDataSet)GlobalSettings.Logic.StandAloneLogic.GetActivity(activityID).Data;
         }
 
         [Obsolete("Deprecated method.", true)]
@@ -72,7 +71,7 @@ namespace SelraNia.Server.WebApp
         {
             ValidateSession(accountID);
 
-            return (ActivityDataSet)((Entity)GlobalSettings.Logic.StandAloneLogic.UpdateActivity(activityID, description, richDescription)).Data;
+            return (ActivityDataSet)GlobalSettings.Logic.StandAloneLogic.UpdateActivity(activityID, description, richDescription).Data;
         }
 
         [WebMethod(EnableSession = true)]

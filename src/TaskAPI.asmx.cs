@@ -200,7 +200,7 @@ namespace SelraNia.Server.WebApp
 
             try
             {
-                return ((TaskLogic)GlobalSettings.Logic.TaskLogic).CompleteTasks(accountID, tasks, completeParams);
+                return GlobalSettings.Logic.TaskLogic.CompleteTasks(accountID, tasks, completeParams);
             }
             catch (Exception e)
             {
@@ -219,7 +219,7 @@ namespace SelraNia.Server.WebApp
             ValidateSession(accountID);
             try
             {
-                return ((TaskLogic)GlobalSettings.Logic.TaskLogic).ForwardTasks(accountID, tasks, forwardParams);
+                return GlobalSettings.Logic.TaskLogic.ForwardTasks(accountID, tasks, forwardParams);
             }
             catch (Exception e)
             {
@@ -237,7 +237,7 @@ namespace SelraNia.Server.WebApp
             ValidateSession(accountID);
             try
             {
-                return ((TaskLogic)GlobalSettings.Logic.TaskLogic).RejectTasks(accountID, tasks, rejectParams);
+                return GlobalSettings.Logic.TaskLogic.RejectTasks(accountID, tasks, rejectParams);
             }
             catch (Exception e)
             {
@@ -255,7 +255,7 @@ namespace SelraNia.Server.WebApp
             CDocDataSet[] res = null;
             try
             {
-                res = ((TaskLogic)GlobalSettings.Logic.TaskLogic).ReopenTasks(accountID, null, reopenParams);
+                res = GlobalSettings.Logic.TaskLogic.ReopenTasks(accountID, null, reopenParams);
             }
             catch (Exception e)
             {
@@ -273,7 +273,7 @@ namespace SelraNia.Server.WebApp
             CDocDataSet[] res = null;
             try
             {
-                res = ((TaskLogic)GlobalSettings.Logic.TaskLogic).ReopenTasks(accountID, tasks, reopenParams);
+                res = GlobalSettings.Logic.TaskLogic.ReopenTasks(accountID, tasks, reopenParams);
             }
             catch (Exception e)
             {

@@ -121,7 +121,7 @@ namespace SelraNia.Server.WebApp
 
             try
             {
-                return ((TemplateLogic)GlobalSettings.Logic.TemplateLogic).GetAllAvailableTemplates(accountID, accessRights, templateState);
+                return GlobalSettings.Logic.TemplateLogic.GetAllAvailableTemplates(accountID, accessRights, templateState);
             }
             catch (Exception e)
             {
@@ -204,7 +204,7 @@ namespace SelraNia.Server.WebApp
 
             try
             {
-                return ((TemplateLogic)GlobalSettings.Logic.TemplateLogic).TemplatesSendReceive (userID, exisitingItemsAndTimeStamps);
+                return GlobalSettings.Logic.TemplateLogic.TemplatesSendReceive (userID, exisitingItemsAndTimeStamps);
             }
             catch (Exception e)
             {
@@ -222,7 +222,7 @@ namespace SelraNia.Server.WebApp
 
             try
             {
-                return ((TemplateLogic)GlobalSettings.Logic.TemplateLogic).TemplatesSendReceiveThick (userID, exisitingItemsAndTimeStamps);
+                return GlobalSettings.Logic.TemplateLogic.TemplatesSendReceiveThick (userID, exisitingItemsAndTimeStamps);
             }
             catch (Exception e)
             {

@@ -110,7 +110,7 @@ namespace SelraNia.Common.Entities
             get
             {
                 DocCustomFieldCollection fields = new DocCustomFieldCollection();
-                foreach (DocDataSet.ABCustomFieldsRow row in ((DocDataSet)Data).ABCustomFields)
+                foreach (DocDataSet.ABCustomFieldsRow row in Data.ABCustomFields)
                 {
                     fields.Add(new DocCustomField(row));
                 }
