@@ -5,6 +5,7 @@ using SelraNia.Common.Config;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Entities;
 using SelraNia.Common.Logging;
+using SelraNia.Server.Data;
 
 namespace SelraNia.Server.WebApp
 {
@@ -30,7 +31,7 @@ namespace SelraNia.Server.WebApp
         {
             ValidateSession(accountID);
 
-            Folder folder = GlobalSettings.Logic.FolderLogic.CreateFolder(100, name);
+            Folder folder = GlobalSettings.Logic.FolderLogic.CreateFolder(ServerSetup.ROOT_FOLDER_ID, name);
 
             return (FolderDataSet)folder.Data;
         }

@@ -79,7 +79,7 @@ namespace SelraNia.Server.WebApp
 				try
 				{
 					long id = 0;
-					CommonSessionInfo.SetThreadSession( new CommonSessionInfo( 1 ) ); // System is needed to call auxiliary methods.
+					CommonSessionInfo.SetThreadSession( new CommonSessionInfo( ServerSetup.SYSTEM_PRINCIPAL_ID ) ); // System is needed to call auxiliary methods.
 					Principal principal = GlobalSettings.Logic.PrincipalLogic.PrincipalByEmail( emails[i], true );
 					if (principal != null)
 					{
@@ -525,7 +525,7 @@ namespace SelraNia.Server.WebApp
 					Priority = details.Priority,
 					SaveAsDraft = asDraft,
 					Reference = GuidHelper.CreateReference( ),
-					FolderID = 100, //default folder
+					FolderID = ServerSetup.ROOT_FOLDER_ID, //default folder
 					DocParentIDs = new long[0],		// Need to set these two, because otherwise after Client saves the task 
 					ParentReferences = new string[0]// they will cause problems when reading back the task.
 				};

@@ -623,7 +623,7 @@ namespace SelraNia.Server.WebApp
 
 			search.Principals.AddPrincipalsRow(accountID, 0, String.Empty, (int)PrincipalTypeEnum.User, String.Empty, String.Empty, String.Empty);
 			search.Rights.AddRightsRow(search.Principals[0], (int)DocRightsEnum.View);
-			search.FolderFilter.AddFolderFilterRow(100);
+			search.FolderFilter.AddFolderFilterRow(ServerSetup.ROOT_FOLDER_ID);
 			search.Search.AddSearchRow(-1, String.Empty, new CSearchCriteriasDataSet().GetXml(), (int)SearchLogic.ProductTypeEnum.AB, search.Principals[0], search.Principals[0], DateTime.Now, search.Principals[0], 0, 0, true, true, true);
 
 			return search;

@@ -4,6 +4,7 @@ using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Logging;
 using SelraNia.Common.Types;
+using SelraNia.Server.Data;
 using SelraNia.Server.WebApp;
 using Xunit;
 
@@ -50,7 +51,7 @@ namespace SelraNia.Server.Tests
             Request("bob");
             Assert.Throws<LogicException>(() => api.GetDoc(0, draft));
             Assert.Equal("Budget", api.GetDoc(0, created.ABDocs[0].DocID).ABDocs[0].Subject);
-            Assert.Single(new DocAPI().GetDocsInFolder(0, 100, false, RoleFlags.To, new[] { StatusEnum.Draft, StatusEnum.New, StatusEnum.InProgress }).IDS);
+            Assert.Single(new DocAPI().GetDocsInFolder(0, ServerSetup.ROOT_FOLDER_ID, false, RoleFlags.To, new[] { StatusEnum.Draft, StatusEnum.New, StatusEnum.InProgress }).IDS);
         }
 
         [Fact]

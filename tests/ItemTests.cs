@@ -61,9 +61,9 @@ namespace SelraNia.Server.Tests
             Assert.Empty(api.GetDocsInFolder(0, alpha, false, RoleFlags.CC, StatusEnum.New).IDS);
             Assert.Empty(api.GetDocsInFolder(0, alpha, false, RoleFlags.From, StatusEnum.Completed).IDS);
             Request("bob");
-            Assert.Empty(api.GetDocsInFolder(0, 100, true, RoleFlags.To, StatusEnum.New).IDS);
+            Assert.Empty(api.GetDocsInFolder(0, ServerSetup.ROOT_FOLDER_ID, true, RoleFlags.To, StatusEnum.New).IDS);
             api.SetAccountDirtyState(0, new[] { id }, true);
-            Assert.Equal(new[] { id }, IDs(api.GetDocsInFolder(0, 100, true, RoleFlags.To, StatusEnum.New)));
+            Assert.Equal(new[] { id }, IDs(api.GetDocsInFolder(0, ServerSetup.ROOT_FOLDER_ID, true, RoleFlags.To, StatusEnum.New)));
 
             Request("admin");
             Assert.Equal(id, Assert.Single(api.MoveFolderItems(0, "projects/alpha", "/Archive", 0)).PrimaryDoc.DocID);

@@ -8,6 +8,7 @@ using SelraNia.Common.Config;
 using SelraNia.Common.Entities;
 using SelraNia.Common.Types;
 using SelraNia.Server.AdminConsole.AdminModal;
+using SelraNia.Server.Data;
 using SelraNia.Server.Logic;
 using SelraNia.Server.WebApp;
 using Xunit;
@@ -137,7 +138,7 @@ namespace SelraNia.Server.Tests
         {
             long broken = UsersLogic.CreateUser("broken@", "Broken12", "Broken", null, -1).PrincipalID;
             Assert.ThrowsAny<FormatException>(() => api.CreateItem(0, Details(new[] { broken })));
-            Assert.Empty(api.PerformExistingSearch(0, 1));
+            Assert.Empty(api.PerformExistingSearch(0, SearchLogic.USER_ITEMS_SEARCH_ID));
             Assert.NotNull(Item(api.CreateItem(0, Details(new[] { bob }))).DetailsEx.Details.To);
         }
 
@@ -155,10 +156,10 @@ namespace SelraNia.Server.Tests
             api.ReopenItem(0, id, new[] { bob });
             api.FreezeItem(0, id);
             api.CompleteItem(0, id, false);
-            Assert.Equal(ItemStatus.Completed, api.PerformExistingSearch(0, 1).Single().Status);
+            Assert.Equal(ItemStatus.Completed, api.PerformExistingSearch(0, SearchLogic.USER_ITEMS_SEARCH_ID).Single().Status);
             api.CancelItem(0, id, true);
             api.ArchiveItem(0, api.CreateItem(0, Details(new[] { bob })));
-            Assert.Empty(api.PerformExistingSearch(0, 1));
+            Assert.Empty(api.PerformExistingSearch(0, SearchLogic.USER_ITEMS_SEARCH_ID));
             Assert.Equal(7, GlobalSettings.Logic.StandAloneLogic.GetDocActivities(id).Count);
         }
 
@@ -200,7 +201,7 @@ namespace SelraNia.Server.Tests
             ConnectivityAPI hub = new ConnectivityAPI();
             Assert.Equal("Bob", hub.GetUser(0, bob).ABPrincipals[0].PrincipalName);
             Assert.True(hub.CreateTask(0, new TaskDetails { Subject = "Via", ToRecipients = new[] { bob } }));
-            long id = hub.PerformExistingSearch(0, 1, out CDocDataSet found).IDS[0].EntityID, decision = id + 1;
+            long id = hub.PerformExistingSearch(0, SearchLogic.USER_ITEMS_SEARCH_ID, out CDocDataSet found).IDS[0].EntityID, decision = id + 1;
             Assert.Equal("Via", found.PrimaryDoc.Subject);
             Assert.True(hub.MoveToRecycle(0, new[] { id }) && hub.RestoreFromRecycle(0, new[] { id }));
             Request("bob@example.com");
@@ -213,10 +214,10 @@ namespace SelraNia.Server.Tests
             long template = Template().Templates[0].TemplateID;
             Assert.Equal(new[] { "Order", "Order", "User items" }, new[] { hub.GetTemplate(0, template).Templates[0].Name,
                 hub.GetAllAvailableTemplates(0, new[] { TemplateAccessRightsEnum.View }).Entities.List[0].Name, hub.GetAllAvailableSearches(0).Entities.List[0].Name });
-            Assert.True(hub.GetFavoriteTemplates(0).List.Count + hub.GetFavoriteSearches(0).List.Count == 0 && hub.GetSearch(0, 1).Search[0].Name == "User items");
+            Assert.True(hub.GetFavoriteTemplates(0).List.Count + hub.GetFavoriteSearches(0).List.Count == 0 && hub.GetSearch(0, SearchLogic.USER_ITEMS_SEARCH_ID).Search[0].Name == "User items");
 
             ReportDataSet report = new ReportDataSet();
-            report.Report.AddReportRow(-1, "Subjects", 1, 0, 0, false, false);
+            report.Report.AddReportRow(-1, "Subjects", SearchLogic.USER_ITEMS_SEARCH_ID, 0, 0, false, false);
             ReportAPI reports = new ReportAPI();
             long reportID = reports.CreateReport(0, report, true).Report[0].ReportID;
             Assert.Equal(new[] { "Subjects", "Subjects" }, new[] { hub.GetAllAvailableReports(0).Entities.List[0].Name, hub.GetFavoriteReports(0).List[0].Name });

@@ -6,6 +6,7 @@ using ClosedXML.Excel;
 using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Types;
+using SelraNia.Server.Data;
 using SelraNia.Server.WebApp;
 using Xunit;
 
@@ -29,7 +30,7 @@ namespace SelraNia.Server.Tests
         private static ReportDataSet Report(params long[] fieldIDs)
         {
             ReportDataSet ds = new ReportDataSet();
-            ds.Report.AddReportRow(-1, "Mine", 1, 0, 0, false, false);
+            ds.Report.AddReportRow(-1, "Mine", SearchLogic.USER_ITEMS_SEARCH_ID, 0, 0, false, false);
             Array.ForEach(fieldIDs, id => ds.ReportFields.AddReportFieldsRow(id));
             return ds;
         }

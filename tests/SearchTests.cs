@@ -4,6 +4,7 @@ using System.Web.Services.Protocols;
 using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.DataSets;
 using SelraNia.Common.Types;
+using SelraNia.Server.Data;
 using SelraNia.Server.WebApp;
 using Xunit;
 
@@ -31,8 +32,8 @@ namespace SelraNia.Server.Tests
             }
             CSearchDataSet ds = new CSearchDataSet();
             ds.FolderFilter.AddFolderFilterRow(folderID);
-            CSearchDataSet.PrincipalsRow me = ds.Principals.AddPrincipalsRow(0, 0, "", 1, "", "", "");
-            ds.Search.AddSearchRow(-1, "Mine", criterias.GetXml(), 1, me, me, DateTime.Now, me, 0, 0, false, subFolders, false);
+            CSearchDataSet.PrincipalsRow me = ds.Principals.AddPrincipalsRow(0, 0, "", (int)PrincipalTypeEnum.User, "", "", "");
+            ds.Search.AddSearchRow(-1, "Mine", criterias.GetXml(), (int)SearchLogic.ProductTypeEnum.AB, me, me, DateTime.Now, me, 0, 0, false, subFolders, false);
             return ds;
         }
 
@@ -45,7 +46,7 @@ namespace SelraNia.Server.Tests
         public void RunSearchesOverViewableDocuments()
         {
             long plan = CreateDoc("Plan"), memo = CreateDoc("Memo");
-            CSearchDataSet root = Search(100, true);
+            CSearchDataSet root = Search(ServerSetup.ROOT_FOLDER_ID, true);
             Assert.Equal(new List<long> { plan, memo }, IDs(api.PerformSearch(0, root)));
             api.PerformSearch(0, root, out CDocDataSet aggregated);
             Assert.Equal(2, aggregated.Docs.Count);
@@ -54,19 +55,19 @@ namespace SelraNia.Server.Tests
             api.PerformSearchHeavyFast(0, root, out CDocDataSet[] heavy);
             Assert.Equal(2, heavy.Length);
 
-            EntityIDDataSet items = api.PerformExistingSearch(0, 1);
+            EntityIDDataSet items = api.PerformExistingSearch(0, SearchLogic.USER_ITEMS_SEARCH_ID);
             Assert.Equal(2, items.IDS.Count);
-            api.PerformExistingSearch(0, 1, out aggregated);
+            api.PerformExistingSearch(0, SearchLogic.USER_ITEMS_SEARCH_ID, out aggregated);
             Assert.Equal(2, aggregated.Docs.Count);
-            Assert.Equal(2, api.PerformExistingSearchThick(0, 1).Docs.Count);
-            Assert.Equal(2, api.PerformExistingSearchHeavy(0, 1).Length);
-            api.PerformExistingSearchHeavyFast(0, 1, out heavy);
+            Assert.Equal(2, api.PerformExistingSearchThick(0, SearchLogic.USER_ITEMS_SEARCH_ID).Docs.Count);
+            Assert.Equal(2, api.PerformExistingSearchHeavy(0, SearchLogic.USER_ITEMS_SEARCH_ID).Length);
+            api.PerformExistingSearchHeavyFast(0, SearchLogic.USER_ITEMS_SEARCH_ID, out heavy);
             Assert.Equal(2, heavy.Length);
             Assert.Equal(2, api.AggregateSearchResults(0, items).Docs.Count);
-            Assert.Equal(2, api.SearchResultsToArray(0, 1, items).Length);
+            Assert.Equal(2, api.SearchResultsToArray(0, SearchLogic.USER_ITEMS_SEARCH_ID, items).Length);
 
             Request("bob");
-            Assert.Empty(api.PerformExistingSearch(0, 1).IDS);
+            Assert.Empty(api.PerformExistingSearch(0, SearchLogic.USER_ITEMS_SEARCH_ID).IDS);
             Assert.Empty(api.AggregateSearchResults(0, items).Docs);
         }
 
@@ -76,16 +77,16 @@ namespace SelraNia.Server.Tests
             long plan = CreateDoc("Plan"), memo = CreateDoc("Memo"), note = CreateDoc("Note");
             docs.SetDocDeletedState(0, new[] { memo }, true);
             docs.SetCustomFieldValues(0, plan, new[] { new CustomFieldStruct { FieldID = 7, IntValue = 5 } });
-            long sub = new FolderAPI().CreateFolder(0, 0, 100, "Sub");
-            new FolderAPI().MoveToFolder(0, new List<long> { note }, sub, 100);
+            long sub = new FolderAPI().CreateFolder(0, 0, ServerSetup.ROOT_FOLDER_ID, "Sub");
+            new FolderAPI().MoveToFolder(0, new List<long> { note }, sub, ServerSetup.ROOT_FOLDER_ID);
 
             string deleted = typeof(SearchDeletedDocsStateFieldEnum).ToString();
-            Assert.Equal(new List<long> { memo }, IDs(api.PerformSearch(0, Search(100, true, deleted, -1, "=", "0"))));
-            Assert.Equal(new List<long> { plan, note }, IDs(api.PerformSearch(0, Search(100, true, deleted, -1, "=", "1"))));
-            Assert.Equal(new List<long> { plan }, IDs(api.PerformSearch(0, Search(100, true, null, 7, ">", "3"))));
-            Assert.Empty(api.PerformSearch(0, Search(100, true, null, 7, "<", "3")).IDS);
+            Assert.Equal(new List<long> { memo }, IDs(api.PerformSearch(0, Search(ServerSetup.ROOT_FOLDER_ID, true, deleted, -1, "=", "0"))));
+            Assert.Equal(new List<long> { plan, note }, IDs(api.PerformSearch(0, Search(ServerSetup.ROOT_FOLDER_ID, true, deleted, -1, "=", "1"))));
+            Assert.Equal(new List<long> { plan }, IDs(api.PerformSearch(0, Search(ServerSetup.ROOT_FOLDER_ID, true, null, 7, ">", "3"))));
+            Assert.Empty(api.PerformSearch(0, Search(ServerSetup.ROOT_FOLDER_ID, true, null, 7, "<", "3")).IDS);
             Assert.Equal(new List<long> { note }, IDs(api.PerformSearch(0, Search(sub, false))));
-            Assert.Equal(new List<long> { plan, memo }, IDs(api.PerformSearch(0, Search(100, false))));
+            Assert.Equal(new List<long> { plan, memo }, IDs(api.PerformSearch(0, Search(ServerSetup.ROOT_FOLDER_ID, false))));
         }
 
         [Fact]
@@ -96,16 +97,16 @@ namespace SelraNia.Server.Tests
             long plan = CreateDoc("Plan");
             CreateDoc("Memo");
             docs.SetCustomFieldValues(0, plan, new[] { new CustomFieldStruct { FieldID = user, StringValue = "3" }, new CustomFieldStruct { FieldID = multi, StringValue = "17,18" } });
-            Assert.Equal(new List<long> { plan }, IDs(api.PerformSearch(0, Search(100, true, null, user, "=", "3"))));
-            Assert.Empty(api.PerformSearch(0, Search(100, true, null, user, "=", "0")).IDS);
-            Assert.Equal(new List<long> { plan }, IDs(api.PerformSearch(0, Search(100, true, null, multi, "=", "17"))));
-            Assert.Equal(new List<long> { plan }, IDs(api.PerformSearch(0, Search(100, true, null, multi, "=", "17,18"))));
+            Assert.Equal(new List<long> { plan }, IDs(api.PerformSearch(0, Search(ServerSetup.ROOT_FOLDER_ID, true, null, user, "=", "3"))));
+            Assert.Empty(api.PerformSearch(0, Search(ServerSetup.ROOT_FOLDER_ID, true, null, user, "=", "0")).IDS);
+            Assert.Equal(new List<long> { plan }, IDs(api.PerformSearch(0, Search(ServerSetup.ROOT_FOLDER_ID, true, null, multi, "=", "17"))));
+            Assert.Equal(new List<long> { plan }, IDs(api.PerformSearch(0, Search(ServerSetup.ROOT_FOLDER_ID, true, null, multi, "=", "17,18"))));
         }
 
         [Fact]
         public void ManageSavedSearchesAndFavorites()
         {
-            CSearchDataSet created = api.CreateSearch(0, Search(100, true), true);
+            CSearchDataSet created = api.CreateSearch(0, Search(ServerSetup.ROOT_FOLDER_ID, true), true);
             long id = created.Search[0].SearchID;
             Assert.Equal("Mine", api.GetFavoriteSearches(0).List[0].Name);
 
@@ -127,7 +128,7 @@ namespace SelraNia.Server.Tests
         [Fact]
         public void SavedSearchesKeepTheirRightsAndAFailingCallRollsBack()
         {
-            CSearchDataSet first = api.CreateSearch(0, Search(100, true), false), second = api.CreateSearch(0, Search(100, true), false);
+            CSearchDataSet first = api.CreateSearch(0, Search(ServerSetup.ROOT_FOLDER_ID, true), false), second = api.CreateSearch(0, Search(ServerSetup.ROOT_FOLDER_ID, true), false);
             long id = first.Search[0].SearchID;
             Request("bob");
             Assert.Empty(api.GetSearchesByIDs(0, new[] { id }));

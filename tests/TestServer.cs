@@ -92,12 +92,12 @@ namespace SelraNia.Server.Tests
         {
             PrincipalDataSet ds = new PrincipalDataSet();
             long id = EntityStore.NewID(ds.ABPrincipals);
-            ds.ABPrincipals.AddABPrincipalsRow(id, 0, login, 1, null, login, null, false, null, null, null);
+            ds.ABPrincipals.AddABPrincipalsRow(id, 0, login, (int)PrincipalTypeEnum.User, null, login, null, false, null, null, null);
             EntityStore.Save(ds);
             if (delegatedAccountID != 0)
             {
                 PrincipalDataSet account = EntityStore.Load<PrincipalDataSet>(delegatedAccountID);
-                account.ABAccessRights.AddABAccessRightsRow(account.ABPrincipals[0], id, 1);
+                account.ABAccessRights.AddABAccessRightsRow(account.ABPrincipals[0], id, (int)UserAccessRightsEnum.Delegate);
                 EntityStore.Save(account);
                 PrincipalCache.Cache.Remove(delegatedAccountID);
             }

@@ -6,6 +6,7 @@ using System.Web.Services.Protocols;
 using SelraNia.Common.ClientDataSets;
 using SelraNia.Common.ReportService;
 using SelraNia.Common.Types;
+using SelraNia.Server.Data;
 using SelraNia.Server.WebApp;
 using Xunit;
 
@@ -31,13 +32,13 @@ namespace SelraNia.Server.Tests
             Assert.Equal(new[] { memo }, api.GetUserItems(0, true).Select(found => found.ItemID));
             GridItemDetails item = api.GetUserItems(0, false).Single();
             Assert.Equal(new object[] { plan, DocRightsEnum.Administrator, StatusEnum.New }, new object[] { item.ItemID, item.AccessRight, item.Status });
-            Assert.Equal(2, api.GetUserItems(0, 1L).Length);
-            CSearchDataSet search = new SearchAPI().GetSearchesByIDs(0, new[] { 1L })[0];
+            Assert.Equal(2, api.GetUserItems(0, SearchLogic.USER_ITEMS_SEARCH_ID).Length);
+            CSearchDataSet search = new SearchAPI().GetSearchesByIDs(0, new[] { SearchLogic.USER_ITEMS_SEARCH_ID })[0];
             Assert.Equal(2, api.GetUserItems(0, search).Length);
 
             Request("bob");
             Assert.Empty(api.GetUserItems(0));
-            Assert.Empty(api.GetUserItems(0, 1L));
+            Assert.Empty(api.GetUserItems(0, SearchLogic.USER_ITEMS_SEARCH_ID));
         }
 
         [Fact]
@@ -52,7 +53,7 @@ namespace SelraNia.Server.Tests
             Assert.Equal("0:Code|" + plan + ":|" + memo + ":M1", text(api.GetGridCells(ADMIN_ID, new[] { memo, plan }, fields)));
             Assert.Equal("0:Code|" + memo + ":M1|" + plan + ":", text(api.GetGridCellsUnSorted(ADMIN_ID, new[] { memo, plan }, fields)));
             Assert.Equal(3, api.GetGridCells(ADMIN_ID, 1L, fields).Length);
-            Assert.Equal(3, api.GetGridCells(ADMIN_ID, new SearchAPI().GetSearchesByIDs(0, new[] { 1L })[0], fields).Length);
+            Assert.Equal(3, api.GetGridCells(ADMIN_ID, new SearchAPI().GetSearchesByIDs(0, new[] { SearchLogic.USER_ITEMS_SEARCH_ID })[0], fields).Length);
             Assert.Null(api.GetGridCells(ADMIN_ID, new long[0], fields));
             Assert.Null(api.GetGridCells(ADMIN_ID, 1L, new ReportDataSet()));
         }

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace SelraNia.Server.Tests
 {
-    public class FoundationTests : TestServer
+    public class ServerStartAndSessionTests : TestServer
     {
         private class Api : BaseAPI
         {
