@@ -1158,13 +1158,13 @@ namespace SelraNia.Server.WebApp
 		private void MergeAttachmentDetails( ref CDocDataSet cDocds, Doc itemDoc, ItemDetailsEx details, long accountId )
 		{
 			DocLogic docLogic = GlobalSettings.Logic.DocLogic;
-			long[] attachmentsIds = new long[cDocds.Attachments.Rows.Count];
+			long[] attachmentLengths = new long[cDocds.Attachments.Rows.Count];
 
-			//retrive attachments in DocDataset and get there IDs, In order to know if there has been a change in lentgh
+			//retrive attachments in DocDataset and get their lengths, In order to know if there has been a change in lentgh
 			for (int i = 0; i < cDocds.Attachments.Rows.Count; i++)
 			{
-				long a = ( (CDocDataSet.AttachmentsRow)cDocds.Attachments.Rows[i] ).AttachID;
-				attachmentsIds[i] = docLogic.GetAttachmentData( a ).Length;
+				long attachID = ( (CDocDataSet.AttachmentsRow)cDocds.Attachments.Rows[i] ).AttachID;
+				attachmentLengths[i] = docLogic.GetAttachmentData( attachID ).Length;
 			}
 
 			AttachmentDetails[] attachmentsToUpdate = details.Attachments;
@@ -1181,12 +1181,12 @@ namespace SelraNia.Server.WebApp
 			}
 
 			//look in Cdocds for attachments that are not in details and delete them
-			for ( int i = 0; i < attachmentsIds.Length; i++ )
+			for ( int i = 0; i < attachmentLengths.Length; i++ )
 			{
 				found = false;
 				for ( int j = 0; j < attachmentsToUpdate.Length; j++ )
 				{
-					if ( attachmentsIds[i] == attachmentsToUpdate[j].Data.Length )
+					if ( attachmentLengths[i] == attachmentsToUpdate[j].Data.Length )
 					{
 						found = true;
 						break;
@@ -1199,9 +1199,9 @@ namespace SelraNia.Server.WebApp
 			for ( int i = 0; i < attachmentsToUpdate.Length; i++ )
 			{
 				found = false;
-				for ( int j = 0; j < attachmentsIds.Length; j++ )
+				for ( int j = 0; j < attachmentLengths.Length; j++ )
 				{
-					if (attachmentsToUpdate[i].Data.Length == attachmentsIds[j])
+					if (attachmentsToUpdate[i].Data.Length == attachmentLengths[j])
 					{
 						found = true;
 						break;
@@ -1310,20 +1310,20 @@ namespace SelraNia.Server.WebApp
 			if ( newFields.Length == oldFields.Length )
 			{
 				//search in new
-				foreach ( FieldDetails tmpField1 in newFields )
+				foreach ( FieldDetails newField in newFields )
 				{
 					result = false;
 					//search in old
-					foreach ( FieldDetails tmpField2 in oldFields )
+					foreach ( FieldDetails oldField in oldFields )
 					{
-						if ( ( tmpField1.DataType == tmpField2.DataType ) &&
-							 ( tmpField1.DateValue == tmpField2.DateValue ) &&
-							 ( tmpField1.FieldID == tmpField2.FieldID ) &&
-							 ( tmpField1.FloatValue == tmpField2.FloatValue ) &&
-							 ( tmpField1.IntValue == tmpField2.IntValue ) &&
-							 ( tmpField1.TextValue == tmpField2.TextValue ) &&
-							 ( ArrayStringCompare( tmpField1.UserValues, tmpField2.UserValues ) ) &&
-							 ( FieldsCompare( tmpField1.LookupValues, tmpField2.LookupValues ) ) )
+						if ( ( newField.DataType == oldField.DataType ) &&
+							 ( newField.DateValue == oldField.DateValue ) &&
+							 ( newField.FieldID == oldField.FieldID ) &&
+							 ( newField.FloatValue == oldField.FloatValue ) &&
+							 ( newField.IntValue == oldField.IntValue ) &&
+							 ( newField.TextValue == oldField.TextValue ) &&
+							 ( ArrayStringCompare( newField.UserValues, oldField.UserValues ) ) &&
+							 ( FieldsCompare( newField.LookupValues, oldField.LookupValues ) ) )
 						{
 							result = true;
 							break;
@@ -1494,13 +1494,13 @@ namespace SelraNia.Server.WebApp
 
 		private string GetMultiLookupDisplayString( string textValue )
 		{
-			string[] temp = textValue.Split( ',' );
-			string[] newValues = new string[temp.Length];
+			string[] lookupIDs = textValue.Split( ',' );
+			string[] newValues = new string[lookupIDs.Length];
 			string value = string.Empty;
 
-			for ( int i = 0; i < temp.Length; i++ )
+			for ( int i = 0; i < lookupIDs.Length; i++ )
 			{
-				newValues[i] = LookupValueCache.GetLookupValue( int.Parse( temp[i] ) ).Value;
+				newValues[i] = LookupValueCache.GetLookupValue( int.Parse( lookupIDs[i] ) ).Value;
 			}
 
 			for ( int i = 0; i < newValues.Length; i++ )
