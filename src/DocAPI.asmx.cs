@@ -48,7 +48,7 @@ namespace SelraNia.Server.WebApp
         [Obsolete("Deprecated method.", true)]
         public DocAssociatedData GetDocWithAssociatedData(Int64 accountID, Int64 docID)
         {
-            return default(DocAssociatedData);
+            return null;
         }
 
         [WebMethod(MessageName = "GetDocsInFolder_SingleStatus")]
@@ -639,7 +639,7 @@ namespace SelraNia.Server.WebApp
             String uiCulture = PrincipalCache.GetPrincipal(accountID).Interface;
             if (!cultureInfo.StartsWith(uiCulture, StringComparison.Ordinal))
             {
-                Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(cultureInfo);
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo(cultureInfo);
             }
             return CDocPreview.HostPreview(ds, PreviewHost.ActionWall);
         }
@@ -703,10 +703,6 @@ namespace SelraNia.Server.WebApp
         [WebMethod(EnableSession = true)]
         public CDocDataSet[] UpdateItemsFolder(Int64 accountID, Int64[] itemIDs, String[] fullPaths, UpdateFolderOptions options)
         {
-            if (itemIDs == null || itemIDs.Length == 0)
-            {
-                return null;
-            }
             if (itemIDs == null || itemIDs.Length == 0)
             {
                 return null;
@@ -843,12 +839,12 @@ namespace SelraNia.Server.WebApp
                 TemplatesFields templates = TemplateModal.Modal.GetTemplates(accountID, false, false);
                 values.ItemsFields.ForEach(i => i.Fields.ForEach(f =>
                 {
-                    FieldsRelation fr = (templates.GetFieldsRelation(i.TemplateID, f.FieldID));
+                    FieldsRelation fr = templates.GetFieldsRelation(i.TemplateID, f.FieldID);
                     if (fr != null && fr.IsInfluencing)
                     {
                         String value = (f.Key != null) ? f.Key : f.Value;
                         List<IDValue> infValues = InfluencingModal.Modal.GetInfluencingValuesByStr(accountID, i.TemplateID, f.FieldID, value);
-                        ItemFields iFields = new ItemFields() { DocID = i.DocID, TemplateID = i.TemplateID, Fields = infValues.ConvertAll(new Converter<IDValue, FieldValue>(iv => { return new FieldValue() { FieldID = iv.ID, Value = iv.Value }; })) };
+                        ItemFields iFields = new ItemFields() { DocID = i.DocID, TemplateID = i.TemplateID, Fields = infValues.ConvertAll(iv => new FieldValue() { FieldID = iv.ID, Value = iv.Value }) };
                         valuesReturn.ItemsFields.Add(iFields);
                     }
                 }));

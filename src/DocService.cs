@@ -317,7 +317,7 @@ namespace SelraNia.Server.WebApp
                     {
                         // A part with no attachment row is allowed only for meeting documents, and
                         // at most once. It is then taken as the meeting content.
-                        if (doc.PrimaryDoc.DocType == SelraNia.Common.Types.DocType.atiMeeting)
+                        if (doc.PrimaryDoc.DocType == DocType.atiMeeting)
                         {
                             if (meeting != null)
                             {
@@ -332,8 +332,7 @@ namespace SelraNia.Server.WebApp
                     }
                     else
                     {
-                        byte[] decompressed = ABCompressor.Instance.Decompress(buffer);
-                        att.BinaryData = decompressed;
+                        att.BinaryData = ABCompressor.Instance.Decompress(buffer);
                     }
                 }
             }

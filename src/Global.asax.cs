@@ -91,7 +91,7 @@ namespace SelraNia.Server.WebApp
             Log.GetLog().Info(string.Format("HttpRuntime.MinFreeThreads: {0} (recommended 88 x #CPU).", httpRuntime.MinFreeThreads));
             Log.GetLog().Info(string.Format("HttpRuntime.MinFreeLocalRequestFreeThreads: {0} (recommended 76 x #CPU).", httpRuntime.MinLocalRequestFreeThreads));
             Log.GetLog().Info(string.Format("HttpRuntime.AppRequestQueueLimit: {0} (recommended 1000+).", httpRuntime.AppRequestQueueLimit));
-            Log.GetLog().Info(string.Format(ConfigLogic.GetVersion(), new object[0]));
+            Log.GetLog().Info(string.Format(ConfigLogic.GetVersion()));
 
         }
     }

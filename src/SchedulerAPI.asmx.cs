@@ -140,8 +140,7 @@ namespace SelraNia.Server.WebApp
 
             try
             {
-                List<ScheduledItem> l = SchedulerLogic.Instance.LoadRecurrentItemJobs(userId, info);
-                return l.ToArray();
+                return SchedulerLogic.Instance.LoadRecurrentItemJobs(userId, info).ToArray();
             }
             catch (Exception ex)
             {

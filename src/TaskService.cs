@@ -21,7 +21,7 @@ namespace SelraNia.Server.WebApp
             CDocDataSet ds = StreamTools.ReadClientData(task);
             // TaskReject is default-initialised, so any member not set here keeps its default
             // value.
-            TaskReject details = default(TaskReject);
+            TaskReject details = new TaskReject();
             details.Comment = task.Comment;
             details.RichComment = task.RichComment;
             // The dataset and details arrays run in parallel, with one entry at the same index for
@@ -69,7 +69,7 @@ namespace SelraNia.Server.WebApp
                 return DocResult.Empty;
             }
             CDocDataSet ds = StreamTools.ReadClientData(task);
-            TaskReopen details = default(TaskReopen);
+            TaskReopen details = new TaskReopen();
             // The task ID comes from the primary document of the dataset just read, not from a
             // header.
             details.TaskID = ds.PrimaryDoc.DocID;

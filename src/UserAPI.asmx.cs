@@ -128,9 +128,7 @@ namespace SelraNia.Server.WebApp
 			{
 				return new PrincipalDataSet();
 			}
-			var tmp = new FullPrincipal { PrincipalID = user.PrincipalID};
-
-			return Shared.Web.Common.Converters.FullPrincipalToUser.Convert(tmp).Data as PrincipalDataSet;
+			return Shared.Web.Common.Converters.FullPrincipalToUser.Convert(new FullPrincipal { PrincipalID = user.PrincipalID }).Data as PrincipalDataSet;
 		}
 
 		/// <summary>

@@ -338,7 +338,7 @@ namespace SelraNia.Server.WebApp
 			ValidateSession(accountID);
 			hiddenColumns = new List<string>();
 			columnWidths = new List<ColumnWidth>();
-			Dictionary<string, int> colWidths = default;
+			Dictionary<string, int> colWidths = null;
 			try
 			{
 				DataTable ret = GlobalSettings.Logic.WebLogic.GetDocSubItems(accountID, docID, columns, out hiddenColumns, out colWidths, flatMode);

@@ -21,7 +21,7 @@ namespace SelraNia.Server.WebApp.HttpHandlers {
 		}
 
 		public void ProcessRequest(HttpContext context) {
-            var isSucessful = HandleRequest(context);
+            HandleRequest(context);
 		}
 	}
 }
