@@ -55,7 +55,7 @@ namespace SelraNia.Common.Entities
 
         /// <summary>
         /// The attachments that a new item of this template starts with: none, since the template's
-        /// tables hold no attachments and no job gives a template any.
+        /// tables hold no attachments.
         /// </summary>
         public List<Attachment> Attachments => new List<Attachment>();
     }
