@@ -52,10 +52,10 @@ namespace SelraNia.Server.Tests
             Func<ReportCell[][], string> text = cells => string.Join("|", cells.Select(row => row[0].EntityID + ":" + row[0].Text));
             Assert.Equal("0:Code|" + plan + ":|" + memo + ":M1", text(api.GetGridCells(ADMIN_ID, new[] { memo, plan }, fields)));
             Assert.Equal("0:Code|" + memo + ":M1|" + plan + ":", text(api.GetGridCellsUnSorted(ADMIN_ID, new[] { memo, plan }, fields)));
-            Assert.Equal(3, api.GetGridCells(ADMIN_ID, 1L, fields).Length);
+            Assert.Equal(3, api.GetGridCells(ADMIN_ID, SearchLogic.USER_ITEMS_SEARCH_ID, fields).Length);
             Assert.Equal(3, api.GetGridCells(ADMIN_ID, new SearchAPI().GetSearchesByIDs(0, new[] { SearchLogic.USER_ITEMS_SEARCH_ID })[0], fields).Length);
             Assert.Null(api.GetGridCells(ADMIN_ID, new long[0], fields));
-            Assert.Null(api.GetGridCells(ADMIN_ID, 1L, new ReportDataSet()));
+            Assert.Null(api.GetGridCells(ADMIN_ID, SearchLogic.USER_ITEMS_SEARCH_ID, new ReportDataSet()));
         }
 
         [Fact]
